@@ -1,0 +1,630 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Security.Authentication;
+using System.Text.RegularExpressions;
+using Microsoft.Win32;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Support.UI;
+using Talnelio.Common.ExecutionReport;
+using Cookie = System.Net.Cookie;
+using Binder = System.Reflection.Binder;
+
+namespace Talnelio.Common.WebAuth
+{
+    /// <summary>
+    ///     SeleniumAuthenticator
+    /// </summary>
+    public class SeleniumAuthenticator
+    {
+        private const string LogName = "SeleniumAuthenticator";
+        private static readonly Lazy<Browser[]> InstalledBrowsers = new Lazy<Browser[]>(() => GetBrowsers().ToArray());
+
+        /// <summary>
+        ///     Authentication prompt
+        /// </summary>
+        internal Func<bool> Prompt { get; set; }
+
+        /// <summary>
+        ///     Should the cached copy of the Cookies be used
+        /// </summary>
+        internal bool UseCache { get; set; }
+
+        /// <summary>
+        ///     Location of the Cache file
+        /// </summary>
+        public string CacheLocation { get; set; } = string.Empty;
+
+        /// <summary>
+        ///     Container
+        /// </summary>
+        internal CookieContainer Container { get; set; } = new CookieContainer();
+
+        /// <summary>
+        ///     checks if an instance of the browser we search for exists
+        /// </summary>
+        /// <returns>Path to the executable</returns>
+        public string GetInstalledBrowserPath(string browserName)
+        {
+            return InstalledBrowsers.Value.FirstOrDefault(b => Regex.IsMatch(b.Name, browserName, RegexOptions.IgnoreCase))
+                ?.Path;
+        }
+
+        private static IEnumerable<Browser> GetBrowsers()
+        {
+            RegistryKey browserKeys;
+            string[] subKeyNames;
+            try
+            {
+                // Get Browsers
+                browserKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Clients\StartMenuInternet") ??
+                              Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
+                if (browserKeys == null)
+                {
+                    Log.DebugWrite(LogName, "Could not open registry");
+                    yield break;
+                }
+
+                subKeyNames = browserKeys.GetSubKeyNames();
+            }
+            catch (Exception ex)
+            {
+                Log.DebugWrite(LogName, ex, "Failed to read regedit");
+                yield break;
+            }
+
+            foreach (string s in subKeyNames)
+            {
+                var browser = new Browser();
+                try
+                {
+                    RegistryKey subKey = browserKeys.OpenSubKey(s);
+                    if (subKey == null)
+                    {
+                        continue;
+                    }
+
+                    // Get Browser Name
+                    browser.Name = (string) subKey.GetValue(null);
+
+                    // Get Executable Path
+                    RegistryKey regKeyAppPath = subKey.OpenSubKey("shell\\open\\command");
+                    browser.Path = StripQuotes(regKeyAppPath?.GetValue(null).ToString());
+
+                    // Get Favicon Path
+                    RegistryKey regIconKey = subKey.OpenSubKey("DefaultIcon");
+                    browser.IconPath = StripQuotes(regIconKey?.GetValue(null).ToString());
+
+                    // Get File Version
+                    browser.Version = browser.Path != null
+                        ? FileVersionInfo.GetVersionInfo(browser.Path).FileVersion
+                        : "unknown";
+                }
+                catch (Exception exception)
+                {
+                    Log.DebugWrite(LogName, exception, "Failed to read value from regedit");
+                    continue;
+                }
+
+                yield return browser;
+            }
+        }
+
+        private static string StripQuotes(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+            {
+                return string.Empty;
+            }
+
+            if (s.EndsWith("\"") && s.StartsWith("\""))
+            {
+                return s.Substring(1, s.Length - 2);
+            }
+
+            return s;
+        }
+
+        /// <summary>
+        ///     Loads cookies from cache
+        /// </summary>
+        internal void LoadCookies()
+        {
+            Container = UseCache ? CookieContainerHelpers.ReadCookiesFromDisk(CacheLocation) : new CookieContainer();
+        }
+
+        /// <summary>
+        ///     Saves cookies to cache
+        /// </summary>
+        internal void SaveCookies()
+        {
+            if (UseCache)
+            {
+                CookieContainerHelpers.WriteCookiesToDisk(CacheLocation, Container);
+            }
+        }
+
+        /// <summary>
+        ///     Clears cookies
+        /// </summary>
+        public void ClearCookies()
+        {
+            if (UseCache && File.Exists(CacheLocation))
+            {
+                File.Delete(CacheLocation);
+            }
+
+            Container = new CookieContainer();
+        }
+
+        /// <summary>
+        ///     Invokes this authenticator asynchronously
+        /// </summary>
+        /// <param name="uri">Uri</param>
+        /// <param name="cookieName">Cookie Name</param>
+        /// <returns>returns cookie collection for the URI</returns>
+        public CookieCollection GetAuthenticatedCookies(System.Uri uri, string cookieName)
+        {
+            CookieCollection collection = GetValidCookies(uri, cookieName);
+            if (collection != null)
+            {
+                return collection;
+            }
+
+            if (Prompt != null && !Prompt())
+            {
+                return null;
+            }
+
+            using (IWebDriver driver = GetDefaultDriver())
+            {
+                INavigation nav = driver.Navigate();
+
+                nav.GoToUrl(uri);
+
+                WebDriverWait waitForSignin = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
+                if (!waitForSignin.Until(d => GetCookiesWithName(d, cookieName)))
+                {
+                    return null;
+                }
+
+                // We got the cookies add them to the cache
+                SaveCookies();
+
+                return Container.GetCookies(uri);
+            }
+        }
+
+        /// <summary>
+        ///     Gets a cookie container including cookies for the specified uris/names
+        /// </summary>
+        /// <param name="pairs">URI keys and name values</param>
+        /// <returns>valid cookie container with collection</returns>
+        internal CookieContainer GetAuthenticatedCookieContainer(IExecutionReport report,
+            IEnumerable<KeyValuePair<System.Uri, string>> pairs)
+        {
+            KeyValuePair<System.Uri, string>[] trimmed =
+                pairs as KeyValuePair<System.Uri, string>[] ?? pairs.ToArray();
+            if (!trimmed.Any(x => GetValidCookies(x.Key, x.Value) == null))
+            {
+                return Container;
+            }
+
+            if (Prompt != null && !Prompt())
+            {
+                return null;
+            }
+
+            report?.ERDebug("Valid cookie not found, opening web browser for site collection authentication..");
+
+            using (IWebDriver driver = GetDefaultDriver())
+            {
+                INavigation nav = driver.Navigate();
+                WebDriverWait waitForSignIn = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
+
+                foreach (KeyValuePair<System.Uri, string> pair in trimmed.Where(pair =>
+                    Container.GetCookies(pair.Key)[pair.Value] == null))
+                {
+                    nav.GoToUrl(pair.Key);
+
+                    // Make sure that we actually got the cookies
+                    if (!waitForSignIn.Until(d => GetCookiesWithName(d, pair.Value)))
+                    {
+                        throw new AuthenticationException("Failed to authenticate");
+                    }
+                }
+
+                // Add cache location if not assigned
+                if (string.IsNullOrEmpty(CacheLocation))
+                {
+                    string siteUrl = trimmed.First().Key.ToString();
+                    CacheLocation = Utils.GetTalnelioSiteCookie(siteUrl);
+                }
+
+                // We got the cookies add them to the cache
+                SaveCookies();
+
+                return Container;
+            }
+        }
+
+        private CookieCollection GetValidCookies(System.Uri uri, string name)
+        {
+            CookieCollection collection = Container.GetCookies(uri);
+            Cookie cookie = collection[name];
+
+            return cookie == null || cookie.Expired ? null : collection;
+        }
+
+        internal bool GetCookiesWithName(IWebDriver driver, string name)
+        {
+            try
+            {
+                if (IsDialogPresent(driver))
+                {
+                    return false;
+                }
+
+                IOptions options = driver.Manage();
+                if (options.Cookies.GetCookieNamed(name) == null)
+                {
+                    return false;
+                }
+
+                foreach (OpenQA.Selenium.Cookie cookie in options.Cookies.AllCookies)
+                {
+                    var c = new Cookie(cookie.Name, cookie.Value, "/", cookie.Domain)
+                    {
+                        Expires = cookie.Expiry ?? DateTime.Now.AddDays(2)
+                    };
+
+                    Container.Add(c);
+                }
+
+                return true;
+            }
+            catch (UnhandledAlertException ex)
+            {
+                Log.DebugWrite(LogName, ex, "Failed to get cookies");
+
+                return false;
+            }
+            catch (NoSuchWindowException)
+            {
+                // Browser window was closed
+                throw;
+            }
+            catch (WebDriverException)
+            {
+                // Browser window was closed
+                throw;
+            }
+        }
+
+        private static bool IsDialogPresent(IWebDriver driver)
+        {
+            try
+            {
+                var title = driver.Title;
+                return false;
+            }
+            catch (UnhandledAlertException)
+            {
+                return true;
+            }
+        }
+
+        private static IWebDriver GetDefaultDriver()
+        {
+            string browser = CheckGivenBrowserIsInstalled(ConfigurationManager.AppSettings["WebAuthBrowser"]?.ToLower())?.ToUpper();
+
+            switch (browser)
+            {
+                case "EDGE":
+                    return GetMsEdgeDriver();
+                case "CHROME":
+                    return GetChromeDriver();
+                case "FIREFOX":
+                    return GetFirefoxDriver();
+                case "INTERNET EXPLORER":
+                    return GetInternetExplorerDriver();
+            }
+
+            // Defaults to Firefox driver
+            return GetFirefoxDriver();
+        }
+
+        private static string CheckGivenBrowserIsInstalled(string browserName)
+        {
+            browserName = browserName?.ToLower();
+            if (!string.IsNullOrEmpty(browserName) && IsBrowserInstalled(browserName))
+            {
+                return browserName;
+            }
+
+            if (IsBrowserInstalled("edge"))
+            {
+                return "edge";
+            }
+
+            if (IsBrowserInstalled("chrome"))
+            {
+                return "chrome";
+            }
+
+            if (IsBrowserInstalled("firefox"))
+            {
+                return "firefox";
+            }
+
+            if (IsBrowserInstalled("internet explorer"))
+            {
+                return "internet explorer";
+            }
+
+            return "";
+        }
+
+        internal static string EnsureLatestMsEdgeDriveIsInstalled()
+        {
+            // Ensure latest edge driver - Ensure correct driver has been downloaded - use the edge driver for this version of edge
+
+            // File API
+            // https://msedgedriver.azureedge.net/101.0.1210.32/edgedriver_win32.zip
+            // https://msedgedriver.azureedge.net/101.0.1210.39/edgedriver_win32.zip
+
+            string edgePath = null;
+            try
+            {
+                string folder = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location);
+                if (folder != null)
+                {
+                    string driverLocation = Path.Combine(folder, "msedgedriver.exe");
+                    string driverVersion = string.Empty;
+
+                    if (File.Exists(driverLocation))
+                    {
+                        driverVersion = FileVersionInfo.GetVersionInfo(driverLocation).FileVersion;
+                    }
+
+                    Browser browser = InstalledBrowsers.Value.FirstOrDefault(b =>
+                        Regex.IsMatch(b.Name, "edge", RegexOptions.IgnoreCase));
+
+                    string version = browser?.Version;
+                    edgePath = browser?.Path;
+
+                    if (version != null && version.Equals(driverVersion))
+                    {
+                        // No need to update driver
+                        return edgePath;
+                    }
+
+                    string url = $"https://msedgedriver.azureedge.net/{version}/edgedriver_win32.zip";
+
+                    var fileName = Path.GetTempPath() + "edgedriver_win32.zip";
+
+                    var form = new TalnelioDownloaderForm(url, fileName);
+                    form.ShowDialog();
+
+                    // Extract and replace edge driver
+
+                    // Delete only if exists
+                    if (File.Exists(driverLocation))
+                    {
+                        File.Delete(driverLocation);
+                    }
+
+                    // Delete folder if exists
+                    if (Directory.Exists(Path.Combine(folder, "Driver_Notes")))
+                    {
+                        Directory.Delete(Path.Combine(folder, "Driver_Notes"), true);
+                    }
+
+                    ZipFile.ExtractToDirectory(fileName, folder);
+
+                    // Delete folder if exists
+                    if (Directory.Exists(Path.Combine(folder, "Driver_Notes")))
+                    {
+                        Directory.Delete(Path.Combine(folder, "Driver_Notes"), true);
+                    }
+
+                    if (File.Exists(fileName))
+                    {
+                        File.Delete(fileName);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLine(LogLevel.Error, LogName, "The Edge driver for your browser could not be downloaded", ex);
+                throw new Exception("The Edge driver for your browser could not be downloaded", ex);
+            }
+
+            return edgePath;
+        }
+
+        private static IWebDriver GetMsEdgeDriver()
+        {
+            if (!IsBrowserInstalled("edge"))
+            {
+                return GetChromeDriver();
+            }
+
+            string edgePath = EnsureLatestMsEdgeDriveIsInstalled();
+            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
+
+            var options = new OpenQA.Selenium.Edge.EdgeOptions
+            {
+                BinaryLocation = edgePath,
+                UnhandledPromptBehavior = unhandlePromptBehavior
+            };
+
+            OpenQA.Selenium.Edge.EdgeDriverService service = OpenQA.Selenium.Edge.EdgeDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
+            var driver = new OpenQA.Selenium.Edge.EdgeDriver(service, options);
+
+            return driver;
+        }
+
+        private static IWebDriver GetFirefoxDriver()
+        {
+            if (!IsBrowserInstalled("firefox"))
+            {
+                return GetChromeDriver();
+            }
+
+            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
+            var options2 = new OpenQA.Selenium.Firefox.FirefoxOptions
+            {
+                UnhandledPromptBehavior = unhandlePromptBehavior
+            };
+
+            OpenQA.Selenium.Firefox.FirefoxDriverService service2 = OpenQA.Selenium.Firefox.FirefoxDriverService.CreateDefaultService();
+            service2.HideCommandPromptWindow = true;
+            var driver2 = new OpenQA.Selenium.Firefox.FirefoxDriver(service2, options2);
+
+            return driver2;
+        }
+
+        private static IWebDriver GetChromeDriver()
+        {
+            if (!IsBrowserInstalled("chrome"))
+            {
+                return GetInternetExplorerDriver();
+            }
+
+            EnsureLatestChromeDriveIsInstalled();
+            OpenQA.Selenium.Chrome.ChromeDriverService service3 = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
+            service3.HideCommandPromptWindow = true;
+            var ChromeOptions1 = new OpenQA.Selenium.Chrome.ChromeOptions();
+
+            ChromeOptions1.AddArguments("disable-infobars"); // disabling Chrome notification info bar
+
+            ChromeOptions1.AddExcludedArgument("enable-automation");
+            ChromeOptions1.AddAdditionalChromeOption("useAutomationExtension", false);
+            var driver = new OpenQA.Selenium.Chrome.ChromeDriver(service3, ChromeOptions1);
+
+            return driver;
+        }
+
+        private static IWebDriver GetInternetExplorerDriver()
+        {
+            var options4 = new OpenQA.Selenium.IE.InternetExplorerOptions
+            {
+                IntroduceInstabilityByIgnoringProtectedModeSettings = true,
+                IgnoreZoomLevel = true
+            };
+
+            OpenQA.Selenium.IE.InternetExplorerDriverService service4 = OpenQA.Selenium.IE.InternetExplorerDriverService.CreateDefaultService();
+            service4.HideCommandPromptWindow = true;
+            var driver4 = new OpenQA.Selenium.IE.InternetExplorerDriver(service4, options4);
+
+            return driver4;
+        }
+
+        private static bool IsBrowserInstalled(string key)
+        {
+            try
+            {
+                Log.DebugWrite(LogName, "Checking if browser is installed or not. {0}", key);
+
+                // If no browsers could be read, assume it is installed
+                if (InstalledBrowsers.Value.Length == 0)
+                {
+                    return true;
+                }
+
+                bool brw = InstalledBrowsers.Value.Any(x => Regex.IsMatch(x.Name, key, RegexOptions.IgnoreCase));
+
+                return brw;
+            }
+            catch (Exception e)
+            {
+                Log.DebugWrite(LogName, e, "Failed to check for installed browser. Sending True for browser check");
+                // Old OS likes windows 7 needs this.
+                return true; // default
+            }
+        }
+
+        internal static void EnsureLatestChromeDriveIsInstalled()
+        {
+            // Ensure latest chrome driver - Ensure correct driver has been downloaded - use the chrome driver for this version of chrome
+
+            // File API
+            // https://chromedriver.storage.googleapis.com/LATEST_RELEASE_98.0.4758
+            // https://chromedriver.storage.googleapis.com/98.0.4758.48/chromedriver_win32.zip
+
+            try
+            {
+                string driverVersion = "";
+                string driverId = "";
+                if (File.Exists("chrome-driver.dat"))
+                {
+                    string[] chromeData = File.ReadAllText("chrome-driver.dat").Split(',');
+                    driverVersion = chromeData.ElementAtOrDefault(0);
+                    driverId = chromeData.ElementAtOrDefault(1);
+                }
+
+                string version = InstalledBrowsers.Value.FirstOrDefault(b =>
+                        Regex.IsMatch(b.Name, "chrome", RegexOptions.IgnoreCase))
+                    ?.Version;
+
+                if (version != null && version.Equals(driverVersion))
+                {
+                    // No need to update driver
+                    return;
+                }
+
+                string[] bv = version.Split('.');
+                string baseLatestUrl =
+                    $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", bv.Take(3))}";
+
+                // Now we get actual URL
+                var agent = new WebClient();
+                string id = agent.DownloadString(baseLatestUrl);
+
+                if (id.Equals(driverId))
+                {
+                    // No need to update driver
+                    File.WriteAllText("chrome-driver.dat", string.Join(",", version, id));
+                    return;
+                }
+
+                string url = $"https://chromedriver.storage.googleapis.com/{id}/chromedriver_win32.zip";
+
+                var fileName = "chromedriver_win32.zip";
+
+                var form = new TalnelioDownloaderForm(url, fileName);
+                form.ShowDialog();
+
+                // Extract and replace chrome driver
+
+                // Delete only if exists
+                if (File.Exists("chromedriver.exe"))
+                {
+                    File.Delete("chromedriver.exe");
+                }
+
+
+                ZipFile.ExtractToDirectory(fileName, Directory.GetCurrentDirectory()); // This should cause actual update
+
+                if (File.Exists(fileName))
+                {
+                    File.Delete(fileName);
+                }
+
+                File.WriteAllText("chrome-driver.dat", string.Join(",", version, id));
+            }
+            catch (Exception e)
+            {
+                throw new Exception("Latest chrome driver for your browser could not be downloaded", e);
+            }
+        }
+    }
+}
