@@ -68,7 +68,8 @@ namespace Talnelio.Common.WebAuth
                 }
 
                 if (type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) ||
-                    type == typeof(Uri) || type == typeof(Version))
+                    type == typeof(Uri) || type == typeof(Version) || type == typeof(object) ||
+                    type == typeof(System.Globalization.CompareInfo))
                 {
                     return true;
                 }

@@ -14,6 +14,8 @@ using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Talnelio.Common.ExecutionReport;
 using Cookie = System.Net.Cookie;
+using Log = Talnelio.Common.Logging.Log;
+using LogLevel = Talnelio.Common.Logging.LogLevel;
 using Binder = System.Reflection.Binder;
 
 namespace Talnelio.Common.WebAuth
