@@ -17,7 +17,6 @@ using PuppeteerSharp;
 using RestSharp;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.Logger;
 using Timer = System.Timers.Timer;
 
 namespace Talnelio.Common.EcmContentServerExporter

@@ -9,7 +9,6 @@ using System.Windows;
 using HtmlAgilityPack;
 using RestSharp;
 using RestSharp.Extensions;
-using Talnelio.Common.Configuration;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmContentServerExporter.AccessControl;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
@@ -18,6 +17,7 @@ using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.ExecutionReport;
 using System.Collections;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

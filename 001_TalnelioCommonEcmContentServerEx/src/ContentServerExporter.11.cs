@@ -5,12 +5,10 @@ using System.Net;
 using RestSharp;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.EcmExporter.Utilities;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.TypeConversion;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
-using Talnelio.Common.Support;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

@@ -13,6 +13,7 @@ using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using System.IO;
 using Talnelio.Common.EcmExporter.Interfaces;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

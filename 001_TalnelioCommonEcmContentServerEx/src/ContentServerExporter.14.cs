@@ -18,6 +18,7 @@ using System.IO.Compression;
 using TPP = Talnelio.Common.EcmContentServerExporter.ContentServerProperty.ContentServerProperties;
 using System.Security.Policy;
 using System.Web;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

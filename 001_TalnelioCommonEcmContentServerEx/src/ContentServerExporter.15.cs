@@ -8,13 +8,12 @@ using System.Threading.Tasks;
 using Talnelio.Common.Branding;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
-using Talnelio.Common.EcmContentServerExporter.Data;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.Utilities;
 using RestSharp;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

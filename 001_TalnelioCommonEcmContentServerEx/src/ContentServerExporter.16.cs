@@ -14,15 +14,14 @@ using RestSharp;
 using RestSharp.Authenticators;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common.EcmContentServerExporter.Helper;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.Utilities;
 using File = System.IO.File;
 using Group = Talnelio.Common.EcmExporter.Group;
 using User = Talnelio.Common.EcmExporter.User;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

@@ -13,6 +13,7 @@ using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

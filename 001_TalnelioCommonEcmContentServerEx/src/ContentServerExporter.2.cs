@@ -9,17 +9,14 @@ using System.Net;
 using System.Windows.Forms;
 using PuppeteerSharp;
 using RestSharp;
-using Talnelio.Common.BaseJob;
-using Talnelio.Common.BrandingLabels;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common.EcmContentServerExporter.RestApiHandler;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Config;
 using Talnelio.Common.EcmExporter.Config.CustomFilter;
 using Talnelio.Common.EcmExporter.Interfaces;
-using Talnelio.Common.EcmLogger;
+using Talnelio.Common.Logging;
 using Talnelio.Common.ExecutionReport;
 
 namespace Talnelio.Common.EcmContentServerExporter

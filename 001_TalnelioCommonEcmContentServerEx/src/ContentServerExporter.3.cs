@@ -8,6 +8,7 @@ using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

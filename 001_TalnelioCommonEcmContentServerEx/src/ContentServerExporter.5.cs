@@ -1,4 +1,3 @@
-using Mime;
 using PuppeteerSharp;
 using RestSharp;
 using System;
@@ -6,17 +5,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Talnelio.Common.BrandingConfig;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common.EcmContentServerExporter.TreeNodesCache;
-using Talnelio.Common.EcmContentServerExporter.UserPasswordDialogBox;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
 using ContentServerExtensions = Talnelio.Common.EcmContentServerExporter.Utilities.ContentServerExtensions;
-using DataField = Talnelio.Common.EcmExporter.DataField;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

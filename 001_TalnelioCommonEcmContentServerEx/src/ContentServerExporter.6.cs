@@ -19,6 +19,7 @@ using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using ContentServerProperties = Talnelio.Common.EcmContentServerExporter.ContentServerProperty.ContentServerProperties;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

@@ -10,11 +10,11 @@ using System.Linq;
 using System.Net;
 using RestSharp;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common.EcmContentServerExporter.Repositories;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

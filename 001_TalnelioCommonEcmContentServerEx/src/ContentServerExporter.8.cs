@@ -6,26 +6,15 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using RestSharp;
-using Talnelio.Common.BrowserControl;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common.EcmContentServerExporter.DataObjects;
-using Talnelio.Common.EcmContentServerExporter.LegacyObjects;
-using Talnelio.Common.EcmContentServerExporter.LegacyObjects.Utilities;
-using Talnelio.Common.EcmContentServerExporter.ProgressIndicator;
-using Talnelio.Common.EcmContentServerExporter.Properties;
-using Talnelio.Common.EcmContentServerExporter.ResultObjects;
-using Talnelio.Common.EcmContentServerExporter.Session;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.EcmExporter.EcmProperties;
 using Talnelio.Common.EcmExporter.Interfaces;
-using Talnelio.Common.ECZChunking;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.CertificatesUtility;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
-using Talnelio.Common.Models;
+using Talnelio.Common.Logging;
 
 #endregion
 

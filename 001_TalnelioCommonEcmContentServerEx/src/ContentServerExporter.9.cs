@@ -17,7 +17,6 @@ using RestSharp;
 using Exception = System.Exception;
 using Property = Talnelio.Common.EcmExporter.Property;
 using static Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
-using static Talnelio.Common.EcmContentServerExporter.Utilities.DiscoveryUtilities;
 using static Talnelio.Common.EcmContentServerExporter.Utilities.ExporterUtilities;
 using static Talnelio.Common.Logging.Log;
 

@@ -24,6 +24,7 @@ using Group = Talnelio.Common.EcmExporter.Group;
 using Task = System.Threading.Tasks.Task;
 using User = Talnelio.Common.EcmExporter.User;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

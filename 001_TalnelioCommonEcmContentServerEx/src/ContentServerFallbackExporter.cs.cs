@@ -1,14 +1,9 @@
 namespace Talnelio.Common.EcmContentServerExporter
 {
-    using global::Talnelio.Common.EcmContentServerExporter.ContentProcessor;
     using global::Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-    using global::Talnelio.Common.EcmContentServerExporter.ExportList;
-    using global::Talnelio.Common.EcmContentServerExporter.FoldersIndex;
-    using global::Talnelio.Common.EcmContentServerExporter.GuardedItemsHandling;
     using global::Talnelio.Common.EcmContentServerExporter.Utilities;
     using global::Talnelio.Common.EcmExporter;
     using global::Talnelio.Common.EcmExporter.Interfaces;
-    using global::Talnelio.Common.EcmExporter.SearchQuery;
     using global::Talnelio.Common.EcmExporterWizard;
     using PuppeteerSharp;
     using RestSharp;

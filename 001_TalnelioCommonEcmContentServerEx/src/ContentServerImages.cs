@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter
 {

@@ -4,8 +4,7 @@ namespace Talnelio.Common.EcmContentServerExporter
     using System.Net;
     using System.Threading;
     using RestSharp;
-    using TalnelioCommon;
-    using TalnelioCommon.Debug;
+    using Talnelio.Common.Logging;
 
     /// <summary>
     /// Holds one authentication ticket per instance and renews it under locks, so that concurrent

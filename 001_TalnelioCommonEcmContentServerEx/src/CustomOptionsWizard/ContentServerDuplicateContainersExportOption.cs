@@ -1,4 +1,3 @@
-using Talnelio.Common.Logger;
 
 namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.XPath;
 using Talnelio.Common.EcmExporter;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 {

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Talnelio.Common.MessageBoxes;
 using Control = System.Windows.Forms.Control;
+using Talnelio.Common.Logging;
 #endregion
 
 namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard

@@ -6,7 +6,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
     using System.Net;
     using System.Threading;
     using RestSharp;
-    using TalnelioCommon.Debug;
+    using Talnelio.Common.Logging;
 
     public static class ContentServerExtensions
     {

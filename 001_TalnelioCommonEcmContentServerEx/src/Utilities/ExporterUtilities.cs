@@ -13,6 +13,7 @@ using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.ExecutionReport;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter.Utilities
 {

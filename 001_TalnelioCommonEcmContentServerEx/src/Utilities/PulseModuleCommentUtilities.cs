@@ -1,6 +1,6 @@
 using HtmlAgilityPack;
 using RestSharp;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,6 +12,7 @@ using System.Net.Http;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.ExecutionReport;
+using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter.Utilities {
     /// <summary>
