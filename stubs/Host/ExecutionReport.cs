@@ -13,7 +13,7 @@ namespace Talnelio.Common.ExecutionReport
         Warning = 2, WARNING = Warning,
         ItemWarning = 3,
         Error = 4, ERROR = Error,
-        Failed = 5, FAILED = Failed, Failure = Failed
+        Failed = 5, FAILED = Failed, Failure = Failed, FAILED_TO_PROCESS_ITEM = Failed
     }
 
     public class ExecutionReportEntry
@@ -32,6 +32,7 @@ namespace Talnelio.Common.ExecutionReport
         IList<ExecutionReportEntry> Entries { get; }
         void AddEntry(ExecutionReportEntryType type, string message);
         void AddEntry(ExecutionReportEntryType type, string message, Exception e);
+        void AddEntry(ExecutionReportEntryType type, string format, params object[] args);
     }
 
     public class EcmExecutionReport : IExecutionReport
@@ -49,7 +50,15 @@ namespace Talnelio.Common.ExecutionReport
             }
         }
 
-        public void AddEntry(ExecutionReportEntryType type, string message) => AddEntry(type, message, null);
+        public void AddEntry(ExecutionReportEntryType type, string message) => AddEntry(type, message, (Exception)null);
+
+        /// <summary>Adds an entry whose message is the format filled with the arguments; a trailing exception is the entry's.</summary>
+        public void AddEntry(ExecutionReportEntryType type, string format, params object[] args)
+        {
+            Exception e = args?.Length > 0 ? args[args.Length - 1] as Exception : null;
+            object[] values = e == null ? args : args.Take(args.Length - 1).ToArray();
+            AddEntry(type, values == null || values.Length == 0 ? format : string.Format(format, values), e);
+        }
 
         public void AddEntry(ExecutionReportEntryType type, string message, Exception e)
         {

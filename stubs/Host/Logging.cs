@@ -23,6 +23,9 @@ namespace Talnelio.Common.Logging
         public static void WriteLine(LogLevel level, string logName, string format, params object[] args) =>
             Write(level, logName, format, args);
 
+        public static void WriteLine(LogLevel level, string logName, string message, Exception exception) =>
+            Write(level, logName, message, new object[] { exception });
+
         public static void WriteLine(LogLevel level, object source, string format, params object[] args) =>
             Write(level, source, format, args);
 
