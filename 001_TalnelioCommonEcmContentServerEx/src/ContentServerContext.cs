@@ -35,6 +35,14 @@ namespace Talnelio.Common.EcmContentServerExporter
         [Description("Personal Workspaces")] PersonalWorkSpace = -7,
         [Description("My Assignments")] MyAssignments = -8,
         [Description("Initiated Workflow Map")] InitiatedWorkflowMap = -9,
+        /// <summary>
+        /// These are not server subtype numbers either: no node the server lists carries them, so
+        /// the checks that name them never match a plain folder (0).
+        /// </summary>
+        Volume = -10,
+        [Description("OT Administration Base")] OTAdministrationBase = -11,
+        [Description("Administration Workspace")] AdministrationWorkspace = -12,
+        [Description("My Canvas")] MyCanvas = -13,
 
 
         // MIME TYPES
@@ -120,6 +128,15 @@ namespace Talnelio.Common.EcmContentServerExporter
         XPression = 120374,
         XPression2 = 120375,
         [Description("Query File")] QueryFile = 296,
+        [Description("Saved Search")] SavedSearch = 258,
+        /// <summary>
+        /// Link kinds asked for among the children of a collection. No server number is known for
+        /// them; the values only have to stay unique here.
+        /// </summary>
+        [Description("Shortcut eDOCS")] ShortCutEdoc = 90001,
+        [Description("Shortcut Task To Do")] ShortCutTaskToDo = 90002,
+        [Description("Job Assignment Requests")] JobAssignmentOerequests = 90003,
+        [Description("Virtual Children")] VirtualChildren = 90004,
 
         // NEW in CS10
         [Description("Extended ECM")] ExtendedEcm = 882,
@@ -192,5 +209,17 @@ namespace Talnelio.Common.EcmContentServerExporter
         /// This member has no explicit value, so it follows EXTERNAL_GROUP (9) and equals 10.
         /// </summary>
         nn
+    }
+
+    /// <summary>
+    /// The member "type" of /api/v1/members/{id}. User (0) and Group (1) agree with EntityType.
+    /// </summary>
+    enum ContentServerSecurityType
+    {
+        [Description("User")] User = 0,
+        [Description("Group")] Group = 1,
+        [Description("Public")] Public = 2,
+        [Description("System or Public Access")] SystemOrPublicAccess = 3,
+        [Description("OT Admin User")] OTAdminUser = 4
     }
 }

@@ -401,7 +401,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // This also requires the set to differ from the type's base property set, so a
                 // folder with no category attributes gets no category properties.
                 var categoriesPropertySetExists = _categoryPropertySets.ContainsKey(set.Id);
-                var basePropertySet = ExporterUtilities.GetItemBasePropertySet((ContentServerSubType)type);
+                var basePropertySet = ExporterUtilities.GetItemBasePropertySet(type);
                 var categoryAttributeExists = set.Id != basePropertySet.Id;
 
                 if (_customOptions.ExportCategoriesAndAttributes && categoriesPropertySetExists && categoryAttributeExists)

@@ -499,7 +499,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                                 Log.WriteLine(LogLevel.INFO, LogName,
                                                     "Duplicate container '{0}': {1} found", name, id);
 
-                                                if(_customOptions.ContentServerDuplicateContainersExportOption == ContentServerDuplicateContainersExportOption.Link)
+                                                if(_customOptions.ContentServerDuplicateContainersExportOption == ContentServerDuplicateContainersExportOption.ExportAsLink)
                                                 {
                                                     // The link is named after the de-duplicated folder
                                                     // name, so "Reports" becomes "Reports.ASPX".
@@ -640,7 +640,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         
                                         if (_customOptions.ExportRmAttributes)
                                         {
-                                            var listOfAttributes = GetObjectRmAttributes(child);                                            
+                                            GetObjectRmAttributes(child);                                            
                                         }
 
                                         extractedChildren.Add(child);

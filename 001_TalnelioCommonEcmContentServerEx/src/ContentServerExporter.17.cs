@@ -40,7 +40,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var restClient = GetRestClient();
             var restRequest = new RestRequest($"/api/v1/nodes/{parentId}/nodes");
             restRequest.AddParameter("extra", "false");
-            restRequest.AddParameter("where_type", ((int)ContentServerTypes.PhysicalItem).ToString());
+            restRequest.AddParameter("where_type", ((int)ContentServerSubType.PhysicalItem).ToString());
             restRequest.AddOrUpdateParameter("limit", PageLimit);
             // "fields" is added twice so the response carries both the data and page_total
             // sections; the loop needs page_total to know when to stop.
@@ -117,14 +117,14 @@ namespace Talnelio.Common.EcmContentServerExporter
                             // Both collections go in empty and are read only in the category block
                             // below.
                             var subItemLevelPropertySet = GetItemCustomPropertySetAndValues(subItemId, subItemName,
-                                (int)ContentServerTypes.PhysicalItem, subItemLevelCategoryNames, subItemLevelCategoryValues, ContentServerProperties.CategoriesProperty);
+                                (int)ContentServerSubType.PhysicalItem, subItemLevelCategoryNames, subItemLevelCategoryValues, ContentServerProperties.CategoriesProperty);
                             //Initialize Item
                             Item subItem = new DataItem(parent, subItemName, subItemUrl, subItemLevelPropertySet, subItemId.ToString(), parentId.ToString());
 
                             //Add default props
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.IdProperty, subItemId);
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.GetEnumDescription(ContentServerSubType.PhysicalItem));
-                            ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ItemTypeProperty, (int)ContentServerTypes.PhysicalItem);
+                            ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.PhysicalItem);
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.VolIdProperty, subItemVolumeId);
 
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.DescriptionProperty, itemDescription);
@@ -141,7 +141,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             //Set node type name
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem));
                             ExporterUtilities.SetItemPropertyValueFromJsonObject(subItem, ContentServerProperties.VolIdProperty, item, "volume_id");
-                            var baseUnetDocPropSet = ExporterUtilities.GetItemBasePropertySet((int)ContentServerTypes.PhysicalItem);
+                            var baseUnetDocPropSet = ExporterUtilities.GetItemBasePropertySet((int)ContentServerSubType.PhysicalItem);
                             // True when the returned set's Id differs from the base set for
                             // physical items.
                             var hasCategories = subItemLevelPropertySet.Id != baseUnetDocPropSet.Id;

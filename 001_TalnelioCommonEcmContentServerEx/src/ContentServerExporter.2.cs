@@ -258,6 +258,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 			switch (parentSubType)
 			{
 				case (int)ContentServerSubType.PhysicalItem:
+				case (int)ContentServerSubType.PhysicalItemAsContainer:
+				case (int)ContentServerSubType.PhysicalItemContainer:
+				case (int)ContentServerSubType.PhysicalItemBox:
 				case (int)ContentServerSubType.Volume:
 				case (int)ContentServerSubType.OTAdministrationBase:
 					{
@@ -290,7 +293,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
 			// At the enterprise workspace root, a non-empty item ID file limits export to those
 			// IDs. An empty file falls through to the normal listing.
-			if (int.Parse(parentId) == (int)ContentServerId.RootOfEnterpriceWorkspace)
+			if (int.Parse(parentId) == (int)LiveLinkRoot.RootId)
 			{
 				var fdua = ReadFileUtilities.ReadItemIdFromFile(_executionReport, _customOptions.ItemIdFilePath);
 				if (fdua.Any())
@@ -309,7 +312,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 				return new Item[] { };
 			}
 
-			if (parentSubType == (int)ContentServerSubType.ProjectTasksBase)
+			if (parentSubType == (int)ContentServerSubType.MyAssignments)
 			{
 				var taskItems = GetAssignmentsItems(container);
 				foreach (var taskItem in taskItems)
@@ -371,8 +374,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 							allItems.AddRange(emailItems);
 
 							break;
-						case ContentServerSubType.ShortcutType1:
-						case ContentServerSubType.ShortcutType2:
+						case ContentServerSubType.Alias:
+						case ContentServerSubType.Generation:
 						case ContentServerSubType.URL:
 							var itemsToExportAspxOrDataItem = GetItemToExportAspxOrDataItem(subType, container, filters, useOrCondition, numberOfItems);
 							allItems.AddRange(itemsToExportAspxOrDataItem);
@@ -425,8 +428,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 							{
 								if (subType == ContentServerSubType.Document)
 								{
-									var relatedDocumentAsLink = GetDocumentsAsLink(subType, container, filters, useOrCondition, numberOfItems);
-									allItems.AddRange(relatedDocumentAsLink);
+									var collectionDocsAsLinks = GetDocumentsAsLink(subType, container, filters, useOrCondition, numberOfItems);
+									allItems.AddRange(collectionDocsAsLinks);
 								}
 							}
 							else

@@ -38,7 +38,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
 
             // where_type is repeated once per type, and all six values go into the same query.
-            request.AddParameter("where_type", ((int)ContentServerSubType.ShortCut).ToString());
+            request.AddParameter("where_type", ((int)ContentServerSubType.Alias).ToString());
             request.AddParameter("where_type", ((int)ContentServerSubType.ShortCutEdoc).ToString());
             request.AddParameter("where_type", ((int)ContentServerSubType.ShortCutTaskToDo).ToString());
             request.AddParameter("where_type", ((int)ContentServerSubType.JobAssignmentOerequests).ToString());
@@ -137,7 +137,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             var extractedProperties = new Dictionary<Property, object>();
                             // Custom properties are read as ShortCut for every link type in the
                             // request.
-                            var propertySet = GetItemCustomPropertySetAndValues(nodeId, itemName, (int)ContentServerSubType.ShortCut, categories, extractedProperties, ContentServerProperties.CategoriesProperty);
+                            var propertySet = GetItemCustomPropertySetAndValues(nodeId, itemName, (int)ContentServerSubType.Alias, categories, extractedProperties, ContentServerProperties.CategoriesProperty);
                             var doc = new Document(parent, itemName, ExporterUtilities.GetObjectUrl(_url, nodeId.ToString(),
                                 LiveReportPlus.Alias, ContentServerSubType.Alias, LiveLinkScope.None), propertySet, null, "1", string.Empty, false, false);
 

@@ -16,7 +16,7 @@ using Talnelio.Common.Logging;
 using RestSharp;
 using Exception = System.Exception;
 using Property = Talnelio.Common.EcmExporter.Property;
-using static Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
+using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using static Talnelio.Common.EcmContentServerExporter.Utilities.ExporterUtilities;
 using static Talnelio.Common.Logging.Log;
 
@@ -51,7 +51,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var request = new RestRequest($"/api/v1/nodes/{nodeId}/nodes");
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
-            request.AddParameter("where_type", (int)ContentServerSubType.Milestone);
+            request.AddParameter("where_type", (int)ContentServerSubType.TaskMilestone);
             request.AddParameter("extra", "false");
             request.AddParameter("limit", PageLimit.ToString());
             request.AddParameter("fields", "data");
@@ -88,7 +88,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             LogName,
                             $@"Could not get Milestone of TaskList '{
                                     parent.Name
-                                }': {nodeId}, {ResponseStatusErrorCode(folderResponse.StatusCode)}, {
+                                }': {nodeId}, {ExporterUtilities.ResponseStatusErrorCode(folderResponse.StatusCode)}, {
                                     folderResponse.ErrorMessage
                                 }",
                             new Exception(folderResponse.Content));
@@ -137,7 +137,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             
 
                             var milestoneItem = new DataItem(parent, tlmName,
-                                GetObjectUrl(_url, tlmNodeId.ToString(), int.Parse(nodeWndVersion),
+                                ExporterUtilities.GetObjectUrl(_url, tlmNodeId.ToString(), int.Parse(nodeWndVersion),
                                     (ContentServerSubType)tlmItemType),
                                 taskListPropertySet, tlmNodeId.ToString(),
                                 nodeId.ToString())
@@ -166,7 +166,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 tlmDataObject, "volume_id");
                             milestoneItem.SetItemPropertyValue(ContentServerProperties.ItemTypeProperty, tlmItemType);
                             milestoneItem.SetItemPropertyValue(ContentServerProperties.ItemTypeTextProperty,
-                                ConvertEnumToString((ContentServerSubType) tlmItemType));
+                                ExporterUtilities.ConvertEnumToString((ContentServerSubType) tlmItemType));
                             milestoneItem.SetItemPropertyValue(ContentServerProperties.TitleProperty, tlmName);
                             milestoneItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedProperty,
                                 tlmDataObject, "create_date");
@@ -244,7 +244,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         private PropertySet GetItemCustomPropertySetAndValues(int id, string name, int itemType, ICollection<string> categories,
             Dictionary<Property, object> attributePropertyValuePairForCurrentItem, Property categoriesProperty)
         {
-            var propertySet = GetItemBasePropertySet(itemType);
+            var propertySet = ExporterUtilities.GetItemBasePropertySet(itemType);
 
             // With category export disabled, no request is made and the item keeps only its base
             // property set.
@@ -269,7 +269,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 name
                             }': {
                                     id.ToString()
-                                }, {ResponseStatusErrorCode(getCategoriesResponse.StatusCode)}, {
+                                }, {ExporterUtilities.ResponseStatusErrorCode(getCategoriesResponse.StatusCode)}, {
                                     getCategoriesResponse.ErrorMessage
                                 }",
                         new Exception(getCategoriesResponse.Content));
@@ -336,7 +336,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                     }': {
                                             categoryId
                                         }, {
-                                            ResponseStatusErrorCode(categoryAttributesResponse.StatusCode)
+                                            ExporterUtilities.ResponseStatusErrorCode(categoryAttributesResponse.StatusCode)
                                         }, {categoryAttributesResponse.ErrorMessage}");
                             // A failed attribute request stops the loop over the remaining
                             // categories of this item. Categories and attributes gathered so far
@@ -513,7 +513,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 nodeName
                             }': {
                                     nodeId
-                                }, {ResponseStatusErrorCode(response.StatusCode)}, {
+                                }, {ExporterUtilities.ResponseStatusErrorCode(response.StatusCode)}, {
                                     response.ErrorMessage
                                 }");
                     // On a non-OK response an empty list is returned, never null.
@@ -579,7 +579,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             if (subType == ContentServerSubType.TaskGroup)
             {
                 Log.WriteLine(LogLevel.Information, LogName,
-                    GetEnumDescription(ContentServerSubType.TaskGroup) + " item '{0}': {1} inherits parent ACL.",
+                    ExporterUtilities.GetEnumDescription(ContentServerSubType.TaskGroup) + " item '{0}': {1} inherits parent ACL.",
                     folder.Name, nodeId);
                 folder.InheritSecurity = true;
                 return objectAcl;

@@ -33,4 +33,14 @@ namespace Talnelio.Common.EcmContentServerExporter
         ATTR_TYPE_USER = 14,
         ATTR_TYPE_TABLE_KEY_LOOKUP = 10013
     }
+
+    /// <summary>
+    /// The attribute "type" codes that GetAttributeProperty maps by name, taken from ATTR_TYPES.
+    /// </summary>
+    internal enum ContentServerAttributeDataType
+    {
+        Text = ATTR_TYPES.ATTR_TYPE_STRFIELD,
+        Date = ATTR_TYPES.ATTR_TYPE_DATE,
+        Category = ATTR_TYPES.ATTR_TYPE_INT
+    }
 }

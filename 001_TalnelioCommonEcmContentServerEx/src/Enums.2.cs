@@ -2,7 +2,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 {
     /// <summary>
     /// 	Defines the type of action to execute on Content Server<br/>
-    /// XmlExport (0), Browse (1), BrowseTask (2), BrowseTaskList (3), BrowseTaskGroup (4), BrowseMilestone (5), ViewNews (6), ViewChannel (7), View (8), Properties (9), VersionProperties (10), WorkflowStep (11), InitiatedWorkflowMap (12), WorkflowMap (13), viewheader (14), EditForm (15), OpenPoll (16)
+    /// XmlExport (0), Browse (1), BrowseTask (2), BrowseTaskList (3), BrowseTaskGroup (4), BrowseMilestone (5), ViewNews (6), ViewChannel (7), View (8), Properties (9), VersionProperties (10), WorkflowStep (11), InitiatedWorkflowMap (12), WorkflowMap (13), viewheader (14), EditForm (15), OpenPoll (16), ViewPhysicalItems (17), ViewPhysicalItemsMetadata (18), ViewNode (19), nodeinfolc (20)
     /// </summary>
     enum LiveLinkAction
     {
@@ -34,6 +34,13 @@ namespace Talnelio.Common.EcmContentServerExporter
         viewheader,
         EditForm,
         OpenPoll,
+        ViewPhysicalItems,
+        ViewPhysicalItemsMetadata,
+        ViewNode,
+        /// <summary>
+        /// Lowercase like viewheader, because the name is sent as written.
+        /// </summary>
+        nodeinfolc,
     }
 
     /// <summary>
@@ -49,7 +56,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
 
     /// <summary>
-    /// 	Defines the starting point of traversing the docment hierarchy<br/>Base (0), Sub (1), None (2)
+    /// 	Defines the starting point of traversing the docment hierarchy<br/>Base (0), Sub (1), None (2), Collection (3)
     /// </summary>
     enum LiveLinkScope
     {
@@ -65,6 +72,21 @@ namespace Talnelio.Common.EcmContentServerExporter
         /// 	Do not traverse the hierarchy
         /// </summary>
         None,
+        /// <summary>
+        /// 	Use the members of a collection as the starting location
+        /// </summary>
+        Collection,
+    }
+
+    /// <summary>
+    /// 	Version numbers used when building links to LiveReport-style objects
+    /// </summary>
+    static class LiveReportPlus
+    {
+        /// <summary>
+        /// 	The version number given to the URL of an alias, link or form (vernum=1)
+        /// </summary>
+        internal const int Alias = 1;
     }
 
 }

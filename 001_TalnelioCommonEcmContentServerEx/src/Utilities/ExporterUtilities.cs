@@ -17,7 +17,7 @@ using Talnelio.Common.Logging;
 
 namespace Talnelio.Common.EcmContentServerExporter.Utilities
 {
-    internal class ExporterUtilities
+    internal static class ExporterUtilities
     {
         const string LogName = "OpenText Content Server Exporter";
 
@@ -165,10 +165,11 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// <summary>
         /// Any subtype not listed falls back to the document property set.
         /// </summary>
-        internal static PropertySet GetItemBasePropertySet(int itemType)
+        internal static PropertySet GetItemBasePropertySet(this int itemType)
         {
             switch (itemType)
             {
+                case (int)ContentServerSubType.Folder:
                 case (int)ContentServerSubType.Volume:
                 case (int)ContentServerSubType.CompoundDocument:
                 case (int)ContentServerSubType.EmailContainer:
@@ -231,6 +232,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             {
                 case ContentServerSubType.PhysicalItemAsContainer:
                 case ContentServerSubType.InitiatedWorkflowMap:
+                case ContentServerSubType.Folder:
                 case ContentServerSubType.Volume:
                 case ContentServerSubType.WorkflowMap:
                 case ContentServerSubType.CompoundDocument:
@@ -284,7 +286,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// formats as a number; Enum.Parse still accepts it, but a combined-flags name might not
         /// parse.
         /// </summary>
-        internal static ContentServerSubType ConvertEnumToString(ContentServerSubType docContentServerSubType)
+        internal static ContentServerSubType ConvertEnumToString(this ContentServerSubType docContentServerSubType)
         {
             return (ContentServerSubType) Enum.Parse(typeof (ContentServerSubType), docContentServerSubType.ToString());
         }
@@ -396,7 +398,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
                 responseMessage.Contains("Unable to read data from the transport connection");
         }
 
-        internal static string ResponseStatusErrorCode(HttpStatusCode responseStatusCode)
+        internal static string ResponseStatusErrorCode(this HttpStatusCode responseStatusCode)
         {
             // Undefined status values are rejected before the name is parsed back. HttpStatusCode
             // has aliased values, so ToString may give a different alias name.
@@ -415,7 +417,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
                         .Replace(" ", "&nbsp;"); // Convert spaces to non-breaking spaces
         }
 
-        internal static string UrlEncode(string url)
+        internal static string UrlEncode(this string url)
         {
             return HttpUtility.UrlEncode(url);
         }
@@ -424,7 +426,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// Picks the server action that matches the subtype, then builds the link. Returns null
         /// when there is no object id.
         /// </summary>
-        internal static string GetObjectUrl(string baseUrl, string objectId, int versionNum, ContentServerSubType objType, LiveLinkScope scope)
+        internal static string GetObjectUrl(string baseUrl, string objectId, int versionNum, ContentServerSubType objType, LiveLinkScope scope = LiveLinkScope.None)
         {
             if (string.IsNullOrEmpty(objectId))
                 return null;
@@ -663,7 +665,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// A version of 0 or below leaves vernum off, which gives the download link without a
         /// version number.
         /// </summary>
-        internal static string GetObjectDownloadUrl(string url, int objectId, int versionNum)
+        internal static string GetObjectDownloadUrl(this string url, int objectId, int versionNum = 0)
         {
             Log.WriteLine(LogLevel.Debug, LogName, "Creating Content Server item's download URL. Id: {0} Ver: {1}", objectId, versionNum);
             if (versionNum > 0)
@@ -753,7 +755,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             return fullName.Trim();
         }
 
-        internal static bool HasPermission(IEnumerable<string> permissions, string permissionName)
+        internal static bool HasPermission(this IEnumerable<string> permissions, string permissionName)
         {
             // Only the stored permissions are lowercased, so permissionName must already be
             // lowercase to match.
@@ -767,10 +769,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             int id = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
             // Compares the id with enum values for some checks and the type for others. The
             // subtypes -7 and -9 are excluded by literal value.
-            return !(parentStype == -7 || parentStype == -9 || id == (int)ContentServerSubType.AdministrationWorkspace || parentStype == (int)ContentServerSubType.WorkflowMap || parentStype == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkspace);
+            return !(parentStype == -7 || parentStype == -9 || id == (int)ContentServerSubType.AdministrationWorkspace || parentStype == (int)ContentServerSubType.WorkflowMap || parentStype == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkSpace);
         }
 
-        internal static string GetEnumDescription(Enum enumValue)
+        internal static string GetEnumDescription(this Enum enumValue)
         {
             // Throws if the value has no named field, for example a number outside the enum.
             var fi = enumValue.GetType().GetField(enumValue.ToString());
@@ -798,7 +800,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             }
         }
 
-        public static void SetItemPropertyValueFromJsonObject(Item item, Property property, JsonObject folderObject, string jsonKey)
+        public static void SetItemPropertyValueFromJsonObject(this Item item, Property property, JsonObject folderObject, string jsonKey)
         {
             // The value is read here only so it can be logged. A missing key throws at this line,
             // outside the try.
@@ -822,7 +824,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             }
         }
 
-        public static void SetItemPropertyValue(Item item, Property property, object value)
+        public static void SetItemPropertyValue(this Item item, Property property, object value)
         {
             try
             {

@@ -3,7 +3,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
         /// <summary>
         /// Only the codes 0, 50 and 100 have labels. Every other value yields "None".
         /// </summary>
-        public static string GetPriority(int priority) {
+        public static string GetPriority(this int priority) {
             switch (priority) {
                 case 50:
                     return "Medium";
@@ -20,7 +20,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
         /// The negative codes map to Completed and Cancelled. Any value without a case yields
         /// "None".
         /// </summary>
-        public static string GetStatus(int status) {
+        public static string GetStatus(this int status) {
             switch (status) {
                 case 0:
                     return "Pending";
