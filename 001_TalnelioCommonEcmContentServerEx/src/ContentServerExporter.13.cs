@@ -56,7 +56,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var isId = false;
                 if (Uri.TryCreate(root, UriKind.Absolute, out var url))
                 {
-                    var qs = HttpUtility.ParseQueryString(url.ToString());
+                    var qs = HttpUtility.ParseQueryString(url.Query);
                     if (qs["nodeId"] != null)
                     {
                         isId = int.TryParse(qs["nodeId"], out rootNodeId);

@@ -104,7 +104,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     {
                         try
                         {
-                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)resultObject[lastVersionIndex])["mime_type"].ToString());
+                            // An unknown MIME type gives null, which is sent to the catch below.
+                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)resultObject[lastVersionIndex])["mime_type"].ToString()) ?? throw new ArgumentException("Unknown MIME type");
                         }
                         catch
                         {
@@ -132,8 +133,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // alternative name pattern with a {0} placeholder.
                 if (!name.EndsWith("." + extension, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var fileName = name + "." + extension;
-                    uniqueName = parent.GetUnusedName(name + "." + extension, name + " {0}." + extension, false);
+                    // Without an extension the name is kept as it is, with no trailing dot.
+                    var dotExtension = string.IsNullOrEmpty(extension) ? string.Empty : "." + extension;
+                    var fileName = name + dotExtension;
+                    uniqueName = parent.GetUnusedName(name + dotExtension, name + " {0}" + dotExtension, false);
                     // The comparison ignores case, so only a real rename is reported, not a change
                     // in letter case.
                     if (!uniqueName.ToLower().Equals(fileName.ToLower()))
@@ -152,15 +155,15 @@ namespace Talnelio.Common.EcmContentServerExporter
                         Log.WriteLine(LogLevel.Error, LogName, "Due to duplicate items having the same name,the item '{0}' has been renamed to '{1}'", name, uniqueName);
                     }
                 }
-                // Read from the options on every call. It must parse as an integer.
-                var maxVersionToExtract = int.Parse(_customOptions.MaxVersionNumber);
+                // Read from the options on every call. An empty or non-numeric value gives 0.
+                int.TryParse(_customOptions.MaxVersionNumber, out var maxVersionToExtract);
                 var firstElementIndex = 0;
                 if (maxVersionToExtract > 0)
                 {
                     // The window keeps the newest versions. With 10 versions and a limit of 3 it
                     // starts at index 7, so indices 9, 8 and 7 are exported. A limit of 0 or less
-                    // exports all versions, and a limit at or above the count clamps to 0. A
-                    // non-numeric limit throws and is caught below, so nothing is returned.
+                    // exports all versions, and a limit at or above the count clamps to 0. An
+                    // empty or non-numeric limit counts as 0, so all versions are exported.
                     firstElementIndex = resultObject.Count - maxVersionToExtract > 0 ? resultObject.Count - maxVersionToExtract : 0;
                 }
                 // Walks from the last array element down to the first, so the element at the last
@@ -250,7 +253,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionIdProperty, retval, "version_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VersionNumberProperty, versionNumber);
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, retval, "version_number_major");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, retval, "version_number_minor");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMinorNumberProperty, retval, "version_number_minor");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VolIdProperty, volumeId);
                         // Audit trail and records management lookups run per version, each adding
                         // server calls for every exported version.

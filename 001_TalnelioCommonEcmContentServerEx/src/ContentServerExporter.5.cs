@@ -84,7 +84,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             var volumeId = item["volume_id"].ToString();
                             var categories = new List<string>();
                             var attributePropertyValuePairForCurrentItem = new Dictionary<Property, object>();
-                            var propertySet = GetItemCustomPropertySetAndValues(otId, itemName, 144, categories, attributePropertyValuePairForCurrentItem, ContentServerProperties.CategoriesProperty);
+                            var propertySet = GetItemCustomPropertySetAndValues(otId, itemName, itemType, categories, attributePropertyValuePairForCurrentItem, ContentServerProperties.CategoriesProperty);
 
                             // Each child becomes one document per exported version, so one child
                             // can add several entries.
@@ -218,7 +218,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     document.SetItemPropertyValueFromJsonObject(ContentServerProperties.VersionIdProperty, itemVersion, "version_id");
                     document.SetItemPropertyValue(ContentServerProperties.VersionNumberProperty, versionNumber);
                     document.SetItemPropertyValueFromJsonObject(ContentServerProperties.VersionMajorNumberProperty, itemVersion, "version_number_major");
-                    document.SetItemPropertyValueFromJsonObject(ContentServerProperties.VersionMajorNumberProperty, itemVersion, "version_number_minor");
+                    document.SetItemPropertyValueFromJsonObject(ContentServerProperties.VersionMinorNumberProperty, itemVersion, "version_number_minor");
                     // The audit trail is fetched per version, which means one extra request for
                     // each exported version.
                     if (_customOptions.ExportAuditTrail)

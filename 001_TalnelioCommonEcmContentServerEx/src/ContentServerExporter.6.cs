@@ -319,16 +319,16 @@ namespace Talnelio.Common.EcmContentServerExporter
             {
                 var id = int.Parse(documentObject["id"].ToString());
                 name = FileUtil.GetValidFileSystemName(documentObject["name"].ToString());
-                // A name without an extension gets one from the MIME type. If that lookup throws,
-                // ".msg" is used only when the parent's item type is 751; otherwise no extension
-                // is added.
+                // A name without an extension gets one from the MIME type. If that lookup throws or
+                // the MIME type is unknown, ".msg" is used only when the parent's item type is 751;
+                // otherwise no extension is added.
                 if (string.IsNullOrEmpty(Path.GetExtension(name)))
                 {
                     var extension = string.Empty;
                     try
                     {
                         var mimeType = documentObject["mime_type"].ToString();
-                        extension = "." + MimeTypeMap.GetExtensionFromMimeType(mimeType);
+                        extension = "." + (MimeTypeMap.GetExtensionFromMimeType(mimeType) ?? throw new ArgumentException("Unknown MIME type " + mimeType));
                     }
                     catch
                     {

@@ -91,8 +91,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 to = emailProp["To"] != null ? emailProp["To"].ToString() : string.Empty;
                 subject = emailProp["Subject"] != null ? emailProp["Subject"].ToString() : string.Empty;
                 from = emailProp["From"] != null ? emailProp["From"].ToString() : string.Empty;
-                sentDateTime = emailProp["SentDate"] != null ? DateTime.ParseExact(jObj["SentDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
-                receivedDateTime = emailProp["ReceivedDate"] != null ? DateTime.ParseExact(jObj["ReceivedDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
+                sentDateTime = emailProp["SentDate"] != null ? DateTime.ParseExact(emailProp["SentDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
+                receivedDateTime = emailProp["ReceivedDate"] != null ? DateTime.ParseExact(emailProp["ReceivedDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
             }
 
             
@@ -106,7 +106,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 try
                 {
                     var mimeType = prop["mime_type"].ToString();
-                    calculatedExtension = "." + MimeTypeMap.GetExtensionFromMimeType(mimeType);
+                    // An unknown MIME type gives null and goes to the catch, like a missing one.
+                    calculatedExtension = "." + (MimeTypeMap.GetExtensionFromMimeType(mimeType) ?? throw new ArgumentException("Unknown MIME type " + mimeType));
                 }
                 catch
                 {

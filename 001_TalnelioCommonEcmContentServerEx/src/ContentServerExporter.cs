@@ -136,9 +136,12 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             try
             {
-                // A missing or unparsable value leaves _apiRetryAttempts at 0, not 10.
-                // DownloadUsingApi then throws "Max retry count exceeded" on its first call.
-                int.TryParse(ConfigurationManager.AppSettings["ContentServerApiRetryAttempts"], out _apiRetryAttempts);
+                // As with Timeout, a missing or unparsable value keeps the field's default of 10,
+                // so the retry budget is never left at 0.
+                if (int.TryParse(ConfigurationManager.AppSettings["ContentServerApiRetryAttempts"], out var apiRetryAttempts))
+                {
+                    _apiRetryAttempts = apiRetryAttempts;
+                }
                 Log.WriteLine(LogLevel.DEBUG, LogName, "ContentServerApiRetryAttempts: {0}", _apiRetryAttempts);
             }
             catch (Exception e)

@@ -40,7 +40,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var printUrl = ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0, (ContentServerSubType)type);
 
                 var item = new Document(parent, uniqueFolderName, itemUrl, propertySet);
-                ExporterUtilities.SetItemPropertyValue(item, ContentServerProperty.ContentServerProperties.ItemTypeProperty, ContentServerSubType.Alias);
+                ExporterUtilities.SetItemPropertyValue(item, ContentServerProperty.ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.Alias);
                 // Links have no content, so a fixed size of 1024 is recorded.
                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperty.ContentServerProperties.FileSizeProperty, 1024);
                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperty.ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(ContentServerSubType.Alias));
