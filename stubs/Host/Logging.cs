@@ -30,7 +30,7 @@ namespace Talnelio.Common.Logging
             Write(level, source, format, args);
 
         public static void WriteLine(object source, string format, params object[] args) =>
-            Write(LogLevel.Error, source, format, args);
+            Write(LogLevel.Info, source, format, args);
 
         public static void WriteLine(LogLevel level, string message) => Write(level, null, message, null);
 

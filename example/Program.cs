@@ -1,0 +1,178 @@
+// The host's part: loads the exporter plug-in the way the migration host does, runs an export into a folder, or shows
+// the options panel.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common.EcmExporter;
+using Talnelio.Common.EcmExporterWizard;
+
+namespace Example
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Length == 3 && args[0] == "export")
+            {
+                return Export(args[1], args[2]);
+            }
+
+            if (args.Length >= 1 && args[0] == "panel")
+            {
+                return Panel(args.Length > 1 ? args[1] : null);
+            }
+
+            Console.WriteLine("usage: Example.exe export <settings.xml> <output folder> | panel [settings.xml]");
+            return 2;
+        }
+
+        public static CustomOptions ReadSettings(string file)
+        {
+            var document = new XmlDocument();
+            document.Load(file);
+            return (CustomOptions)new CustomOptionsParser().GetCustomOptions(document.DocumentElement);
+        }
+
+        public static int Export(string settingsFile, string outputFolder)
+        {
+            CustomOptions options = ReadSettings(settingsFile);
+            var exporter = new ContentServerExporter { CustomOptions = options };
+            Directory.CreateDirectory(outputFolder);
+            try
+            {
+                if (!exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true))
+                {
+                    exporter.TestConnection(out string message);
+                    Console.WriteLine("Connect failed: " + message);
+                    PrintReport(exporter);
+                    return 1;
+                }
+            }
+            catch (Exception e)
+            {
+                exporter.TestConnection(out string message);
+                Console.WriteLine("Connect failed: " + message + " (" + e.Message + ")");
+                PrintReport(exporter);
+                return 1;
+            }
+
+            var listing = new StringBuilder();
+            var acls = new StringBuilder();
+            int folders = 0, items = 0, files = 0;
+            var queue = new Queue<Folder>(exporter.GetRootFolders());
+            while (queue.Count > 0)
+            {
+                Folder folder = queue.Dequeue();
+                folders++;
+                listing.AppendLine("F " + folder.Path + Describe(folder));
+                WriteAcl(acls, folder.Path, exporter.GetFolderACL(folder));
+                foreach (Folder child in exporter.GetSubFolders(folder))
+                {
+                    queue.Enqueue(child);
+                }
+
+                foreach (Item item in exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue))
+                {
+                    items++;
+                    listing.AppendLine("I " + item.Path + Describe(item));
+                    WriteAcl(acls, item.Path, exporter.GetItemACL(item));
+                    string target = Path.Combine(outputFolder, "content", Safe(folder.Path));
+                    Directory.CreateDirectory(target);
+                    string fileName = FileUtil.GetValidFileSystemName(item.Name);
+                    if (item is Document)
+                    {
+                        bool downloaded = exporter.DownloadItem(folder, item, target, fileName, out string error);
+                        files += downloaded ? 1 : 0;
+                        listing.AppendLine(downloaded ? "  downloaded " + fileName : "  download failed: " + error);
+                    }
+
+                    if (item.Attachments.Any() &&
+                        exporter.DownloadAttachments(item, Path.Combine(outputFolder, "attachments"), Safe(item.Path), true))
+                    {
+                        files += item.Attachments.Count();
+                    }
+                }
+            }
+
+            File.WriteAllText(Path.Combine(outputFolder, "listing.txt"), listing.ToString());
+            File.WriteAllText(Path.Combine(outputFolder, "acl.txt"), acls.ToString());
+            exporter.ExportGlobalAcl(Path.Combine(outputFolder, "global-acl.xml"));
+            var model = new StringBuilder();
+            foreach (PropertySet set in exporter.GetPropertiesSets().Concat(new[] { exporter.GetFilterFields() }))
+            {
+                model.AppendLine(set.Id + ": " + string.Join(", ", set.Properties.Select(p => p.Title)));
+            }
+
+            File.WriteAllText(Path.Combine(outputFolder, "property-sets.txt"), model.ToString());
+            exporter.Close();
+            Console.WriteLine($"Exported {folders} folders, {items} items, {files} files to {outputFolder}");
+            PrintReport(exporter);
+            return 0;
+        }
+
+        private static string Describe(Item item) =>
+            string.Concat(item.Properties.Where(p => p.Value != null && p.Value.ToString() != string.Empty)
+                .Select(p => "\n    " + p.Property.Title + " = " + Flatten(p.Value)));
+
+        private static string Flatten(object value) =>
+            value is System.Collections.IEnumerable list && !(value is string)
+                ? string.Join("; ", list.Cast<object>())
+                : value.ToString().Replace("\n", " ");
+
+        private static void WriteAcl(StringBuilder acls, string path, AccessControlList acl)
+        {
+            if (acl == null)
+            {
+                return;
+            }
+
+            foreach (AccessControlEntry entry in acl.Entries)
+            {
+                acls.AppendLine($"{path}\t{entry.EntityId}\t{(entry.IsGroup ? "group" : "user")}\t{entry.Mask}");
+            }
+        }
+
+        private static string Safe(string path) =>
+            string.Join(Path.DirectorySeparatorChar.ToString(),
+                path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(FileUtil.GetValidFileSystemName));
+
+        private static void PrintReport(ContentServerExporter exporter)
+        {
+            Console.WriteLine("Execution report:");
+            foreach (var entry in exporter.ExecutionReport.Entries)
+            {
+                Console.WriteLine("  " + entry);
+            }
+        }
+
+        public static int Panel(string settingsFile)
+        {
+            object options = settingsFile == null ? new CustomOptions() : ReadSettings(settingsFile);
+            CustomOptionsWizardPanel panel = new ContentServerExporter().GetCustomOptionsPanels(options)[0];
+            using (var form = new Form { Text = "Content Server options", Width = 900, Height = 700 })
+            {
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                panel.Dock = DockStyle.Fill;
+                form.Controls.Add(panel);
+                form.Controls.Add(ok);
+                form.AcceptButton = ok;
+                form.ShowDialog();
+                if (!panel.IsValid())
+                {
+                    Console.WriteLine("The options are not valid.");
+                    return 1;
+                }
+            }
+
+            Console.WriteLine(((CustomOptions)panel.GetExportParams()).GetPasswordFreeCustomOptions());
+            return 0;
+        }
+    }
+}
