@@ -83,9 +83,6 @@ namespace ContentServerStub
 
         public void Dispose() => Stop();
 
-        /// <summary>Forgets every ticket, so the next REST call gets a 401 (renewal test aid).</summary>
-        public void ExpireAllTickets() => _tickets.Clear();
-
         void Accept()
         {
             while (!_stopping)
