@@ -19,6 +19,9 @@ namespace Example
         [STAThread]
         public static int Main(string[] args)
         {
+            // Under Mono the first use of System.Web's HttpUtility would swap the app config for the web configuration,
+            // after which the exporter's settings and sections read as missing; setting the encoder first keeps it.
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
             if (args.Length == 3 && args[0] == "export")
             {
                 return Export(args[1], args[2]);

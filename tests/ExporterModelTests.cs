@@ -1,16 +1,25 @@
 using System.Linq;
 using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.ContentServerRolePermission;
 using Talnelio.Common.EcmExporter;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The model the host reads from a new exporter, before any connection.</summary>
+    /// <summary>The model the host reads from the exporter: property sets, filter fields, roles, permissions and icons.</summary>
+    [Collection("server")]
     public class ExporterModelTests
     {
+        private readonly ServerFixture _server;
+
+        public ExporterModelTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
         [Fact]
-        public void NewExporterGivesItsModel()
+        public void NewExporterGivesRolesPermissionsAndIcons()
         {
             IEcmXmlStoreExporter exporter = new ContentServerExporter();
             var security = (Talnelio.Common.EcmExporter.Interfaces.ISecurityExporter)exporter;
@@ -18,6 +27,41 @@ namespace Tests
             Assert.Equal(ContentServerRoles.AllRoles, security.GetRoles());
             Assert.Equal(ContentServerPermissions.AllPermissions, security.GetPermissions());
             Assert.Equal(44, exporter.IconsImageList.Images.Count);
+        }
+
+        [Fact]
+        public void PropertySetsHoldTheCustomizedSetsAndTheCategoriesMet()
+        {
+            ContentServerExporter exporter = _server.Connect(o => o.ExportCategoriesAsPropertySets = true);
+            ServerFixture.Walk(exporter);
+
+            PropertySet[] sets = exporter.GetPropertiesSets();
+
+            Assert.Contains(ContentServerPropertiesSets.CustomizedDocumentPropertySet, sets);
+            Assert.Contains(ContentServerPropertiesSets.CustomizedFolderPropertySet, sets);
+            Assert.Contains(sets, s => s.Id == "contractInfo(Ver 2)");
+        }
+
+        [Fact]
+        public void FilterFieldsAddTheConfiguredCustomField()
+        {
+            PropertySet filter = new ContentServerExporter().GetFilterFields();
+
+            Property department = filter.Properties.Single(p => p.Id == "department");
+            Assert.Equal(PropertyType.Dropdown, department.PropertyType);
+            Assert.Equal(new object[] { "Sales", "Legal" }, department.Choices);
+            Assert.DoesNotContain(department, ContentServerPropertiesSets.FilterPropertySet.Properties);
+        }
+
+        [Fact]
+        public void IconIndexFollowsTheItemType()
+        {
+            var exporter = new ContentServerExporter();
+
+            Assert.Equal(0, exporter.GetImageListIconIndex(0));
+            Assert.Equal(1, exporter.GetImageListIconIndex(215));
+            Assert.Equal(2, exporter.GetImageListIconIndex(202));
+            Assert.Equal(0, exporter.GetImageListIconIndex(123456));
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ContentServerStub;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common.EcmExporter;
 using Xunit;
 
 namespace Tests
@@ -12,6 +15,7 @@ namespace Tests
     {
         public ServerFixture()
         {
+            MonoConfig.KeepAppConfig();
             Server = Server.Start(DataFile("sample.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
         }
 
@@ -36,7 +40,36 @@ namespace Tests
             return exporter;
         }
 
+        /// <summary>Every folder and item below the roots, walked as the host walks them.</summary>
+        public static List<Item> Walk(ContentServerExporter exporter, Func<Folder, bool> descend = null)
+        {
+            var found = new List<Item>();
+            var queue = new Queue<Folder>(exporter.GetRootFolders());
+            while (queue.Count > 0)
+            {
+                Folder folder = queue.Dequeue();
+                found.Add(folder);
+                found.AddRange(exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue));
+                foreach (Folder child in exporter.GetSubFolders(folder).Where(f => descend == null || descend(f)))
+                {
+                    queue.Enqueue(child);
+                }
+            }
+
+            return found;
+        }
+
         public void Dispose() => Server.Dispose();
+    }
+
+    public static class MonoConfig
+    {
+        /// <summary>
+        /// Under Mono the first use of System.Web's HttpUtility looks up the encoder type in the web configuration and
+        /// swaps the process's configuration system for the web one, after which the app config's settings and sections
+        /// read as missing. Setting the encoder first, as the example does at its start, keeps the app config.
+        /// </summary>
+        public static void KeepAppConfig() => System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
     }
 
     [CollectionDefinition("server")]

@@ -67,7 +67,7 @@ namespace Talnelio.Common.EcmExporter.Config.CustomFilter
     /// <summary>The "customFilterPropertySection" of the app config: extra filter fields.</summary>
     public class CustomFilterSection : ConfigurationSection
     {
-        [ConfigurationProperty("filterProperties", IsDefaultCollection = true)]
+        [ConfigurationProperty("filterProperties", IsDefaultCollection = false)]
         [ConfigurationCollection(typeof(FilterPropertyCollection), AddItemName = "filterProperty")]
         public FilterPropertyCollection FilterProperties => (FilterPropertyCollection)base["filterProperties"];
     }
