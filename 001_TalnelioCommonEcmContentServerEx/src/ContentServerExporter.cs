@@ -244,8 +244,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // The parent goes into the cache only after its members are attached. TryAdd is a
                 // no-op when GetEntityDetails already cached it, and a null entity from a failed
-                // lookup is stored as null.
-                if (!string.IsNullOrEmpty(id))
+                // lookup is not cached.
+                if (!string.IsNullOrEmpty(id) && entity != null)
                 {
                     _securityEntityCache.TryAdd(Int32.Parse(id), entity);
                 }
