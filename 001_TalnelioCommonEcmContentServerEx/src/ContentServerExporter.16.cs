@@ -361,7 +361,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 {
                                     var membership = GetEntityDetails(member);
 
-                                    if (!group.ContainsMember(membership, this, true))
+                                    if (membership != null && !group.ContainsMember(membership, this, true))
                                     {
                                         group.AddMember(membership);
                                     }

@@ -126,7 +126,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 							var memberUserOrGroupEntity = GetEntityDetails(memberId);
 							var group = (Group)entity;
 
-							if (!group.ContainsMember(memberUserOrGroupEntity, this, true))
+							if (memberUserOrGroupEntity != null && !group.ContainsMember(memberUserOrGroupEntity, this, true))
 							{
 								group.AddMember(memberUserOrGroupEntity);
 							}
