@@ -378,7 +378,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         break;
                                     case ContentServerSubType.ProjectProfile:
 
-                                        if (!_customOptions.ExportVirtualFolders)
+                                        if (!_customOptions.ExportProjectProfiles)
                                         {
                                             Log.WriteLine(LogName,
                                                 $"'{name}': {id} is a container (type: {subType}). It is ignored by User");
@@ -392,7 +392,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                                     case ContentServerSubType.StorageCategory:
 
-                                        if (!_customOptions.ExportVirtualFolders)
+                                        if (!_customOptions.ExportProjectStorageCategories)
                                         {
                                             Log.WriteLine(LogName,
                                                 $"'{name}': {id} is a container (type: {subType}). It is ignored by User");
@@ -406,7 +406,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                                     case ContentServerSubType.Storage:
 
-                                        if (!_customOptions.ExportVirtualFolders)
+                                        if (!_customOptions.ExportProjectStorages)
                                         {
                                             Log.WriteLine(LogName,
                                                 $"'{name}': {id} is a container (type: {subType}). It is ignored by User");

@@ -117,7 +117,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     // Falls back to the name's own extension when the last version has no usable
                     // file type or MIME type.
-                    extension = Path.GetExtension(name);
+                    extension = Path.GetExtension(name).TrimStart('.');
                     Log.WriteLine(LogLevel.Error, LogName, "Could not get extension from last version of item: '{0}': {1}. Using extension: '{2}' from name.", new object[]
                     {
             itemId,

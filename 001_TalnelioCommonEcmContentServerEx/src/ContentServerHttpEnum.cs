@@ -40,6 +40,7 @@ namespace Talnelio.Common.EcmContentServerExporter
     internal enum ContentServerAttributeDataType
     {
         Text = ATTR_TYPES.ATTR_TYPE_STRFIELD,
+        Boolean = ATTR_TYPES.ATTR_TYPE_BOOL,
         Date = ATTR_TYPES.ATTR_TYPE_DATE,
         Category = ATTR_TYPES.ATTR_TYPE_INT
     }

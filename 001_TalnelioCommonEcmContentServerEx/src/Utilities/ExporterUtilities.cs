@@ -139,11 +139,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
 
                 else
                 {
-                    // The types are mapped exactly as written; for example, the Text data type
-                    // becomes a Boolean property. Any unlisted type falls back to Text.
+                    // Any unlisted type, the Text data type among them, falls back to Text.
                     switch (type)
                     {
-                        case (int)ContentServerAttributeDataType.Text:
+                        case (int)ContentServerAttributeDataType.Boolean:
                             property = new Property(key, title, PropertyType.Boolean);
                             break;
                         case (int)ContentServerAttributeDataType.Date:

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ContentServerStub;
+using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common.EcmExporter;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Jobs 4 and 5: the root folders and the folder crawl.</summary>
+    [Collection("server")]
+    public class CrawlTests
+    {
+        private readonly ServerFixture _server;
+
+        public CrawlTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void RootsHoldEveryKindTheOptionsSwitchOn()
+        {
+            string idFile = Path.GetTempFileName();
+            File.WriteAllText(idFile, "3001\n");
+            ContentServerExporter exporter = _server.Connect(o =>
+            {
+                o.ExportPersonalWorkSpaces = true;
+                o.ExportMyAssignments = true;
+                o.ExportDocumentTemplates = true;
+                o.ItemIdFilePath = idFile;
+                o.AdditionalRootFolders.Add("3002");
+                o.AdditionalRootFolders.Add(_server.Server.CgiUrl + "?objId=3700&objAction=browse");
+            });
+
+            Folder[] roots = exporter.GetRootFolders();
+
+            Assert.Equal(new[] { "Enterprise", "Personal Workspaces", "My Assignments", "Direct Roots", "Document Templates",
+                    Path.GetFileNameWithoutExtension(idFile) }.OrderBy(n => n),
+                roots.Select(r => r.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Contract Approval", "Specs" },
+                exporter.GetSubFolders(roots.Single(r => r.Name == "Direct Roots")).Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "admin" }, exporter.GetSubFolders(roots.Single(r => r.Name == "Personal Workspaces")).Select(f => f.Name));
+            Assert.Contains(exporter.GetSubFolders(roots.Single(r => r.Name == "My Assignments")), f => f.Name == "Review contract");
+            Assert.Equal(new[] { "Letters" }, exporter.GetSubFolders(roots.Single(r => r.Name == "Document Templates")).Select(f => f.Name));
+        }
+
+        [Fact]
+        public void CrawlTakesPlainFoldersAndEachKindItsOptionAllows()
+        {
+            using (Server server = Server.Start(ServerFixture.DataFile("crawl.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            {
+                ContentServerExporter withProfiles = Connect(server, o => o.ExportProjectProfiles = true);
+                ContentServerExporter exporter = Connect(server, o => o.ExportProjectProfiles = false);
+
+                Assert.Equal(new[] { "Archive", "Profile", "Shared" },
+                    withProfiles.GetSubFolders(withProfiles.GetRootFolders().Single(r => r.Id == "2000")).Select(f => f.Name));
+                Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
+                Assert.Equal(new[] { "Archive", "Shared" }, folders.Select(f => f.Name));
+                Assert.Equal(new[] { "Reports" }, exporter.GetSubFolders(folders[0]).Select(f => f.Name));
+            }
+        }
+
+        [Theory]
+        [InlineData(ContentServerDuplicateContainersExportOption.ExportAsLink, true)]
+        [InlineData(ContentServerDuplicateContainersExportOption.NeverExport, false)]
+        public void ContainerMetTwiceBecomesALinkOrIsLeftOut(ContentServerDuplicateContainersExportOption option, bool linked)
+        {
+            using (Server server = Server.Start(ServerFixture.DataFile("crawl.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            {
+                ContentServerExporter exporter = Connect(server, o => o.ContentServerDuplicateContainersExportOption = option);
+                Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
+                exporter.GetSubFolders(folders.Single(f => f.Name == "Archive"));
+
+                TextWriter error = Console.Error;
+                var log = new StringWriter();
+                Console.SetError(log);
+                Folder[] shared;
+                try
+                {
+                    shared = exporter.GetSubFolders(folders.Single(f => f.Name == "Shared"));
+                }
+                finally
+                {
+                    Console.SetError(error);
+                }
+
+                Assert.Empty(shared);
+                Assert.Equal(linked, log.ToString().Contains("created as a link of name: Reports.ASPX"));
+            }
+        }
+
+        private static ContentServerExporter Connect(Server server, Action<CustomOptions> configure)
+        {
+            var options = new CustomOptions
+            {
+                WebFullCgiUrl = server.CgiUrl, WebUsername = "admin", WebPassword = "admin-password", TimeZoneInfoId = "UTC",
+                MaxVersionNumber = "", AdditionalRootFolders = new List<string>()
+            };
+            configure(options);
+            var exporter = new ContentServerExporter { CustomOptions = options };
+            Assert.True(exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true));
+            return exporter;
+        }
+    }
+}
