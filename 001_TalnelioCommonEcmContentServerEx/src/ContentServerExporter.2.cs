@@ -245,7 +245,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 					.Select(x => x.Key).ToArray())
 				{
 					var list = GetItemUsingId(item, container);
-					allItems.AddRange(list);
+					if (list != null)
+					{
+						allItems.AddRange(list);
+					}
 				}
 
 				return allItems.ToArray();
