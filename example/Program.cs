@@ -4,13 +4,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using Talnelio.Common;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporterWizard;
+using Talnelio.Common.WebAuth;
 
 namespace Example
 {
@@ -19,9 +23,9 @@ namespace Example
         [STAThread]
         public static int Main(string[] args)
         {
-            if (args.Length == 3 && args[0] == "export")
+            if ((args.Length == 3 || args.Length == 4) && args[0] == "export")
             {
-                return Export(args[1], args[2]);
+                return Export(args[1], args[2], args.Length == 4 ? args[3] : null);
             }
 
             if (args.Length >= 1 && args[0] == "panel")
@@ -29,7 +33,12 @@ namespace Example
                 return Panel(args.Length > 1 ? args[1] : null);
             }
 
-            Console.WriteLine("usage: Example.exe export <settings.xml> <output folder> | panel [settings.xml]");
+            if (args.Length == 2 && args[0] == "signin")
+            {
+                return SignIn(args[1]);
+            }
+
+            Console.WriteLine("usage: Example.exe export <settings.xml> <output folder> [previous output folder] | panel [settings.xml] | signin <settings.xml>");
             return 2;
         }
 
@@ -40,10 +49,51 @@ namespace Example
             return (CustomOptions)new CustomOptionsParser().GetCustomOptions(document.DocumentElement);
         }
 
-        public static int Export(string settingsFile, string outputFolder)
+        /// <summary>
+        ///     Posts the server's sign-in form as a browser would and writes the LLCookie it got into the cookie cache
+        ///     that the exporter reads on Connect when comments or forms are exported.
+        /// </summary>
+        public static int SignIn(string settingsFile)
+        {
+            CustomOptions options = ReadSettings(settingsFile);
+            string url = options.WebFullCgiUrl.Trim();
+            var cookies = new CookieContainer();
+            using (var handler = new HttpClientHandler { CookieContainer = cookies })
+            using (var client = new HttpClient(handler))
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    ["func"] = "ll.login", ["username"] = options.WebUsername, ["password"] = options.WebPassword
+                });
+                HttpResponseMessage response = client.PostAsync(url, form).Result;
+                if (!response.IsSuccessStatusCode || cookies.GetCookies(new Uri(url))["LLCookie"] == null)
+                {
+                    Console.WriteLine("Sign-in failed: " + (int)response.StatusCode + " " + response.ReasonPhrase);
+                    return 1;
+                }
+            }
+
+            string cacheFile = Utils.GetTalnelioSiteCookie(url);
+            CookieContainerHelpers.WriteCookiesToDisk(cacheFile, cookies);
+            Console.WriteLine("Signed in; the cookie is cached in " + cacheFile);
+            return 0;
+        }
+
+        /// <summary>
+        ///     With a previous output folder, only what failed there (its Exporter_Report_*.html) is exported again, under
+        ///     the direct roots of the settings.
+        /// </summary>
+        public static int Export(string settingsFile, string outputFolder, string previousOutputFolder = null)
         {
             CustomOptions options = ReadSettings(settingsFile);
             var exporter = new ContentServerExporter { CustomOptions = options };
+            if (previousOutputFolder != null)
+            {
+                exporter.IsPartialMigration = true;
+                exporter.PreviousRePortLoacation = previousOutputFolder;
+                exporter.FoldersToExport = options.AdditionalRootFolders.ToArray();
+            }
+
             Directory.CreateDirectory(outputFolder);
             try
             {
@@ -65,6 +115,7 @@ namespace Example
 
             var listing = new StringBuilder();
             var acls = new StringBuilder();
+            var failed = new StringBuilder();
             int folders = 0, items = 0, files = 0;
             var queue = new Queue<Folder>(exporter.GetRootFolders());
             while (queue.Count > 0)
@@ -76,6 +127,11 @@ namespace Example
                 foreach (Folder child in exporter.GetSubFolders(folder))
                 {
                     queue.Enqueue(child);
+                }
+
+                if (!folder.IsSucessFullyExported)
+                {
+                    failed.AppendLine(ReportRow(folder, folder.ErrorMessage));
                 }
 
                 foreach (Item item in exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue))
@@ -91,6 +147,10 @@ namespace Example
                         bool downloaded = exporter.DownloadItem(folder, item, target, fileName, out string error);
                         files += downloaded ? 1 : 0;
                         listing.AppendLine(downloaded ? "  downloaded " + fileName : "  download failed: " + error);
+                        if (!downloaded)
+                        {
+                            failed.AppendLine(ReportRow(item, error));
+                        }
                     }
 
                     if (item.Attachments.Any() &&
@@ -102,6 +162,7 @@ namespace Example
             }
 
             File.WriteAllText(Path.Combine(outputFolder, "listing.txt"), listing.ToString());
+            WriteReport(Path.Combine(outputFolder, $"Exporter_Report_{DateTime.Now:yyyyMMdd_HHmmss}.html"), failed);
             File.WriteAllText(Path.Combine(outputFolder, "acl.txt"), acls.ToString());
             exporter.ExportGlobalAcl(Path.Combine(outputFolder, "global-acl.xml"));
             var model = new StringBuilder();
@@ -116,6 +177,18 @@ namespace Example
             PrintReport(exporter);
             return 0;
         }
+
+        /// <summary>
+        ///     The host's report of what failed, in the form a partial migration reads back: one row per failed folder or
+        ///     item, its cells the name, the path, the error (its evc attribute counts the errors) and the kind.
+        /// </summary>
+        private static void WriteReport(string file, StringBuilder rows) =>
+            File.WriteAllText(file, "<html><body><table>\n<tr><th>Name</th><th>Path</th><th>Error</th><th>Type</th></tr>\n" +
+                                    rows + "</table></body></html>\n");
+
+        private static string ReportRow(Item item, string error) =>
+            $"<tr><td>{WebUtility.HtmlEncode(item.Name)}</td><td>{WebUtility.HtmlEncode(item.Path)}</td>" +
+            $"<td evc='1'>{WebUtility.HtmlEncode(error)}</td><td>{(item is Folder ? "Folder" : "Document")}</td></tr>";
 
         private static string Describe(Item item) =>
             string.Concat(item.Properties.Where(p => p.Value != null && p.Value.ToString() != string.Empty)

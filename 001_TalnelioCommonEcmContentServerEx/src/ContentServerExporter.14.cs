@@ -706,8 +706,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             // OT-51023: Only re-export failed items, if done with parents.
             if (IsPartialMigration)
             {
-                // The lock serializes reads of _itemsToReExport and writes to childFoldersToExport
-                // across concurrent calls.
+                // The lock serializes reads of _itemsToReExport across concurrent calls.
                 lock (lockCurrentlyReExportingFolder)
                 {
                     if (_itemsToReExport.FailedItemCount <= 0)
@@ -737,9 +736,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     if (!currentlyReExportingFolder.ExportWhole) // folders that have some nested failed items which have to be reexported
                     {
                         // This matches every entry below the current folder at any depth, because
-                        // the path only has to contain the folder's path plus "/". The matches are
-                        // appended to childFoldersToExport, which is not cleared here.
-                        childFoldersToExport.AddRange(_itemsToReExport.FoldersToRexport.Where(x => x.Path.Contains(currentlyReExportingFolder.Path + "/")).ToList()); // keep track of children that have to be reexported
+                        // the path only has to contain the folder's path plus "/".
+                        var childFoldersToExport = _itemsToReExport.FoldersToRexport.Where(x => x.Path.Contains(currentlyReExportingFolder.Path + "/")).ToList(); // keep track of children that have to be reexported
 
                         if (childFoldersToExport.Count <= 0) // avoid extracting all unnecessary folders
                         {

@@ -453,31 +453,30 @@ namespace Talnelio.Common.EcmContentServerExporter
 						return new Item[] { };
 					}
 
-					// A folder matches when its ID equals parentId or contains it as a substring;
-					// for example, parentId "12" matches "3124".
-					if (!_itemsToReExport.FoldersToRexport.Any(x => x.Id == parentId || x.Id.Contains(parentId)))
+					// A folder matches when an entry's report path equals the folder's path.
+					if (!_itemsToReExport.FoldersToRexport.Any(x => x.Path == container.Path))
 					{
 						return new Item[] { };
 					}
 
 					ReExportItem currentlyReExportingFolder = null;
 					currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
-						(x.Id == parentId || x.Id.Contains(parentId)) && x.Count == x.FailedItemCount);
+						x.Path == container.Path && x.Count == x.FailedItemCount);
 					if (currentlyReExportingFolder == null)
 						currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.Where(x =>
-							(x.Id == parentId || x.Id.Contains(parentId)) && x.Count == x.FailedItemCount).FirstOrDefault();
+							x.Path == container.Path).FirstOrDefault();
 
-					// ExportWhole keeps every item. Otherwise only items whose DataId appears
-					// among the failed file entries for this folder are kept.
+					// ExportWhole keeps every item. Otherwise only items whose path appears
+					// among the failed file entries below this folder are kept.
 					if (!currentlyReExportingFolder.ExportWhole)
 					{
-						childItemsToExport.AddRange(_itemsToReExport.FilesToReExport.Where(x => x.Id == currentlyReExportingFolder.Id && x.Count == x.FailedItemCount).ToList());
+						var childItemsToExport = _itemsToReExport.FilesToReExport.Where(x => x.Path.StartsWith(currentlyReExportingFolder.Path + "/") && x.Count == x.FailedItemCount).ToList();
 						if (childItemsToExport.Count <= 0)
 						{
 							return new Item[] { };
 						}
 
-						allItems = allItems.Where(x => childItemsToExport.Any(child => child.Id == x.DataId)).ToList();
+						allItems = allItems.Where(x => childItemsToExport.Any(child => child.Path == x.Path)).ToList();
 					}
 				}
 			}

@@ -66,8 +66,6 @@ namespace Talnelio.Common.EcmContentServerExporter
         private List<int> _directRoots = new List<int>();
 
         private object lockCurrentlyReExportingFolder = new object();
-        private List<ReExportItem> childFoldersToExport = new List<ReExportItem>();
-        private List<ReExportItem> childItemsToExport = new List<ReExportItem>();
 
         public ContentServerExporter()
         {
