@@ -83,6 +83,8 @@ namespace Talnelio.Common.EcmExporter
         void Resume();
         IExecutionReport Stop();
         void SetMRE(ManualResetEvent mre);
+        event PauseAndResumeDelegate pauseAndResumeEvent;
+        void PauseAndResumeDelegate();
     }
 }
 
