@@ -28,6 +28,16 @@ namespace Tests
         private static Item[] Items(ContentServerExporter exporter, Folder folder) =>
             exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue);
 
+        /// <summary>An exporter re-exporting, under the direct root Projects, what failed in the previous run's reports.</summary>
+        private ContentServerExporter PartialExporter(string previousReportFolder)
+        {
+            ContentServerExporter exporter = _server.Connect(o => o.AdditionalRootFolders.Add("3000"));
+            exporter.IsPartialMigration = true;
+            exporter.PreviousRePortLoacation = previousReportFolder;
+            exporter.FoldersToExport = new[] { "3000" };
+            return exporter;
+        }
+
         [Fact]
         public void StopEndsAPausedCrawlAndReportsIt()
         {
@@ -70,10 +80,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(previous, "Exporter_Report_1.html"), "<table>" +
                 "<tr><td>Specs</td><td>/Direct Roots/Projects/Specs</td><td evc='1'>timeout</td><td>Folder</td></tr>" +
                 "<tr><td>notes.txt</td><td>/Direct Roots/Projects/notes.txt</td><td evc='1'>timeout</td><td>Document</td></tr></table>");
-            ContentServerExporter exporter = _server.Connect(o => o.AdditionalRootFolders.Add("3000"));
-            exporter.IsPartialMigration = true;
-            exporter.PreviousRePortLoacation = previous;
-            exporter.FoldersToExport = new[] { "3000" };
+            ContentServerExporter exporter = PartialExporter(previous);
 
             var items = new List<Item>();
             var queue = new Queue<Folder>(exporter.GetRootFolders());
@@ -85,6 +92,16 @@ namespace Tests
             }
 
             Assert.Equal(new[] { "notes.txt", "Quarterly report.eml", "Spec.md" }, items.Select(i => i.Name).Distinct().OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ReExportWithoutAPreviousReportFolderExportsNothing()
+        {
+            ContentServerExporter exporter = PartialExporter(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            Folder projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+
+            Assert.Empty(exporter.GetSubFolders(projects));
+            Assert.Empty(Items(exporter, projects));
         }
     }
 }

@@ -431,16 +431,16 @@ namespace Talnelio.Common.EcmContentServerExporter
             {
                 try
                 {
-                    // Reads only per-run reports in the top directory. The summary reports match
-                    // the same pattern, so they are excluded by name.
-                    IEnumerable<string> reports =  Directory.GetFiles(PreviousRePortLoacation, $"Exporter_Report_*.html", SearchOption.TopDirectoryOnly).Where(x => !x.Contains("Exporter_Report_Summary_"));
-
                     // The re-export list is replaced under the lock, because it is read elsewhere
                     // under the same lock while exporting.
                     lock (lockCurrentlyReExportingFolder)
                     {
                         _itemsToReExport = new ItemsToReExport();
                     }
+
+                    // Reads only per-run reports in the top directory. The summary reports match
+                    // the same pattern, so they are excluded by name.
+                    IEnumerable<string> reports =  Directory.GetFiles(PreviousRePortLoacation, $"Exporter_Report_*.html", SearchOption.TopDirectoryOnly).Where(x => !x.Contains("Exporter_Report_Summary_"));
 
                     foreach(string report in reports)
                     {
