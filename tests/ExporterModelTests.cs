@@ -32,7 +32,11 @@ namespace Tests
         [Fact]
         public void PropertySetsHoldTheCustomizedSetsAndTheCategoriesMet()
         {
-            ContentServerExporter exporter = _server.Connect(o => o.ExportCategoriesAsPropertySets = true);
+            ContentServerExporter exporter = _server.Connect(o =>
+            {
+                o.ExportCategoriesAndAttributes = true;
+                o.ExportCategoriesAsPropertySets = true;
+            });
             ServerFixture.Walk(exporter);
 
             PropertySet[] sets = exporter.GetPropertiesSets();
