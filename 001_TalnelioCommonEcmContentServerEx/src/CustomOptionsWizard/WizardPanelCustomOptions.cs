@@ -261,6 +261,10 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 
 		  private void SetTimeZoneInfo(string timeZoneInfoId)
 		  {
+				if(string.IsNullOrEmpty(timeZoneInfoId))
+				{
+					 timeZoneInfoId = TimeZoneInfo.Local.Id;
+				}
 				// "UTC" is handled apart, and its entry is looked up by display text; the
 				// displayed name for UTC differs across Windows builds, and FindString returns -1
 				// when nothing matches, which clears the selection.
@@ -515,7 +519,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 _radioButtonExportDuplicateContainerAsLink.Checked = customOptions.ContentServerDuplicateContainersExportOption == ContentServerDuplicateContainersExportOption.ExportAsLink;
 					 _radioButtonNeverExportDuplicateContainer.Checked = customOptions.ContentServerDuplicateContainersExportOption == ContentServerDuplicateContainersExportOption.NeverExport;
 
-					 _textBoxAdditionalRoots.Lines = customOptions.AdditionalRootFolders.ToArray();
+					 _textBoxAdditionalRoots.Lines = (customOptions.AdditionalRootFolders ?? new List<string>()).ToArray();
 
 					 _checkBoxMergeAttributeSetValue.Checked = customOptions.MergeAttributesSetValue;
 

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common.EcmExporterWizard;
+using Talnelio.Common.MessageBoxes;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The options panel the host shows (needs a display: the CI runs the tests under xvfb-run).</summary>
+    public class PanelTests
+    {
+        private static CustomOptionsWizardPanel Panel(CustomOptions options) =>
+            new ContentServerExporter().GetCustomOptionsPanels(options)[0];
+
+        private static CustomOptions Options(string url) =>
+            new CustomOptions
+            {
+                WebFullCgiUrl = url, WebUsername = "admin", WebPassword = "pw", RememberPassword = true,
+                TimeZoneInfoId = TimeZoneInfo.Utc.Id, MaxVersionNumber = "3", ExportVersions = true, ExportForms = true,
+                AdditionalRootFolders = new System.Collections.Generic.List<string> { "2001" },
+                ContentServerDuplicateContainersExportOption = ContentServerDuplicateContainersExportOption.NeverExport
+            };
+
+        [Fact]
+        public void PanelShowsTheOptionsGivesThemBackAndSavesThem()
+        {
+            MessageBoxManager.Instance.ShowOnScreen = false;
+            var panel = (WizardPanelCustomOptions)Panel(Options("http://127.0.0.1:8090/otcs/cs.exe"));
+
+            var shown = (CustomOptions)panel.GetExportParams();
+            panel.SaveCustomOptionsToFile();
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Talnelio",
+                "ContentServerOptions.xml");
+            CustomOptions saved;
+            using (var reader = new StreamReader(file))
+            {
+                saved = (CustomOptions)new XmlSerializer(typeof(CustomOptions)).Deserialize(reader);
+            }
+
+            Assert.True(panel.IsValid());
+            Assert.Equal("http://127.0.0.1:8090/otcs/cs.exe", shown.WebFullCgiUrl);
+            Assert.Equal("3", shown.MaxVersionNumber);
+            Assert.True(shown.ExportForms);
+            Assert.Equal(new[] { "2001" }, shown.AdditionalRootFolders);
+            Assert.Equal(ContentServerDuplicateContainersExportOption.NeverExport, shown.ContentServerDuplicateContainersExportOption);
+            Assert.Equal("pw", ((CustomOptions)saved.GetPasswordDecryptedCustomOptions()).WebPassword);
+        }
+
+        [Fact]
+        public void NewOptionsOpenThePanelAndTheirEmptyServerUrlIsRefused()
+        {
+            MessageBoxManager.Instance.ShowOnScreen = false;
+            CustomOptionsWizardPanel panel = Panel(new CustomOptions());
+
+            Assert.False(panel.IsValid());
+            Assert.False(string.IsNullOrEmpty(MessageBoxManager.Instance.LastMessage));
+        }
+    }
+}
