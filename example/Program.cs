@@ -66,6 +66,7 @@ namespace Example
             var listing = new StringBuilder();
             var acls = new StringBuilder();
             int folders = 0, items = 0, files = 0;
+            var written = new HashSet<string>();
             var queue = new Queue<Folder>(exporter.GetRootFolders());
             while (queue.Count > 0)
             {
@@ -86,17 +87,28 @@ namespace Example
                     string target = Path.Combine(outputFolder, "content", Safe(folder.Path));
                     Directory.CreateDirectory(target);
                     string fileName = FileUtil.GetValidFileSystemName(item.Name);
-                    if (item is Document)
+                    if (item is Document document)
                     {
+                        // Versions of one document share its name: the newest keeps it, older ones get their label.
+                        if (!written.Add(Path.Combine(target, fileName)))
+                        {
+                            fileName = Path.GetFileNameWithoutExtension(fileName) + " (version " + document.VersionLabel + ")" +
+                                       Path.GetExtension(fileName);
+                        }
+
                         bool downloaded = exporter.DownloadItem(folder, item, target, fileName, out string error);
                         files += downloaded ? 1 : 0;
                         listing.AppendLine(downloaded ? "  downloaded " + fileName : "  download failed: " + error);
                     }
 
-                    if (item.Attachments.Any() &&
-                        exporter.DownloadAttachments(item, Path.Combine(outputFolder, "attachments"), Safe(item.Path), true))
+                    if (item.Attachments.Any())
                     {
-                        files += item.Attachments.Count();
+                        // The exporter writes into the folder it is given; creating it is the host's part, as for items.
+                        Directory.CreateDirectory(Path.Combine(outputFolder, "attachments", Safe(item.Path)));
+                        if (exporter.DownloadAttachments(item, Path.Combine(outputFolder, "attachments"), Safe(item.Path), true))
+                        {
+                            files += item.Attachments.Count();
+                        }
                     }
                 }
             }

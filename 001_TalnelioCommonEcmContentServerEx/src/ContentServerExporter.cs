@@ -666,16 +666,16 @@ namespace Talnelio.Common.EcmContentServerExporter
         private bool DownloadUsingApi(string itemName, string destinationPath, string filename,
             ref string errorMessage, Document doc, string id, int retryCount = 10)
         {
-            // Each retryable failure recurses with retryCount one lower. When it reaches zero this
-            // throws instead of returning false, so the caller sees an exception rather than a
-            // failed result. A configured retry count of zero or less throws before any download
-            // is tried.
+            // Each retryable failure recurses with retryCount one lower. When it reaches zero the
+            // failure is reported and false is returned. A configured retry count of zero or less
+            // returns false before any download is tried.
             if (retryCount <= 0)
             {
                 Exception ex = new Exception("Max retry count exceeded.");
                 _executionReport.AddEntry(ExecutionReportEntryType.ERROR,
                     "Failed Downloading item: '" + filename + "' using API.", ex);
-                throw ex;
+                errorMessage = ex.Message;
+                return false;
             }
 
             errorMessage = string.Empty;

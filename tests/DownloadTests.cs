@@ -1,0 +1,139 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Talnelio.Common;
+using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
+using Talnelio.Common.EcmContentServerExporter.Utilities;
+using Talnelio.Common.EcmExporter;
+using Talnelio.Common.WebAuth;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("server")]
+    public class DownloadTests
+    {
+        private readonly ServerFixture _server;
+        private readonly string _output = Path.Combine(Path.GetTempPath(), "DownloadTests-" + Guid.NewGuid());
+
+        public DownloadTests(ServerFixture server)
+        {
+            _server = server;
+            Directory.CreateDirectory(_output);
+        }
+
+        private static Folder Child(ContentServerExporter exporter, string name) =>
+            exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000")).Single(f => f.Name == name);
+
+        private static Item[] Items(ContentServerExporter exporter, Folder folder) =>
+            exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue);
+
+        private byte[] Content(int id, int version) => _server.Server.Data.Content(_server.Server.Data.Node(id), version, out _);
+
+        [Fact]
+        public void EveryVersionOfADocumentDownloadsItsBytes()
+        {
+            ContentServerExporter exporter = _server.Connect(o => o.ExportVersions = true);
+            Folder projects = Child(exporter, "Projects");
+            Document[] versions = Items(exporter, projects).OfType<Document>().Where(d => d.Name == "Contract.txt").ToArray();
+
+            Assert.Equal(3, versions.Length);
+            foreach (Document version in versions)
+            {
+                string number = version.GetPropertyValue(ContentServerProperties.VersionNumberProperty).ToString();
+                Assert.True(exporter.DownloadItem(projects, version, _output, number, out string error), error);
+                Assert.Equal(Content(3001, int.Parse(number)), File.ReadAllBytes(Path.Combine(_output, number)));
+            }
+        }
+
+        [Fact]
+        public void LinksAndGenerationsAreWrittenAsAspxRedirects()
+        {
+            ContentServerExporter exporter = _server.Connect(o =>
+            {
+                o.ExportLinksAndAliasesAsFiles = true;
+                o.ExportGenerationAsFiles = true;
+            });
+            Folder projects = Child(exporter, "Projects");
+            Document[] links = Items(exporter, projects).OfType<Document>().Where(d => d.Name.EndsWith(".ASPX")).ToArray();
+
+            Assert.Equal(3, links.Length);
+            foreach (Document link in links)
+            {
+                Assert.True(exporter.DownloadItem(projects, link, _output, link.Name, out string error), error);
+                string url = link.GetPropertyValue(ContentServerProperties.UrlProperty).ToString();
+                Assert.Contains("<mso:URL msdt:dt=\"string\">" + url + "</mso:URL>", File.ReadAllText(Path.Combine(_output, link.Name)));
+            }
+
+            Assert.Contains("http://localhost/intranet/handbook", File.ReadAllText(Path.Combine(_output, "Intranet handbook.ASPX")));
+        }
+
+        [Fact]
+        public void FormIsRenderedToPdfWithTheSignInCookie()
+        {
+            // Under the test runner on Mono, a web request made before the first app-settings read leaves the app
+            // settings empty; the exporter reads them first when the host runs it.
+            Assert.NotNull(ConfigurationManager.AppSettings[FormUtilities.BrowserPathSettingName]);
+            var jar = new CookieContainer();
+            var request = (HttpWebRequest)WebRequest.Create(_server.Server.CgiUrl);
+            request.Method = "POST";
+            request.CookieContainer = jar;
+            request.ContentType = "application/x-www-form-urlencoded";
+            byte[] body = Encoding.UTF8.GetBytes("func=ll.login&username=admin&password=admin-password");
+            using (Stream stream = request.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
+
+            request.GetResponse().Dispose();
+            CookieContainerHelpers.WriteCookiesToDisk(Utils.GetTalnelioSiteCookie(_server.Server.CgiUrl), jar);
+
+            ContentServerExporter exporter = _server.Connect(o => o.ExportForms = true);
+            Folder projects = Child(exporter, "Projects");
+            Document form = Items(exporter, projects).OfType<Document>().Single(d => d.Name == "Travel request.pdf");
+
+            Assert.True(exporter.DownloadItem(projects, form, _output, "Travel request.pdf", out string error), error);
+            Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(_output, "Travel request.pdf")), 0, 4));
+        }
+
+        [Fact]
+        public void TaskAttachmentsAndTheirUrlsComeFromTheServer()
+        {
+            ContentServerExporter exporter = _server.Connect(o => o.ExportAttachments = true);
+            Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
+            Item task = Items(exporter, folders.Single(f => f.Name == "Release Tasks")).Single(i => i.Name == "Write release notes");
+            Item news = Items(exporter, folders.Single(f => f.Name == "News Channel")).Single(i => i.Name == "Release 2.0 is out");
+            Directory.CreateDirectory(Path.Combine(_output, "task"));
+
+            Assert.True(exporter.DownloadAttachments(task, _output, "task", true));
+            Attachment attachment = task.Attachments.Single();
+            Assert.Equal("checklist.txt", attachment.Title);
+            Assert.Equal(Content(3403, 1), File.ReadAllBytes(Path.Combine(_output, attachment.PhysicalPath)));
+            Assert.Contains("objId=3001", exporter.GetCsAttachmentsOfItem(task));
+            Assert.Contains(">Contract link</a>", exporter.GetCsAttachmentsOfItem(task));
+            Assert.EndsWith("?func=doc.fetch&nodeId=3302&vernum=1, banner.svg", exporter.GetAttachmentUrl(news, "3302", "image", "banner"));
+        }
+
+        [Fact]
+        public void FailedDownloadEndsInFalseAndAReportEntry()
+        {
+            ContentServerExporter exporter = _server.Connect(o => o.ExportVersions = true);
+            Folder projects = Child(exporter, "Projects");
+            Document version = Items(exporter, projects).OfType<Document>().First(d => d.Name == "Contract.txt");
+
+            // A version the server does not have is not retried.
+            version.SetItemPropertyValue(ContentServerProperties.VersionNumberProperty, 99);
+            Assert.False(exporter.DownloadItem(projects, version, _output, "missing", out string error));
+            Assert.Contains("404", error);
+
+            // A 401 is retried until the attempts run out.
+            _server.Server.ExpireAllTickets();
+            Assert.False(exporter.DownloadItem(projects, version, _output, "unauthorized", out error));
+            Assert.Equal(2, exporter.ExecutionReport.Entries.Count(e => e.ToString().Contains("Failed Downloading item")));
+        }
+    }
+}
