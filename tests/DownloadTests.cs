@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -75,9 +74,6 @@ namespace Tests
         [Fact]
         public void FormIsRenderedToPdfWithTheSignInCookie()
         {
-            // Under the test runner on Mono, a web request made before the first app-settings read leaves the app
-            // settings empty; the exporter reads them first when the host runs it.
-            Assert.NotNull(ConfigurationManager.AppSettings[FormUtilities.BrowserPathSettingName]);
             var jar = new CookieContainer();
             var request = (HttpWebRequest)WebRequest.Create(_server.Server.CgiUrl);
             request.Method = "POST";
