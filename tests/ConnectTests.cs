@@ -52,15 +52,9 @@ namespace Tests
         [Fact]
         public void ExpiredTicketIsRenewedAndTheRequestRepeated()
         {
-            string data = ServerFixture.DataFile("short-tickets.json");
-            File.WriteAllText(data, File.ReadAllText(ServerFixture.DataFile("sample.json"))
-                .Replace("\"ticket_ttl\": 3600", "\"ticket_ttl\": 1"));
-            using (Server server = Server.Start(data, $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            using (Server server = ServerFixture.StartWithShortTickets())
             {
-                CustomOptions options = _server.Options();
-                options.WebFullCgiUrl = server.CgiUrl;
-                var exporter = new ContentServerExporter { CustomOptions = options };
-                Assert.True(exporter.Connect(options.WebFullCgiUrl, "admin", "admin-password", true));
+                ContentServerExporter exporter = _server.Connect(server);
 
                 System.Threading.Thread.Sleep(1500);
 

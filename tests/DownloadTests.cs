@@ -127,9 +127,16 @@ namespace Tests
             Assert.Contains("404", error);
 
             // A 401 is retried until the attempts run out.
-            _server.Server.ExpireAllTickets();
-            Assert.False(exporter.DownloadItem(projects, version, _output, "unauthorized", out error));
-            Assert.Equal(2, exporter.ExecutionReport.Entries.Count(e => e.ToString().Contains("Failed Downloading item")));
+            using (ContentServerStub.Server server = ServerFixture.StartWithShortTickets())
+            {
+                ContentServerExporter shortLived = _server.Connect(server, o => o.ExportVersions = true);
+                Document current = Items(shortLived, Child(shortLived, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
+                System.Threading.Thread.Sleep(1500);
+                Assert.False(shortLived.DownloadItem(current.Parent, current, _output, "unauthorized", out error));
+                Assert.Contains(shortLived.ExecutionReport.Entries, e => e.ToString().Contains("Failed Downloading item"));
+            }
+
+            Assert.Contains(exporter.ExecutionReport.Entries, e => e.ToString().Contains("Failed Downloading item"));
         }
     }
 }

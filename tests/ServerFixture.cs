@@ -8,6 +8,9 @@ using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
 using Xunit;
 
+// Windows Forms under Mono is not safe for forms made on several threads at once, and the exporter keeps static state.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>The server replacement, started in-process on a free loopback port with the sample data.</summary>
@@ -21,6 +24,25 @@ namespace Tests
 
         public Server Server { get; }
 
+        /// <summary>Another server on the sample data whose tickets expire after a second.</summary>
+        public static Server StartWithShortTickets()
+        {
+            string data = DataFile("short-tickets.json");
+            File.WriteAllText(data, File.ReadAllText(DataFile("sample.json")).Replace("\"ticket_ttl\": 3600", "\"ticket_ttl\": 1"));
+            return Server.Start(data, $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
+        }
+
+        /// <summary>An exporter connected to the given server as the host does it.</summary>
+        public ContentServerExporter Connect(Server server, Action<CustomOptions> configure = null)
+        {
+            CustomOptions options = Options();
+            options.WebFullCgiUrl = server.CgiUrl;
+            configure?.Invoke(options);
+            var exporter = new ContentServerExporter { CustomOptions = options };
+            Assert.True(exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true));
+            return exporter;
+        }
+
         public static string DataFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
 
         public CustomOptions Options(string password = "admin-password") =>
@@ -31,14 +53,7 @@ namespace Tests
             };
 
         /// <summary>An exporter created and connected the way the host does it.</summary>
-        public ContentServerExporter Connect(Action<CustomOptions> configure = null)
-        {
-            CustomOptions options = Options();
-            configure?.Invoke(options);
-            var exporter = new ContentServerExporter { CustomOptions = options };
-            Assert.True(exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true));
-            return exporter;
-        }
+        public ContentServerExporter Connect(Action<CustomOptions> configure = null) => Connect(Server, configure);
 
         /// <summary>Every folder and item below the roots, walked as the host walks them.</summary>
         public static List<Item> Walk(ContentServerExporter exporter, Func<Folder, bool> descend = null)
