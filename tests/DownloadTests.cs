@@ -69,6 +69,7 @@ namespace Tests
             }
 
             Assert.Contains("http://localhost/intranet/handbook", File.ReadAllText(Path.Combine(_output, "Intranet handbook.ASPX")));
+            Assert.Contains("objId=3001", File.ReadAllText(Path.Combine(_output, "Contract shortcut.ASPX")));
         }
 
         [Fact]

@@ -209,7 +209,7 @@ namespace ContentServerStub
                 ["wnd_comments"] = Val(n, "wnd_comments"),
             };
             if (type == 411 && !container) o["order"] = n["order"] ?? Children(Int(n, "parent_id", -1)).IndexOf(n) + 1;
-            if (type == 140) o["cell_metadata"] = new JObject { ["data"] = new JObject { ["name"] = (string)n["url"] ?? (string)n["name"] } };
+            o["cell_metadata"] = new JObject { ["data"] = new JObject { ["name"] = type == 140 ? (string)n["url"] ?? (string)n["name"] : (string)n["name"] } };
             if (type == 2)
                 o["actions"] = new JArray(new JObject
                 {
