@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
@@ -12,6 +13,10 @@ namespace Tests
     /// <summary>The options panel the host shows (needs a display: the CI runs the tests under xvfb-run).</summary>
     public class PanelTests
     {
+        /// <summary>A zone the panel lists (Mono lists IANA zones, Windows its own ids).</summary>
+        private static readonly string Zone = TimeZoneInfo.GetSystemTimeZones()
+            .Select(z => z.Id).FirstOrDefault(id => id == "Europe/Berlin" || id == "W. Europe Standard Time");
+
         private static CustomOptionsWizardPanel Panel(CustomOptions options) =>
             new ContentServerExporter().GetCustomOptionsPanels(options)[0];
 
@@ -19,7 +24,7 @@ namespace Tests
             new CustomOptions
             {
                 WebFullCgiUrl = url, WebUsername = "admin", WebPassword = "pw", RememberPassword = true,
-                TimeZoneInfoId = TimeZoneInfo.Utc.Id, MaxVersionNumber = "3", ExportVersions = true, ExportForms = true,
+                TimeZoneInfoId = Zone, MaxVersionNumber = "3", ExportVersions = true, ExportForms = true,
                 AdditionalRootFolders = new System.Collections.Generic.List<string> { "2001" },
                 ContentServerDuplicateContainersExportOption = ContentServerDuplicateContainersExportOption.NeverExport
             };
@@ -43,6 +48,7 @@ namespace Tests
             Assert.True(panel.IsValid());
             Assert.Equal("http://127.0.0.1:8090/otcs/cs.exe", shown.WebFullCgiUrl);
             Assert.Equal("3", shown.MaxVersionNumber);
+            Assert.Equal(Zone, shown.TimeZoneInfoId);
             Assert.True(shown.ExportForms);
             Assert.Equal(new[] { "2001" }, shown.AdditionalRootFolders);
             Assert.Equal(ContentServerDuplicateContainersExportOption.NeverExport, shown.ContentServerDuplicateContainersExportOption);

@@ -265,21 +265,12 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 				{
 					 timeZoneInfoId = TimeZoneInfo.Local.Id;
 				}
-				// "UTC" is handled apart, and its entry is looked up by display text; the
-				// displayed name for UTC differs across Windows builds, and FindString returns -1
-				// when nothing matches, which clears the selection.
-				if(timeZoneInfoId == "UTC")
-				{
-					 _comboBoxTimeZones.SelectedIndex = _comboBoxTimeZones.FindString("(UTC) Coordinated Universal Time");
-					 return;
-				}
-
-
 				// Throws TimeZoneNotFoundException for an unknown id. In LoadCustomOptions that
 				// lands in the catch, which skips the auto-pause fields set after it;
-				// SetExportParams has no catch.
+				// SetExportParams has no catch. The entry is selected by its id, since display
+				// texts differ between systems.
 				var timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZoneInfoId);
-				_comboBoxTimeZones.SelectedIndex = _comboBoxTimeZones.FindString(timeZoneInfo.DisplayName);
+				_comboBoxTimeZones.SelectedItem = _comboBoxTimeZones.Items.Cast<TimeZoneInfo>().FirstOrDefault(z => z.Id == timeZoneInfo.Id);
 		  }
 
 
