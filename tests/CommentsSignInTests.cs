@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Threading;
-using Talnelio.Common;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmExporter;
@@ -25,27 +23,10 @@ namespace Tests
             _server = server;
         }
 
-        /// <summary>Posts the server's sign-in form as a browser would and writes the cookie it got into the cache.</summary>
-        private void SignInAndCacheCookie()
-        {
-            string cgi = _server.Server.CgiUrl;
-            var cookies = new CookieContainer();
-            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }))
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["username"] = "admin", ["password"] = "admin-password"
-                });
-                Assert.True(client.PostAsync(cgi, form).Result.IsSuccessStatusCode);
-            }
-
-            CookieContainerHelpers.WriteCookiesToDisk(Utils.GetTalnelioSiteCookie(cgi), cookies);
-        }
-
         [Fact]
         public void CachedCookieConnectsAndListsCommentsWithReplyAndNodeLink()
         {
-            SignInAndCacheCookie();
+            _server.SignInAndCacheCookie();
             ContentServerExporter exporter = _server.Connect(o => o.ExportComments = true);
             Folder enterprise = exporter.GetRootFolders().Single(r => r.Id == "2000");
             Folder projects = exporter.GetSubFolders(enterprise).Single(f => f.Name == "Projects");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ContentServerStub;
@@ -51,10 +50,10 @@ namespace Tests
         [Fact]
         public void CrawlTakesPlainFoldersAndEachKindItsOptionAllows()
         {
-            using (Server server = Server.Start(ServerFixture.DataFile("crawl.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            using (Server server = ServerFixture.Start("crawl.json"))
             {
-                ContentServerExporter withProfiles = Connect(server, o => o.ExportProjectProfiles = true);
-                ContentServerExporter exporter = Connect(server, o => o.ExportProjectProfiles = false);
+                ContentServerExporter withProfiles = _server.Connect(server, o => o.ExportProjectProfiles = true);
+                ContentServerExporter exporter = _server.Connect(server, o => o.ExportProjectProfiles = false);
 
                 Assert.Equal(new[] { "Archive", "Profile", "Shared" },
                     withProfiles.GetSubFolders(withProfiles.GetRootFolders().Single(r => r.Id == "2000")).Select(f => f.Name));
@@ -69,9 +68,9 @@ namespace Tests
         [InlineData(ContentServerDuplicateContainersExportOption.NeverExport, false)]
         public void ContainerMetTwiceBecomesALinkOrIsLeftOut(ContentServerDuplicateContainersExportOption option, bool linked)
         {
-            using (Server server = Server.Start(ServerFixture.DataFile("crawl.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            using (Server server = ServerFixture.Start("crawl.json"))
             {
-                ContentServerExporter exporter = Connect(server, o => o.ContentServerDuplicateContainersExportOption = option);
+                ContentServerExporter exporter = _server.Connect(server, o => o.ContentServerDuplicateContainersExportOption = option);
                 Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
                 exporter.GetSubFolders(folders.Single(f => f.Name == "Archive"));
 
@@ -91,19 +90,6 @@ namespace Tests
                 Assert.Empty(shared);
                 Assert.Equal(linked, log.ToString().Contains("created as a link of name: Reports.ASPX"));
             }
-        }
-
-        private static ContentServerExporter Connect(Server server, Action<CustomOptions> configure)
-        {
-            var options = new CustomOptions
-            {
-                WebFullCgiUrl = server.CgiUrl, WebUsername = "admin", WebPassword = "admin-password", TimeZoneInfoId = "UTC",
-                MaxVersionNumber = "", AdditionalRootFolders = new List<string>()
-            };
-            configure(options);
-            var exporter = new ContentServerExporter { CustomOptions = options };
-            Assert.True(exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true));
-            return exporter;
         }
     }
 }

@@ -1,14 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
-using Talnelio.Common;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.Utilities;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.WebAuth;
 using Xunit;
 
 namespace Tests
@@ -75,19 +72,7 @@ namespace Tests
         [Fact]
         public void FormIsRenderedToPdfWithTheSignInCookie()
         {
-            var jar = new CookieContainer();
-            var request = (HttpWebRequest)WebRequest.Create(_server.Server.CgiUrl);
-            request.Method = "POST";
-            request.CookieContainer = jar;
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes("func=ll.login&username=admin&password=admin-password");
-            using (Stream stream = request.GetRequestStream())
-            {
-                stream.Write(body, 0, body.Length);
-            }
-
-            request.GetResponse().Dispose();
-            CookieContainerHelpers.WriteCookiesToDisk(Utils.GetTalnelioSiteCookie(_server.Server.CgiUrl), jar);
+            _server.SignInAndCacheCookie();
 
             ContentServerExporter exporter = _server.Connect(o => o.ExportForms = true);
             Folder projects = Child(exporter, "Projects");

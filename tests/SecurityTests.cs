@@ -1,10 +1,8 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using ContentServerStub;
 using Talnelio.Common.EcmContentServerExporter;
-using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
 using Xunit;
 
@@ -90,15 +88,9 @@ namespace Tests
         [Fact]
         public void GroupKeepsItsMembersAfterAnUnsupportedMember()
         {
-            using (Server server = Server.Start(ServerFixture.DataFile("security-members.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/"))
+            using (Server server = ServerFixture.Start("security-members.json"))
             {
-                var options = new CustomOptions
-                {
-                    WebFullCgiUrl = server.CgiUrl, WebUsername = "admin", WebPassword = "admin-password", TimeZoneInfoId = "UTC",
-                    MaxVersionNumber = "", AdditionalRootFolders = new List<string>(), ExportSecuritySettings = true
-                };
-                var exporter = new ContentServerExporter { CustomOptions = options };
-                Assert.True(exporter.Connect(options.WebFullCgiUrl, options.WebUsername, options.WebPassword, true));
+                ContentServerExporter exporter = _server.Connect(server, o => o.ExportSecuritySettings = true);
 
                 // Member 1300 is a system/public-access entity that is not supported, so it is left out.
                 Assert.Equal(new[] { "1001" }, ((Group)exporter.GetEntityDetails("1200")).Members.Select(m => m.Id));

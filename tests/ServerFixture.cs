@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using ContentServerStub;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
+using Talnelio.Common;
 using Talnelio.Common.EcmExporter;
+using Talnelio.Common.WebAuth;
 using Xunit;
 
 // Windows Forms under Mono is not safe for forms made on several threads at once, and the exporter keeps static state.
@@ -19,7 +23,7 @@ namespace Tests
         public ServerFixture()
         {
             MonoConfig.KeepAppConfig();
-            Server = Server.Start(DataFile("sample.json"), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
+            Server = Start("sample.json");
         }
 
         public Server Server { get; }
@@ -29,7 +33,27 @@ namespace Tests
         {
             string data = DataFile("short-tickets.json");
             File.WriteAllText(data, File.ReadAllText(DataFile("sample.json")).Replace("\"ticket_ttl\": 3600", "\"ticket_ttl\": 1"));
-            return Server.Start(data, $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
+            return Start("short-tickets.json");
+        }
+
+        /// <summary>A server replacement on a data file of the tests' data folder, on a free loopback port.</summary>
+        public static Server Start(string dataFile) =>
+            Server.Start(DataFile(dataFile), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
+
+        /// <summary>Posts the server's sign-in form as a browser would and writes the cookie it got into the cache.</summary>
+        public void SignInAndCacheCookie()
+        {
+            var cookies = new CookieContainer();
+            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }))
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    ["username"] = "admin", ["password"] = "admin-password"
+                });
+                Assert.True(client.PostAsync(Server.CgiUrl, form).Result.IsSuccessStatusCode);
+            }
+
+            CookieContainerHelpers.WriteCookiesToDisk(Utils.GetTalnelioSiteCookie(Server.CgiUrl), cookies);
         }
 
         /// <summary>An exporter connected to the given server as the host does it.</summary>
