@@ -37,8 +37,10 @@ namespace Tests
             CustomOptions options = _server.Options("wrong");
             var exporter = new ContentServerExporter { CustomOptions = options };
             var unconfigured = new ContentServerExporter();
+            _server.SignInAndCacheCookie();
 
             Assert.ThrowsAny<Exception>(() => exporter.Connect(options.WebFullCgiUrl, "admin", "wrong", true));
+            Assert.False(File.Exists(Talnelio.Common.Utils.GetTalnelioSiteCookie(options.WebFullCgiUrl)));
             Assert.False(exporter.TestConnection(out string message));
             Assert.Equal("User is not authorized to connect server.", message);
             Assert.False(unconfigured.Connect(null, null, null, true));

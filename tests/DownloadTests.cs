@@ -112,14 +112,24 @@ namespace Tests
             Assert.False(exporter.DownloadItem(projects, version, _output, "missing", out string error));
             Assert.Contains("404", error);
 
-            // A 401 is retried until the attempts run out.
+            // A 500 is retried until the attempts run out.
+            using (ContentServerStub.Server server = ServerFixture.Start("sample.json"))
+            {
+                ContentServerExporter other = _server.Connect(server, o => o.ExportVersions = true);
+                Document current = Items(other, Child(other, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
+                ((Newtonsoft.Json.Linq.JArray)server.Data.Node(3001)["versions"]).Add(new Newtonsoft.Json.Linq.JObject { ["version_number"] = 7 });
+                current.SetItemPropertyValue(ContentServerProperties.VersionNumberProperty, 7);
+                Assert.False(other.DownloadItem(current.Parent, current, _output, "broken", out error));
+                Assert.Equal("Max retry count exceeded.", error);
+            }
+
+            // A 401 renews the ticket before the retry.
             using (ContentServerStub.Server server = ServerFixture.StartWithShortTickets())
             {
                 ContentServerExporter shortLived = _server.Connect(server, o => o.ExportVersions = true);
                 Document current = Items(shortLived, Child(shortLived, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
                 System.Threading.Thread.Sleep(1500);
-                Assert.False(shortLived.DownloadItem(current.Parent, current, _output, "unauthorized", out error));
-                Assert.Contains(shortLived.ExecutionReport.Entries, e => e.ToString().Contains("Failed Downloading item"));
+                Assert.True(shortLived.DownloadItem(current.Parent, current, _output, "renewed", out error), error);
             }
 
             Assert.Contains(exporter.ExecutionReport.Entries, e => e.ToString().Contains("Failed Downloading item"));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Talnelio.Common.EcmContentServerExporter;
+using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
 using Xunit;
@@ -68,8 +69,9 @@ namespace Tests
         [Fact]
         public void TaskListsAndChannelsGiveTasksMilestonesAndNews()
         {
-            Assert.Equal(new[] { "Beta", "Tag the release", "Write release notes" },
-                Items(null, "Release Tasks").Select(i => i.Name).OrderBy(n => n));
+            Item[] tasks = Items(null, "Release Tasks");
+            Assert.Equal(new[] { "Beta", "Tag the release", "Write release notes" }, tasks.Select(i => i.Name).OrderBy(n => n));
+            Assert.All(tasks, t => Assert.Equal("Release Tasks Properties (3400)", t.PropertySet?.Id));
             Assert.Equal(new[] { "Release 2.0 is out" }, Items(null, "News Channel").Select(i => i.Name));
         }
 
@@ -103,11 +105,15 @@ namespace Tests
         public void ItemIdFileListsOnlyItsItemsUnderTheEnterpriseWorkspace()
         {
             string idFile = Path.GetTempFileName();
-            File.WriteAllText(idFile, "3001\n3101\n");
+            File.WriteAllText(idFile, "3001\n3101\n3800\n");
 
             Item[] items = Items(o => { o.ItemIdFilePath = idFile; o.ExportVersions = false; });
 
-            Assert.Equal(new[] { "3001", "3101" }, items.Select(i => Value(i, "Item Id").ToString()).OrderBy(n => n));
+            Assert.Equal(new[] { "3001", "3101", "3800" }, items.Select(i => Value(i, "Item Id").ToString()).OrderBy(n => n));
+            // A project in the file is a folder with the folder property set; its type stays.
+            Item project = items.OfType<Folder>().Single();
+            Assert.Equal(ContentServerPropertiesSets.CustomizedFolderPropertySet.Id, project.PropertySet.Id);
+            Assert.Equal(202, Convert.ToInt32(Value(project, "Item Type")));
         }
 
         [Fact]

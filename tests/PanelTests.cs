@@ -25,6 +25,7 @@ namespace Tests
             {
                 WebFullCgiUrl = url, WebUsername = "admin", WebPassword = "pw", RememberPassword = true,
                 TimeZoneInfoId = Zone, MaxVersionNumber = "3", ExportVersions = true, ExportForms = true,
+                ExportRmAttributes = true, ExportReservationRelatedMetaData = true,
                 AdditionalRootFolders = new System.Collections.Generic.List<string> { "2001" },
                 ContentServerDuplicateContainersExportOption = ContentServerDuplicateContainersExportOption.NeverExport
             };
@@ -49,7 +50,7 @@ namespace Tests
             Assert.Equal("http://127.0.0.1:8090/otcs/cs.exe", shown.WebFullCgiUrl);
             Assert.Equal("3", shown.MaxVersionNumber);
             Assert.Equal(Zone, shown.TimeZoneInfoId);
-            Assert.True(shown.ExportForms);
+            Assert.True(shown.ExportForms && shown.ExportRmAttributes && shown.ExportReservationRelatedMetaData);
             Assert.Equal(new[] { "2001" }, shown.AdditionalRootFolders);
             Assert.Equal(ContentServerDuplicateContainersExportOption.NeverExport, shown.ContentServerDuplicateContainersExportOption);
             Assert.Equal("pw", ((CustomOptions)saved.GetPasswordDecryptedCustomOptions()).WebPassword);

@@ -47,7 +47,7 @@ namespace Tests
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
             string aclFile = Path.Combine(folder, "acl.csv"), userFile = Path.Combine(folder, "users.csv");
-            File.WriteAllLines(aclFile, new[] { "DataId,RightId,Permissions", "2000,1100,36995", "2000,1001,130", "3000,1000,128" });
+            File.WriteAllLines(aclFile, new[] { "DataId,RightId,Permissions", "2000,1100,36995", "2000,1001,130", "3000,1000,128", "2000,,36995" });
             // Group 1999 is unknown to the server.
             File.WriteAllLines(userFile, new[]
             {
@@ -94,7 +94,10 @@ namespace Tests
 
                 // Member 1300 is a system/public-access entity that is not supported, so it is left out.
                 Assert.Equal(new[] { "1001" }, ((Group)exporter.GetEntityDetails("1200")).Members.Select(m => m.Id));
-                Assert.Equal(new[] { "1001" }, exporter.GetAllSecurityEntities().OfType<Group>().Single().Members.Select(m => m.Id));
+                // The unsupported member 1150 and the external group 1180 do not end the listing.
+                Group[] groups = exporter.GetAllSecurityEntities().OfType<Group>().ToArray();
+                Assert.Equal(new[] { "1180", "1200" }, groups.Select(g => g.Id));
+                Assert.Equal(new[] { "1001" }, groups[1].Members.Select(m => m.Id));
             }
         }
 

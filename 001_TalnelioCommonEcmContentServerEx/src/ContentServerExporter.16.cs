@@ -336,7 +336,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 {
                                     Log.WriteLine(LogLevel.Warning, LogName,
                                         "'" + ExporterUtilities.GetEnumDescription(EntityType.Unknown) + "' type entity '{0}': '{1}' is not supported in exporter as now", name, id);
-                                    return entities;
+                                    continue;
                                 }
 
                                 var group =
@@ -349,7 +349,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                     Log.WriteLine(LogLevel.Warning, LogName, "API doesn't support '" + ExporterUtilities.GetEnumDescription(EntityType.EXTERNAL_GROUP) + "' '{0}': '{1}' to get members",
                                         name, id);
                                     entities.Add(group);
-                                    break;
+                                    continue;
                                 }
 
                                 // One details request is made per member id, so a large group

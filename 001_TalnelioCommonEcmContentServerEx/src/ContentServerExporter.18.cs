@@ -63,7 +63,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 var categories = new List<string>();
                 var customAttributes = new Dictionary<Property, object>();
-                var propertySet = GetItemCustomPropertySetAndValues(id, title, type, categories, customAttributes,
+                var propertySet = GetItemCustomPropertySetAndValues(id, title, 0, categories, customAttributes,
                     ContentServerProperties.CategoriesProperty);
                 var folder = new Folder(parent, FileUtil.GetValidFileSystemName(newTitle),
                     ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0, (ContentServerSubType)type), propertySet) { Id = id.ToString() };

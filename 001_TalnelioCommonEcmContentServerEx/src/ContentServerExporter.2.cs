@@ -335,9 +335,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 			else
 			{
 				PropertySet taskListPropertySet = null;
-				// Projects and task groups build one task list property set that the task and
+				// Task lists and task groups build one task list property set that the task and
 				// milestone fetches below share; for other types it stays null.
-				if (parentSubType is (int)ContentServerSubType.Project or (int)ContentServerSubType.TaskGroup)
+				if (parentSubType is (int)ContentServerSubType.TaskList or (int)ContentServerSubType.TaskGroup)
 				{
 					taskListPropertySet = ContentServerPropertiesSets.GetTaskListPropertySet(container.Name.Trim(), parentId);
 					ContentServerPropertiesSets.CustomizedContentServerPropertySets.Add(taskListPropertySet);

@@ -429,6 +429,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             {
                 SeleniumAuthenticator selenium = new SeleniumAuthenticator();
                 selenium.CacheLocation = Utils.GetTalnelioSiteCookie(url);
+                selenium.UseCache = true;
                 // Cached browser cookies for the site are cleared on failure so the next attempt
                 // does not reuse a stale session. The exception is then rethrown after the
                 // user-facing message is recorded.
@@ -739,7 +740,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                             $"DownloadUsingApi(): Failed Downloading item: '{filename}' with url : '{req}'. Retry attempts remaining: {retryCount}", e);
                         // The retry is immediate and recursive with no delay. A fresh client and a
                         // fresh ticket header are built on each attempt, and the partly written
-                        // file is recreated by File.Create.
+                        // file is recreated by File.Create. Marking the ticket expired makes the
+                        // next AuthenticatedToken read renew it.
+                        _tokenHelper.TokenStatus = TokenStatusStates.Expired;
                         return DownloadUsingApi(itemName, destinationPath, filename, ref errorMessage, doc, id, retryCount);
                     }
                     Log.WriteLine(LogLevel.WARN, LogName,

@@ -36,7 +36,7 @@ namespace Talnelio.Common.WebAuth
         /// <summary>
         ///     Should the cached copy of the Cookies be used
         /// </summary>
-        internal bool UseCache { get; set; }
+        public bool UseCache { get; set; }
 
         /// <summary>
         ///     Location of the Cache file

@@ -516,6 +516,8 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 
 					 _checkBoxAuditTrail.Checked = customOptions.ExportAuditTrail;
 					 _checkBoxClassification.Checked = customOptions.ExportClassifications;
+					 _chkBoxRmAttribute.Checked = customOptions.ExportRmAttributes;
+					 _chkBoxReservationRelatedMetaData.Checked = customOptions.ExportReservationRelatedMetaData;
 
 					 SetTimeZoneInfo(customOptions.TimeZoneInfoId);
 

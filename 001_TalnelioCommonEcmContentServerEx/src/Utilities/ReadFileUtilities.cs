@@ -102,6 +102,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             foreach (var row in rows)
             {
                 int dataId;
+                int rightId;
                 ulong mask;
                 if (row.Fields.Count < 3)
                 {
@@ -111,6 +112,11 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
                 if (!int.TryParse(row.Fields[0], out dataId))
                 {
                     ReportBadLine(executionReport, "ACL", filePath, row, "the DataId is not a number");
+                    continue;
+                }
+                if (!int.TryParse(row.Fields[1], out rightId))
+                {
+                    ReportBadLine(executionReport, "ACL", filePath, row, "the RightId is not a number");
                     continue;
                 }
                 if (!ulong.TryParse(row.Fields[2], out mask))
