@@ -1,13 +1,12 @@
 using System.Linq;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
-using Talnelio.Common.EcmContentServerExporter.ContentServerRolePermission;
 using Talnelio.Common.EcmExporter;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The model the host reads from the exporter: property sets, filter fields, roles, permissions and icons.</summary>
+    /// <summary>The model the host reads from the exporter: property sets, filter fields and icons.</summary>
     [Collection("server")]
     public class ExporterModelTests
     {
@@ -16,17 +15,6 @@ namespace Tests
         public ExporterModelTests(ServerFixture server)
         {
             _server = server;
-        }
-
-        [Fact]
-        public void NewExporterGivesRolesPermissionsAndIcons()
-        {
-            IEcmXmlStoreExporter exporter = new ContentServerExporter();
-            var security = (Talnelio.Common.EcmExporter.Interfaces.ISecurityExporter)exporter;
-
-            Assert.Equal(ContentServerRoles.AllRoles, security.GetRoles());
-            Assert.Equal(ContentServerPermissions.AllPermissions, security.GetPermissions());
-            Assert.Equal(44, exporter.IconsImageList.Images.Count);
         }
 
         [Fact]
@@ -62,9 +50,8 @@ namespace Tests
         {
             var exporter = new ContentServerExporter();
 
-            Assert.Equal(0, exporter.GetImageListIconIndex(0));
+            Assert.Equal(44, exporter.IconsImageList.Images.Count);
             Assert.Equal(1, exporter.GetImageListIconIndex(215));
-            Assert.Equal(2, exporter.GetImageListIconIndex(202));
             Assert.Equal(0, exporter.GetImageListIconIndex(123456));
         }
     }

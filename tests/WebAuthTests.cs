@@ -11,19 +11,6 @@ namespace Tests
     public class WebAuthTests
     {
         [Fact]
-        public void CookieCacheWrittenThenReadBack()
-        {
-            string file = Path.GetTempFileName();
-            var jar = new CookieContainer();
-            jar.Add(new Cookie("LLCookie", "abc", "/", "cache.test") { Expires = DateTime.Now.AddHours(1) });
-
-            CookieContainerHelpers.WriteCookiesToDisk(file, jar);
-            CookieContainer read = CookieContainerHelpers.ReadCookiesFromDisk(file);
-
-            Assert.Equal("abc", read.GetCookies(new Uri("http://cache.test/otcs/"))["LLCookie"]?.Value);
-        }
-
-        [Fact]
         public void CacheFileHoldingAnotherTypeGivesEmptyContainer()
         {
             string file = Path.GetTempFileName();

@@ -62,9 +62,6 @@ namespace ContentServerStub
             return s;
         }
 
-        /// <summary>Starts on a free loopback port, with the CGI path from the data file.</summary>
-        public static Server StartOnFreePort(string dataFile) => Start(dataFile, $"http://127.0.0.1:{FreePort()}/");
-
         /// <summary>A loopback TCP port that is free at the moment of the call.</summary>
         public static int FreePort()
         {
@@ -182,7 +179,6 @@ namespace ContentServerStub
                 if (eq < 0 || part.Substring(0, eq).Trim() != "LLCookie") continue;
                 string value = part.Substring(eq + 1).Trim().Trim('"');
                 if (_cookies.TryGetValue(value, out int user)) return Data.Member(user);
-                if (Data.FixedCookie != null && value == Data.FixedCookie) return Data.Members.FirstOrDefault(m => (int)m["type"] == 0);
             }
             return null;
         }
@@ -230,9 +226,7 @@ namespace ContentServerStub
                 if ((int)node["type"] != 223) return Html(Page("Not a form", $"<p>{name} is not a form.</p>"), 400);
                 return Html(Page((string)node["name"], $"<h1>{name}</h1>{(string)node["form_html"] ?? "<form></form>"}"));
             }
-            var flat = Data.Flat(node);
-            return Html(Page((string)node["name"], $"<h1>{name}</h1><p>{WebUtility.HtmlEncode((string)flat["type_name"])} {flat["id"]}, " +
-                                                   $"modified {flat["modify_date"]}</p><p>{WebUtility.HtmlEncode((string)flat["description"])}</p>"));
+            return Html(Page("Not found", "<p>No such page.</p>"), 404);
         }
 
         // ----- REST API ------------------------------------------------------------------------------------------

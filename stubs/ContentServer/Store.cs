@@ -42,7 +42,6 @@ namespace ContentServerStub
         public string DataDirectory { get; }
         public string CgiPath { get; }
         public double? TicketTtlSeconds { get; }
-        public string FixedCookie { get; }
 
         readonly Dictionary<int, JObject> _nodes = new Dictionary<int, JObject>();
         readonly Dictionary<int, List<JObject>> _children = new Dictionary<int, List<JObject>>();
@@ -61,7 +60,6 @@ namespace ContentServerStub
             var server = Root["server"] as JObject ?? new JObject();
             CgiPath = "/" + ((string)server["cgi_path"] ?? "/otcs/cs.exe").Trim('/');
             TicketTtlSeconds = server["ticket_ttl"]?.Type is JTokenType.Integer or JTokenType.Float ? (double?)server["ticket_ttl"] : null;
-            FixedCookie = (string)server["llcookie"];
 
             foreach (JObject n in Arr(Root, "nodes")) AddNode(n, (int?)n["parent_id"] ?? -1);
             foreach (JObject m in Arr(Root, "members")) Add(_members, m, "member");
@@ -108,7 +106,6 @@ namespace ContentServerStub
         void Check(JObject n)
         {
             int id = Int(n, "id");
-            if (id == 215) throw Bad("no node may have id 215 (the exporter treats it as the admin workspace)");
             if (n["type"] == null) throw Bad($"node {id} has no type");
             int vn = 0;
             foreach (JObject v in Arr(n, "versions"))
@@ -122,8 +119,6 @@ namespace ContentServerStub
                 else bytes = Encoding.UTF8.GetBytes((string)v["content"] ?? "");
                 _content[(id, number)] = bytes;
             }
-            foreach (JObject c in Arr(n, "pulse_comments"))
-                if (((string)c["text"] ?? "").Contains("error")) throw Bad($"node {id}: a comment text may not contain 'error'");
             foreach (JObject c in Arr(n, "categories"))
                 if (!_categories.ContainsKey(Int(c, "category_id"))) throw Bad($"node {id}: unknown category {c["category_id"]}");
         }
@@ -133,7 +128,6 @@ namespace ContentServerStub
         public JObject Node(int id) => _nodes.TryGetValue(id, out var n) ? n : null;
         public JObject Member(int id) => _members.TryGetValue(id, out var m) ? m : null;
         public JObject Workflow(int id) => _workflows.TryGetValue(id, out var w) ? w : null;
-        public IEnumerable<JObject> Nodes => _nodes.Values;
         public IEnumerable<JObject> Members => _members.Values.OrderBy(m => Int(m, "id"));
 
         /// <summary>The user with this login and password, or null.</summary>

@@ -18,7 +18,7 @@ namespace Talnelio.Common.Logging
 
     public static class Log
     {
-        public static LogLevel MinimumLevel { get; set; } = LogLevel.Info;
+        private const LogLevel MinimumLevel = LogLevel.Info;
 
         public static void WriteLine(LogLevel level, string logName, string format, params object[] args) =>
             Write(level, logName, format, args);
