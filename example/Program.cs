@@ -133,6 +133,13 @@ namespace Example
                     queue.Enqueue(child);
                 }
 
+                // The host picks up what the exporter created during the crawl, such as a duplicate container as a link.
+                foreach (Document link in folder.Documents.Where(d => d.IsCreatedDuringFolderCrawl))
+                {
+                    items++;
+                    listing.AppendLine("I " + link.Path + Describe(link));
+                }
+
                 if (!folder.IsSucessFullyExported)
                 {
                     failed.AppendLine(ReportRow(folder, folder.ErrorMessage));

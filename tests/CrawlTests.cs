@@ -74,21 +74,9 @@ namespace Tests
                 Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
                 exporter.GetSubFolders(folders.Single(f => f.Name == "Archive"));
 
-                TextWriter error = Console.Error;
-                var log = new StringWriter();
-                Console.SetError(log);
-                Folder[] shared;
-                try
-                {
-                    shared = exporter.GetSubFolders(folders.Single(f => f.Name == "Shared"));
-                }
-                finally
-                {
-                    Console.SetError(error);
-                }
-
-                Assert.Empty(shared);
-                Assert.Equal(linked, log.ToString().Contains("created as a link of name: Reports.ASPX"));
+                Folder shared = folders.Single(f => f.Name == "Shared");
+                Assert.Empty(exporter.GetSubFolders(shared));
+                Assert.Equal(linked, shared.Documents.Any(d => d.IsCreatedDuringFolderCrawl && d.Name == "Reports.ASPX"));
             }
         }
     }

@@ -220,6 +220,7 @@ namespace Talnelio.Common.EcmExporter
     public class Folder : Item
     {
         private readonly List<Folder> _childFolders = new List<Folder>();
+        private readonly List<Document> _documents = new List<Document>();
         private readonly HashSet<string> _usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public Folder(Folder parent, string name, string url, PropertySet propertySet) : base(parent, name, url, propertySet)
@@ -232,6 +233,8 @@ namespace Talnelio.Common.EcmExporter
         }
 
         public IList<Folder> ChildFolders => _childFolders;
+        /// <summary>The documents created under this folder, kept as the host keeps them.</summary>
+        public IList<Document> Documents => _documents;
         public bool HasChildFolders => _childFolders.Count > 0;
         public bool IsSucessFullyExported { get; set; } = true;
         public string ErrorMessage { get; set; }
@@ -280,6 +283,7 @@ namespace Talnelio.Common.EcmExporter
         public Document(Folder parent, string name, string url, PropertySet propertySet, Document mainDocument,
             string versionLabel, string versionComment, bool isCheckedOut, bool isHidden) : base(parent, name, url, propertySet)
         {
+            parent?.Documents.Add(this);
             MainDocument = mainDocument;
             VersionLabel = versionLabel;
             VersionComment = versionComment;
