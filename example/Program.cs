@@ -59,14 +59,18 @@ namespace Example
         public static int SignIn(string settingsFile)
         {
             CustomOptions options = ReadSettings(settingsFile);
-            string url = options.WebFullCgiUrl.Trim();
+            return SignIn(options.WebFullCgiUrl.Trim(), options.WebUsername, options.WebPassword);
+        }
+
+        public static int SignIn(string url, string username, string password)
+        {
             var cookies = new CookieContainer();
             using (var handler = new HttpClientHandler { CookieContainer = cookies })
             using (var client = new HttpClient(handler))
             {
                 var form = new FormUrlEncodedContent(new Dictionary<string, string>
                 {
-                    ["func"] = "ll.login", ["username"] = options.WebUsername, ["password"] = options.WebPassword
+                    ["func"] = "ll.login", ["username"] = username, ["password"] = password
                 });
                 HttpResponseMessage response = client.PostAsync(url, form).Result;
                 if (!response.IsSuccessStatusCode || cookies.GetCookies(new Uri(url))["LLCookie"] == null)

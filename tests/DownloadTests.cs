@@ -28,6 +28,10 @@ namespace Tests
         private static Item[] Items(ContentServerExporter exporter, Folder folder) =>
             exporter.GetFolderItems(folder, new PropertyValuePair[0], false, int.MaxValue);
 
+        /// <summary>The newest version of Contract.txt, as the exporter lists it.</summary>
+        private static Document Contract(ContentServerExporter exporter) =>
+            Items(exporter, Child(exporter, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
+
         private byte[] Content(int id, int version) => _server.Server.Data.Content(_server.Server.Data.Node(id), version, out _);
 
         [Fact]
@@ -104,19 +108,18 @@ namespace Tests
         public void FailedDownloadEndsInFalseAndAReportEntry()
         {
             ContentServerExporter exporter = _server.Connect(o => o.ExportVersions = true);
-            Folder projects = Child(exporter, "Projects");
-            Document version = Items(exporter, projects).OfType<Document>().First(d => d.Name == "Contract.txt");
+            Document version = Contract(exporter);
 
             // A version the server does not have is not retried.
             version.SetItemPropertyValue(ContentServerProperties.VersionNumberProperty, 99);
-            Assert.False(exporter.DownloadItem(projects, version, _output, "missing", out string error));
+            Assert.False(exporter.DownloadItem(version.Parent, version, _output, "missing", out string error));
             Assert.Contains("404", error);
 
             // A 500 is retried until the attempts run out.
             using (ContentServerStub.Server server = ServerFixture.Start("sample.json"))
             {
                 ContentServerExporter other = _server.Connect(server, o => o.ExportVersions = true);
-                Document current = Items(other, Child(other, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
+                Document current = Contract(other);
                 ((Newtonsoft.Json.Linq.JArray)server.Data.Node(3001)["versions"]).Add(new Newtonsoft.Json.Linq.JObject { ["version_number"] = 7 });
                 current.SetItemPropertyValue(ContentServerProperties.VersionNumberProperty, 7);
                 Assert.False(other.DownloadItem(current.Parent, current, _output, "broken", out error));
@@ -127,7 +130,7 @@ namespace Tests
             using (ContentServerStub.Server server = ServerFixture.StartWithShortTickets())
             {
                 ContentServerExporter shortLived = _server.Connect(server, o => o.ExportVersions = true);
-                Document current = Items(shortLived, Child(shortLived, "Projects")).OfType<Document>().First(d => d.Name == "Contract.txt");
+                Document current = Contract(shortLived);
                 System.Threading.Thread.Sleep(1500);
                 Assert.True(shortLived.DownloadItem(current.Parent, current, _output, "renewed", out error), error);
             }

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using ContentServerStub;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
-using Talnelio.Common;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.WebAuth;
 using Xunit;
 
 // Windows Forms under Mono is not safe for forms made on several threads at once, and the exporter keeps static state.
@@ -40,21 +36,8 @@ namespace Tests
         public static Server Start(string dataFile) =>
             Server.Start(DataFile(dataFile), $"http://127.0.0.1:{Server.FreePort()}/otcs/cs.exe/");
 
-        /// <summary>Posts the server's sign-in form as a browser would and writes the cookie it got into the cache.</summary>
-        public void SignInAndCacheCookie()
-        {
-            var cookies = new CookieContainer();
-            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }))
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["username"] = "admin", ["password"] = "admin-password"
-                });
-                Assert.True(client.PostAsync(Server.CgiUrl, form).Result.IsSuccessStatusCode);
-            }
-
-            CookieContainerHelpers.WriteCookiesToDisk(Utils.GetTalnelioSiteCookie(Server.CgiUrl), cookies);
-        }
+        /// <summary>Signs in through the server's form as the example does, which writes the cookie it got into the cache.</summary>
+        public void SignInAndCacheCookie() => Assert.Equal(0, Example.Program.SignIn(Server.CgiUrl, "admin", "admin-password"));
 
         /// <summary>An exporter connected to the given server as the host does it.</summary>
         public ContentServerExporter Connect(Server server, Action<CustomOptions> configure = null)
