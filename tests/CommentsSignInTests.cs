@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Windows.Forms;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmExporter;
@@ -39,7 +40,7 @@ namespace Tests
             Assert.Contains(items, i => i.Name.StartsWith("3001_Contract.txt"));
             Assert.Contains("Please review section 2 before signing.", comments);
             Assert.Contains($"commented on <a href='{Open(3001)}'>Contract.txt</a>" + Environment.NewLine +
-                            "Reviewed, section 2 is fine.", comments);
+                            "Reviewed, section 2 is fine; the error in it is mended.", comments);
             Assert.Contains(comments, c => c.StartsWith($"<span class='OTCSP_nodeLink' url='{Open(3003)}'>Spec.md</span><a href='{Open(3003)}'>Spec.md</a>"));
         }
 
@@ -67,7 +68,11 @@ namespace Tests
 
             using (var form = new TalnelioDownloaderForm(_server.Server.CgiUrl, file))
             {
-                form.ShowDialog();
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+            }
+            using (var form = new TalnelioDownloaderForm(_server.Server.CgiUrl + "/missing", file + ".missing"))
+            {
+                Assert.Equal(DialogResult.Abort, form.ShowDialog());
             }
 
             Assert.Contains("Sign in", File.ReadAllText(file));

@@ -53,13 +53,18 @@ namespace Tests
             using (Server server = ServerFixture.Start("crawl.json"))
             {
                 ContentServerExporter withProfiles = _server.Connect(server, o => o.ExportProjectProfiles = true);
-                ContentServerExporter exporter = _server.Connect(server, o => o.ExportProjectProfiles = false);
+                ContentServerExporter exporter = _server.Connect(server, o => { o.ExportProjectProfiles = false; o.ExportMyAssignments = true; });
 
                 Assert.Equal(new[] { "Archive", "Profile", "Shared" },
                     withProfiles.GetSubFolders(withProfiles.GetRootFolders().Single(r => r.Id == "2000")).Select(f => f.Name));
                 Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
                 Assert.Equal(new[] { "Archive", "Shared" }, folders.Select(f => f.Name));
                 Assert.Equal(new[] { "Reports" }, exporter.GetSubFolders(folders[0]).Select(f => f.Name));
+                // The unreadable assignment is reported by the folder and the item listing of My Assignments.
+                Folder assignments = exporter.GetRootFolders().Single(r => r.Name == "My Assignments");
+                Assert.Empty(exporter.GetSubFolders(assignments));
+                Assert.Empty(exporter.GetFolderItems(assignments, new PropertyValuePair[0], false, int.MaxValue));
+                Assert.Equal(2, exporter.ExecutionReport.Entries.Count(e => e.ToString().Contains("Could not read an assignment.")));
             }
         }
 

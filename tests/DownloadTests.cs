@@ -66,7 +66,7 @@ namespace Tests
             {
                 Assert.True(exporter.DownloadItem(projects, link, _output, link.Name, out string error), error);
                 string url = link.GetPropertyValue(ContentServerProperties.UrlProperty).ToString();
-                Assert.Contains("<mso:URL msdt:dt=\"string\">" + url + "</mso:URL>", File.ReadAllText(Path.Combine(_output, link.Name)));
+                Assert.Contains("<mso:URL msdt:dt=\"string\">" + url.Replace("&", "&amp;") + "</mso:URL>", File.ReadAllText(Path.Combine(_output, link.Name)));
             }
 
             Assert.Contains("http://localhost/intranet/handbook", File.ReadAllText(Path.Combine(_output, "Intranet handbook.ASPX")));

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ContentServerStub;
+using Newtonsoft.Json.Linq;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.ContentServerProperty;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
@@ -73,6 +75,31 @@ namespace Tests
             Assert.Equal(new[] { "Beta", "Tag the release", "Write release notes" }, tasks.Select(i => i.Name).OrderBy(n => n));
             Assert.All(tasks, t => Assert.Equal("Release Tasks Properties (3400)", t.PropertySet?.Id));
             Assert.Equal(new[] { "Release 2.0 is out" }, Items(null, "News Channel").Select(i => i.Name));
+        }
+
+        [Fact]
+        public void UnreadableEmailIsSkippedAndTaskLinksOfEveryPageAreKept()
+        {
+            using (Server server = ServerFixture.StartChanged("late-mail-many-links.json", node =>
+            {
+                ((JArray)node(3100)["children"]).Insert(0, JObject.Parse(
+                    "{ 'id': 3103, 'type': 749, 'name': 'Late.eml', 'email': { 'subject': 'Late', 'sentdate': '2020-01-14T10:00:00Z' } }"));
+                foreach (int id in Enumerable.Range(3410, 25))
+                {
+                    ((JArray)node(3402)["children"]).Add(new JObject { ["id"] = id, ["type"] = 1, ["name"] = "Link " + id, ["original_id"] = 3001 });
+                }
+            }))
+            {
+                ContentServerExporter exporter = _server.Connect(server);
+                Folder[] folders = exporter.GetSubFolders(exporter.GetRootFolders().Single(r => r.Id == "2000"));
+
+                Item[] mail = exporter.GetFolderItems(folders.Single(f => f.Name == "Project Mail"), new PropertyValuePair[0], false, int.MaxValue);
+                Item task = exporter.GetFolderItems(folders.Single(f => f.Name == "Release Tasks"), new PropertyValuePair[0], false, int.MaxValue)
+                    .Single(i => i.Name == "Write release notes");
+
+                Assert.Equal(new[] { "Kick-off invitation", "Minutes" }, mail.Select(i => Value(i, "Subject") as string).OrderBy(s => s));
+                Assert.Equal(26, ((string)Value(task, "Content Server Attachments")).Split('\n').Count(l => l.StartsWith("<a href")));
+            }
         }
 
         [Fact]

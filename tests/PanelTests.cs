@@ -47,6 +47,10 @@ namespace Tests
             }
 
             Assert.True(panel.IsValid());
+            CustomOptions csvSecurity = Options("http://127.0.0.1:8090/otcs/cs.exe");
+            csvSecurity.ExportSecuritySettings = csvSecurity.ExportSecuritiesUsingCsv = true;
+            csvSecurity.AclFilePath = csvSecurity.UserFilePath = "";
+            Assert.False(Panel(csvSecurity).IsValid());
             Assert.Equal("http://127.0.0.1:8090/otcs/cs.exe", shown.WebFullCgiUrl);
             Assert.Equal("3", shown.MaxVersionNumber);
             Assert.Equal(Zone, shown.TimeZoneInfoId);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ContentServerStub;
+using Newtonsoft.Json.Linq;
 using Talnelio.Common.EcmContentServerExporter;
 using Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard;
 using Talnelio.Common.EcmExporter;
@@ -30,6 +31,15 @@ namespace Tests
             string data = DataFile("short-tickets.json");
             File.WriteAllText(data, File.ReadAllText(DataFile("sample.json")).Replace("\"ticket_ttl\": 3600", "\"ticket_ttl\": 1"));
             return Start("short-tickets.json");
+        }
+
+        /// <summary>A server on the sample data after a change to its nodes, written to the data folder under the given name.</summary>
+        public static Server StartChanged(string dataFile, Action<Func<int, JObject>> change)
+        {
+            JObject data = JObject.Parse(File.ReadAllText(DataFile("sample.json")));
+            change(id => (JObject)data["nodes"].SelectToken($"$..[?(@.id == {id})]"));
+            File.WriteAllText(DataFile(dataFile), data.ToString());
+            return Start(dataFile);
         }
 
         /// <summary>A server replacement on a data file of the tests' data folder, on a free loopback port.</summary>

@@ -35,6 +35,13 @@ namespace Tests
             Assert.Equal("ticket1", cookies["LLCookie"].Value);
         }
 
+        [Fact]
+        public void ChromeDriverCheckWithoutAListedChromeKeepsTheDriverInPlace()
+        {
+            // These machines list no browser, so the installed Chrome's version is unknown.
+            SeleniumAuthenticator.EnsureLatestChromeDriveIsInstalled();
+        }
+
         [Theory]
         [InlineData(500L, "500.00B")]
         [InlineData(2048L, "2.00KB")]

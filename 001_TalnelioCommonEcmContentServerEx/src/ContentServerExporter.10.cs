@@ -543,10 +543,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                 }
                 catch (Exception ex)
                 {
-                    // Any failure while reading the reports is logged at debug level only. The
-                    // result then holds just the direct root, plus whatever items were queued
-                    // before the failure.
-                    Log.WriteLine(LogLevel.DEBUG, LogName, "Failed to get root folder for re-export.", ex);
+                    // Any failure while reading the reports is logged and reported. The result then
+                    // holds just the direct root, plus whatever items were queued before the failure.
+                    Log.WriteLine(LogLevel.Error, LogName, "Failed to get root folder for re-export.", ex);
+                    _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed to get root folder for re-export.", ex);
                 }
             }
             Log.WriteLine(LogLevel.SUCCESS, LogName, "Fetched roots of the server");

@@ -190,8 +190,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 foreach (var assignment in (from JsonObject dataPackage in (JsonArray)resultsObject["results"]
                                             select (JsonObject)dataPackage["data"]).Cast<JsonObject>())
                 {
-                    // A failure on one assignment skips only that assignment and writes no log
-                    // line or report entry; the loop continues with the next one.
+                    // A failure on one assignment skips only that assignment, logged and
+                    // reported; the loop continues with the next one.
                     try
                     {
                         var json = (JsonObject)assignment["assignments"];
@@ -304,8 +304,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                         results.Add(workFlowStepFolder);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Log.WriteLine(LogLevel.Error, LogName, "Could not read an assignment.", ex);
+                        _executionReport.AddEntry(ExecutionReportEntryType.Error, "Could not read an assignment.", ex);
                     }
                 }
 
@@ -358,8 +360,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 foreach (var assignment in (from JsonObject dataPackage in (JsonArray)resultsObject["results"]
                                             select (JsonObject)dataPackage["data"]).Cast<JsonObject>())
                 {
-                    // A failure on one assignment skips only that assignment and writes no log
-                    // line or report entry; the loop continues with the next one.
+                    // A failure on one assignment skips only that assignment, logged and
+                    // reported; the loop continues with the next one.
                     try
                     {
                         var json = (JsonObject)assignment["assignments"];
@@ -383,8 +385,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                         
 
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Log.WriteLine(LogLevel.Error, LogName, "Could not read an assignment.", ex);
+                        _executionReport.AddEntry(ExecutionReportEntryType.Error, "Could not read an assignment.", ex);
                     }
                 }
 

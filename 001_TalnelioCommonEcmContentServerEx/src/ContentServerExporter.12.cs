@@ -56,12 +56,13 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var dataPackages = (JsonArray)((JsonObject)((JsonObject)SimpleJson.DeserializeObject<JsonObject>(response.Content)["results"])["definition"])["data_packages"];
                 var attachmentFolderId = 0;
                 // The first data package with a parseable attachment_folder_id wins. Packages
-                // without one throw and are skipped silently. If none has one, attachmentFolderId
-                // stays 0 and node 0 is requested next.
+                // without one throw and are skipped silently. If none has one, the map has no
+                // attachment folder.
                 foreach (var dataPackage in from JsonObject package in dataPackages
                                             let data = (JsonObject)package["data"]
                                             select data)
                 { try { attachmentFolderId = int.Parse(((object)dataPackage["attachment_folder_id"]).ToString()); break; } catch (Exception) { } }
+                if (attachmentFolderId == 0) return folders;
 
                 Log.WriteLine(LogLevel.Trace, LogName, "Extracted attachment folder ID of the WorkFlow Map '{0}': {1}", parent.Name, id);
 

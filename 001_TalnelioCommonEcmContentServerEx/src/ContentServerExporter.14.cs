@@ -557,7 +557,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // Owner
                                         if (data["wnd_owner"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Owned By").Value;
+                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Owned By")?.Value;
                                             data["wnd_owner"] = ownedBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data,
@@ -566,7 +566,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // CreatedBy
                                         if (data["wnd_createdby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By").Value;
+                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
                                             data["wnd_createdby"] = ownedBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data,
@@ -575,7 +575,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // ModifiedBy
                                         if (data["wnd_modifiedby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By").Value;
+                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
                                             data["wnd_modifiedby"] = ownedBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedByProperty, data,

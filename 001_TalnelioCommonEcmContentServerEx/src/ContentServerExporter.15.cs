@@ -95,7 +95,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedProperty, data, "create_date");
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedProperty, data, "modify_date");
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DescriptionProperty, data, "description");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data, "create_user_id");
+                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data, "owner_user_id");
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data, "create_user_id");
 
                 if (parentId == -8)
@@ -166,7 +166,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             {
                 Log.WriteLine(LogLevel.DEBUG, LogName, "Could not get properties of Task '" + name + "': " + id, ex);
                 _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Could not get properties of Task '" + name + "': " + id, ex);
-                return dataitem;
+                return null;
             }
         }
         

@@ -143,39 +143,45 @@ namespace Talnelio.Common.EcmContentServerExporter
             restRequest.AddParameter("limit", PageLimit);
             restRequest.AddParameter("fields", "data");
             restRequest.AddParameter("fields", "page_total");
-            restRequest.AddOrUpdateParameter("page", 1);
+            // The links of every page are read; page 1 gives the page count.
+            var totalPages = 1;
 
             try
             {
-                var response = restClient.GetWithTokenRetry(restRequest, _tokenHelper, _apiRetryAttempts);
-
-                if (!response.StatusCode.Equals(HttpStatusCode.OK))
+                for (var page = 1; page <= totalPages; page++)
                 {
-                    Log.WriteLine(LogLevel.Error, LogName, "Could not get content server attachments of '" + item.Name + "': " + id + ", " + response.StatusCode.ResponseStatusErrorCode() + ", " + response.ErrorMessage, new Exception(response.Content));
-                    return string.Empty;
-                }
+                    restRequest.AddOrUpdateParameter("page", page);
+                    var response = restClient.GetWithTokenRetry(restRequest, _tokenHelper, _apiRetryAttempts);
 
-                var jsonObj = SimpleJson.DeserializeObject<JsonObject>(response.Content);
-                var objData = (JsonArray)jsonObj["data"];
+                    if (!response.StatusCode.Equals(HttpStatusCode.OK))
+                    {
+                        Log.WriteLine(LogLevel.Error, LogName, "Could not get content server attachments of '" + item.Name + "': " + id + ", " + response.StatusCode.ResponseStatusErrorCode() + ", " + response.ErrorMessage, new Exception(response.Content));
+                        return string.Empty;
+                    }
 
-                // No child nodes gives an empty string, the same result as a failed call, so
-                // callers cannot tell the two apart.
-                if (objData.Count == 0)
-                {
-                    return string.Empty;
-                }
+                    var jsonObj = SimpleJson.DeserializeObject<JsonObject>(response.Content);
+                    totalPages = int.Parse(jsonObj["page_total"].ToString());
+                    var objData = (JsonArray)jsonObj["data"];
 
-                foreach (var objDatum in objData)
-                {
-                    var objDatumOriginalId = int.Parse(((JsonObject)objDatum)["original_id"].ToString());
-                    var objDatumId = int.Parse(((JsonObject)objDatum)["id"].ToString());
-                    var objDatumName = ((JsonObject)objDatum)["name"].ToString();
-                    var objDatumType = int.Parse(((JsonObject)objDatum)["type"].ToString());
-                    var generatedUrl = ExporterUtilities.GetObjectUrl(_url, objDatumOriginalId.ToString(), 0, (ContentServerSubType)objDatumType, LiveLinkScope.None);
-                    // Only the display name is HTML-encoded. Each link goes on its own line.
-                    var attachmentLink = "<a href = '" + generatedUrl + "'>" + WebUtility.HtmlEncode(objDatumName) + "</a>";
+                    // No child nodes gives an empty string, the same result as a failed call, so
+                    // callers cannot tell the two apart.
+                    if (objData.Count == 0)
+                    {
+                        break;
+                    }
 
-                    attachmentLinks.AppendLine(attachmentLink);
+                    foreach (var objDatum in objData)
+                    {
+                        var objDatumOriginalId = int.Parse(((JsonObject)objDatum)["original_id"].ToString());
+                        var objDatumId = int.Parse(((JsonObject)objDatum)["id"].ToString());
+                        var objDatumName = ((JsonObject)objDatum)["name"].ToString();
+                        var objDatumType = int.Parse(((JsonObject)objDatum)["type"].ToString());
+                        var generatedUrl = ExporterUtilities.GetObjectUrl(_url, objDatumOriginalId.ToString(), 0, (ContentServerSubType)objDatumType, LiveLinkScope.None);
+                        // Only the display name is HTML-encoded. Each link goes on its own line.
+                        var attachmentLink = "<a href = '" + generatedUrl + "'>" + WebUtility.HtmlEncode(objDatumName) + "</a>";
+
+                        attachmentLinks.AppendLine(attachmentLink);
+                    }
                 }
 
                 Log.WriteLine(LogLevel.Info, LogName, "Extracted Content Server Attachment(s) of the Item '{0}': {1}", item.Name, id);

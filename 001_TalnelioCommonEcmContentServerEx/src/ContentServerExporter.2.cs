@@ -328,7 +328,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 						var taskDetails = GetTaskDetails(int.Parse(taskItem.Id), taskItem.Name, container, taskListPropertySet);
 						ContentServerPropertiesSets.CustomizedContentServerPropertySets.Add(taskListPropertySet);
 
-						allItems.Add(taskDetails);
+						if (taskDetails != null)
+						{
+							allItems.Add(taskDetails);
+						}
 					}
 				}
 			}

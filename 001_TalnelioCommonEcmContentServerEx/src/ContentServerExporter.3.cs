@@ -215,8 +215,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         @"Could not get " + documentType.ConvertEnumToString() + itemName + @"of folder '" +
                         parent.Name + @"': " + folderId, ex);
                     // A page-level failure marks the whole parent folder as not fully exported,
-                    // while per-item failures above only reach the log and the report. GetForms
-                    // does not set these flags.
+                    // while per-item failures above only reach the log and the report.
                     parent.IsSucessFullyExported = false;
                     parent.ErrorMessage = ex.Message;
                 }
@@ -368,8 +367,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 catch (Exception ex)
                 {
                     // itemName names the last form reached on this page, or stays null when the
-                    // page itself failed. Unlike the other two methods, this does not mark the
-                    // parent folder as failed.
+                    // page itself failed. Like the other two methods, this marks the parent folder
+                    // as failed.
                     if (!string.IsNullOrEmpty(itemName)) itemName = @" (" + itemName + @") ";
                     Log.WriteLine(LogLevel.Error, LogName,
                         @"Could not get " + documentType.ConvertEnumToString() + itemName + @"of folder '" +
@@ -377,6 +376,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     _executionReport.AddEntry(ExecutionReportEntryType.Failed,
                         @"Could not get " + documentType.ConvertEnumToString() + itemName + @"of folder '" +
                         parent.Name + @"': " + folderId, ex);
+                    parent.IsSucessFullyExported = false;
+                    parent.ErrorMessage = ex.Message;
                 }
 
                 pageNumber++;

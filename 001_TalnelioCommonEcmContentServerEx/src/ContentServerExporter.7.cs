@@ -82,17 +82,26 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // This fallback runs when either branch above throws, for example when a date has
                 // a time-zone suffix or hasattachments is not "true" or "false". It expects
                 // emailproperties to be a JSON string holding a "Properties" object with
-                // capitalised keys. prop is whatever object was assigned before the failure. An
-                // exception thrown in this block is not caught inside this method.
-                var jObj = SimpleJson.DeserializeObject<JsonObject>(prop["emailproperties"].ToString());
-                var emailProp = (JsonObject)jObj["Properties"];
-                hasAttachments = int.Parse(emailProp["HasAttachments"].ToString()) > 0;
-                cc = emailProp["CC"] != null ? emailProp["CC"].ToString() : string.Empty;
-                to = emailProp["To"] != null ? emailProp["To"].ToString() : string.Empty;
-                subject = emailProp["Subject"] != null ? emailProp["Subject"].ToString() : string.Empty;
-                from = emailProp["From"] != null ? emailProp["From"].ToString() : string.Empty;
-                sentDateTime = emailProp["SentDate"] != null ? DateTime.ParseExact(emailProp["SentDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
-                receivedDateTime = emailProp["ReceivedDate"] != null ? DateTime.ParseExact(emailProp["ReceivedDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
+                // capitalised keys. prop is whatever object was assigned before the failure. When
+                // this block throws too, the email is skipped with a warning.
+                try
+                {
+                    var jObj = SimpleJson.DeserializeObject<JsonObject>(prop["emailproperties"].ToString());
+                    var emailProp = (JsonObject)jObj["Properties"];
+                    hasAttachments = int.Parse(emailProp["HasAttachments"].ToString()) > 0;
+                    cc = emailProp["CC"] != null ? emailProp["CC"].ToString() : string.Empty;
+                    to = emailProp["To"] != null ? emailProp["To"].ToString() : string.Empty;
+                    subject = emailProp["Subject"] != null ? emailProp["Subject"].ToString() : string.Empty;
+                    from = emailProp["From"] != null ? emailProp["From"].ToString() : string.Empty;
+                    sentDateTime = emailProp["SentDate"] != null ? DateTime.ParseExact(emailProp["SentDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
+                    receivedDateTime = emailProp["ReceivedDate"] != null ? DateTime.ParseExact(emailProp["ReceivedDate"].ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) : DateTime.MinValue;
+                }
+                catch (Exception e)
+                {
+                    Log.WriteLine(LogLevel.Warning, LogName, "Could not get " + ExporterUtilities.ConvertEnumToString(docContentServerSubType) + " of folder '" + parent.Name + "': " + parentId + " using REST API V2", e);
+                    _executionReport.AddEntry(ExecutionReportEntryType.ItemWarning, "Could not get " + ExporterUtilities.ConvertEnumToString(docContentServerSubType) + " of folder '" + parent.Name + "': " + parentId + " using REST API V2", e);
+                    return false;
+                }
             }
 
             

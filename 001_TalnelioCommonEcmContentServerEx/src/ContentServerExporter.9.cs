@@ -457,7 +457,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     }
                 }
 
-                Log.WriteLine(LogLevel.Error, LogName, "Successfully got the categories of item '{0}': {1}", name, id);
+                Log.WriteLine(LogLevel.Info, LogName, "Successfully got the categories of item '{0}': {1}", name, id);
 
                 //Creating PropertySet
                 var propertySetDescription =

@@ -120,10 +120,12 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             try
             {
-                // Unlike Timeout, a missing or unparsable value is not restored to its field
-                // default. TryParse leaves _waitBeforeTokenRenew at 0, and 0 is what TokenHelper
-                // receives.
-                int.TryParse(ConfigurationManager.AppSettings["ContentServerWaitBeforeTokenRenew"], out _waitBeforeTokenRenew);
+                // As with Timeout, a missing or unparsable value sets _waitBeforeTokenRenew to 0,
+                // so the default is put back.
+                if (!int.TryParse(ConfigurationManager.AppSettings["ContentServerWaitBeforeTokenRenew"], out _waitBeforeTokenRenew))
+                {
+                    _waitBeforeTokenRenew = 30000;
+                }
                 Log.WriteLine(LogLevel.DEBUG, LogName, "ContentServerWaitBeforeTokenRenew: {0}", _waitBeforeTokenRenew);
             }
             catch (Exception e)
@@ -639,10 +641,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                     writer.WriteLine("<!--[if gte mso 9]><xml><mso:CustomDocumentProperties>");
                     writer.WriteLine("<mso:ContentType msdt:dt=\"string\">Link to a Document</mso:ContentType>");
 
-                    // The URL is written into the XML without escaping. GetPropertyValue must
-                    // return a value here, or ToString throws.
+                    // The URL is escaped for the XML. GetPropertyValue must return a value here, or
+                    // ToString throws.
                     string url = document.GetPropertyValue(ContentServerProperties.UrlProperty).ToString();
-                    writer.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", url);
+                    writer.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", System.Security.SecurityElement.Escape(url));
                     writer.WriteLine("</mso:CustomDocumentProperties></xml><![endif]-->");
                     writer.WriteLine("</head><body>");
                     writer.WriteLine("<form id='Form1' runat='server'>");

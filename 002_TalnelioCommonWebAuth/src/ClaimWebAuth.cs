@@ -51,7 +51,7 @@ namespace Talnelio.Common.WebAuth
 
             // Ensure cookies for root site as well, This might be an issue if not able to open root site URL
             var rootUrl = Utils.GetSiteUrl(siteUrlString);
-            if (string.Compare(_siteUri.Authority, rootUrl, System.StringComparison.OrdinalIgnoreCase) != 0)
+            if (string.Compare(siteUrlString, rootUrl, System.StringComparison.OrdinalIgnoreCase) != 0)
             {
                 // Make sure the root url is different
                 list.Add(new KeyValuePair<System.Uri, string>(new System.Uri(Utils.GetSiteUrl(siteUrlString)),

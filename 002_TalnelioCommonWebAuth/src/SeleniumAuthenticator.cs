@@ -86,7 +86,7 @@ namespace Talnelio.Common.WebAuth
                 var browser = new Browser();
                 try
                 {
-                    RegistryKey subKey = browserKeys.OpenSubKey(s);
+                    using RegistryKey subKey = browserKeys.OpenSubKey(s);
                     if (subKey == null)
                     {
                         continue;
@@ -96,15 +96,15 @@ namespace Talnelio.Common.WebAuth
                     browser.Name = (string) subKey.GetValue(null);
 
                     // Get Executable Path
-                    RegistryKey regKeyAppPath = subKey.OpenSubKey("shell\\open\\command");
-                    browser.Path = StripQuotes(regKeyAppPath?.GetValue(null).ToString());
+                    using RegistryKey regKeyAppPath = subKey.OpenSubKey("shell\\open\\command");
+                    browser.Path = StripQuotes(regKeyAppPath?.GetValue(null)?.ToString());
 
                     // Get Favicon Path
-                    RegistryKey regIconKey = subKey.OpenSubKey("DefaultIcon");
-                    browser.IconPath = StripQuotes(regIconKey?.GetValue(null).ToString());
+                    using RegistryKey regIconKey = subKey.OpenSubKey("DefaultIcon");
+                    browser.IconPath = StripQuotes(regIconKey?.GetValue(null)?.ToString());
 
                     // Get File Version
-                    browser.Version = browser.Path != null
+                    browser.Version = !string.IsNullOrEmpty(browser.Path)
                         ? FileVersionInfo.GetVersionInfo(browser.Path).FileVersion
                         : "unknown";
                 }
@@ -116,6 +116,8 @@ namespace Talnelio.Common.WebAuth
 
                 yield return browser;
             }
+
+            browserKeys.Close();
         }
 
         private static string StripQuotes(string s)
@@ -401,7 +403,8 @@ namespace Talnelio.Common.WebAuth
                     string version = browser?.Version;
                     edgePath = browser?.Path;
 
-                    if (version != null && version.Equals(driverVersion))
+                    // An unknown version has no driver to download; the driver in place stays.
+                    if (version == null || version.Equals(driverVersion))
                     {
                         // No need to update driver
                         return edgePath;
@@ -411,8 +414,13 @@ namespace Talnelio.Common.WebAuth
 
                     var fileName = Path.GetTempPath() + "edgedriver_win32.zip";
 
-                    var form = new TalnelioDownloaderForm(url, fileName);
-                    form.ShowDialog();
+                    using (var form = new TalnelioDownloaderForm(url, fileName))
+                    {
+                        if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                        {
+                            throw new Exception("Could not download " + url);
+                        }
+                    }
 
                     // Extract and replace edge driver
 
@@ -577,7 +585,8 @@ namespace Talnelio.Common.WebAuth
                         Regex.IsMatch(b.Name, "chrome", RegexOptions.IgnoreCase))
                     ?.Version;
 
-                if (version != null && version.Equals(driverVersion))
+                // An unknown version has no driver to download; the driver in place stays.
+                if (version == null || version.Equals(driverVersion))
                 {
                     // No need to update driver
                     return;
@@ -588,8 +597,11 @@ namespace Talnelio.Common.WebAuth
                     $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", bv.Take(3))}";
 
                 // Now we get actual URL
-                var agent = new WebClient();
-                string id = agent.DownloadString(baseLatestUrl);
+                string id;
+                using (var agent = new WebClient())
+                {
+                    id = agent.DownloadString(baseLatestUrl);
+                }
 
                 if (id.Equals(driverId))
                 {
@@ -602,8 +614,13 @@ namespace Talnelio.Common.WebAuth
 
                 var fileName = "chromedriver_win32.zip";
 
-                var form = new TalnelioDownloaderForm(url, fileName);
-                form.ShowDialog();
+                using (var form = new TalnelioDownloaderForm(url, fileName))
+                {
+                    if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    {
+                        throw new Exception("Could not download " + url);
+                    }
+                }
 
                 // Extract and replace chrome driver
 

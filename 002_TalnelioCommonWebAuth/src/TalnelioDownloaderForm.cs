@@ -33,7 +33,7 @@ namespace Talnelio.Common.WebAuth
 
         public void Download(string address, string fileName)
         {
-            var client = new WebClient();
+            var client = _client;
 
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
             client.DownloadFileCompleted += Client_DownloadFileCompleted;
@@ -42,7 +42,10 @@ namespace Talnelio.Common.WebAuth
 
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            progressTextLabel.Text = @"Download complete";
+            // A failed or cancelled download closes the form with Abort, so the caller does not use the file.
+            bool failed = e.Error != null || e.Cancelled;
+            progressTextLabel.Text = failed ? @"Download failed" : @"Download complete";
+            DialogResult = failed ? DialogResult.Abort : DialogResult.OK;
             _client.Dispose();
 
             Close();

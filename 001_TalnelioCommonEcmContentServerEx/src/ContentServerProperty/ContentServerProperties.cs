@@ -159,7 +159,7 @@ namespace Talnelio.Common.EcmContentServerExporter.ContentServerProperty
             VersionIdProperty = new Property("versionId", "Version Id", PropertyType.CATEGORY);
             VersionNumberProperty = new Property("versionNumber", "Version Number", PropertyType.CATEGORY);
             VersionMajorNumberProperty = new Property("versionMajorNumber", "Major Version Number", PropertyType.CATEGORY);
-            VersionMinorNumberProperty = new Property("versionMinorNumber ", "Minor Version Number", PropertyType.CATEGORY);
+            VersionMinorNumberProperty = new Property("versionMinorNumber", "Minor Version Number", PropertyType.CATEGORY);
             VersionDescriptionProperty = new Property("versionDescription", "Version Description", PropertyType.TEXT);
             CategoryProperty = new Property("category", "Category", PropertyType.TEXT);
             // The key here is capitalized, unlike most keys in this method. Lookups using

@@ -236,9 +236,8 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 						  if(string.IsNullOrEmpty(options.TimeZoneInfoId))
 						  {
 								// Older saved files may have no time zone id. The fallback is the
-								// local standard name, which on Windows usually also works as a
-								// system time zone id for FindSystemTimeZoneById.
-								options.TimeZoneInfoId = TimeZone.CurrentTimeZone.StandardName;
+								// local time zone's id.
+								options.TimeZoneInfoId = TimeZoneInfo.Local.Id;
 						  }
 						  SetTimeZoneInfo(options.TimeZoneInfoId);
 
@@ -326,8 +325,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 
 					 if(_checkBoxSecurity.Checked)
 					 {
-						  // The CSV security checks warn and move focus but do not return false,
-						  // so validation continues and can still pass with an empty or missing
+						  // The CSV security checks warn, move focus and refuse an empty or missing
 						  // ACL or user file.
 						  if(_checkBoxExportSecuritiesUsingCsv.Checked)
 						  {
@@ -336,6 +334,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 									 ShowWarning("You must enter the path of acl file to export ACL");
 									 _tabControlItems.SelectedTab = _tabPageAdvanced;
 									 _textBoxAclFilePath.Focus();
+									 return false;
 								}
 								if(_textBoxAclFilePath.Text.Trim().Length != 0 && !File.Exists(_textBoxAclFilePath.Text.Trim()))
 								{
@@ -345,12 +344,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 									 // again.
 									 _textBoxAclFilePath.Text = string.Empty;
 									 _textBoxAclFilePath.Focus();
+									 return false;
 								}
 								if(_textBoxUserFilePath.Text.Trim().Length == 0)
 								{
 									 ShowWarning("You must enter the path of user/group file to export ACL");
 									 _tabControlItems.SelectedTab = _tabPageAdvanced;
 									 _textBoxUserFilePath.Focus();
+									 return false;
 								}
 								if(_textBoxUserFilePath.Text.Trim().Length != 0 && !File.Exists(_textBoxUserFilePath.Text.Trim()))
 								{
@@ -358,6 +359,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 									 _tabControlItems.SelectedTab = _tabPageAdvanced;
 									 _textBoxUserFilePath.Text = string.Empty;
 									 _textBoxUserFilePath.Focus();
+									 return false;
 								}
 						  }
 					 }
@@ -980,6 +982,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._checkedListBoxItems.ColumnWidth = MkStrWidth(this._checkedListBoxItems) + 20;
 					 this._checkedListBoxItems.Dock = DockStyle.Fill;
 					 this._checkedListBoxItems.SelectedValueChanged += new System.EventHandler(this.CheckedListBoxItems_SelectedValueChanged);
+					 this._checkedListBoxItems.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.CheckedListBoxItems_ItemCheck);
 					 // 
 					 // _labelMaxNosOfVersions2
 					 // 
@@ -1534,6 +1537,16 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 // click.
 					 bool isChecked = ((CheckedListBox)sender).GetItemChecked(20);
 					 _checkBoxPhysicalItemsAtTop.Enabled = isChecked;
+		  }
+
+		  private void CheckedListBoxItems_ItemCheck(object sender, ItemCheckEventArgs e)
+		  {
+					 // A click on the entry already selected, or the space key, checks it without
+					 // a selection change; the new state is set after this event.
+					 if(e.Index == 20)
+					 {
+						  _checkBoxPhysicalItemsAtTop.Enabled = e.NewValue == CheckState.Checked;
+					 }
 		  }
 
 		  private void BrowseButtonContainerFileDialog_Click(object sender, EventArgs e)

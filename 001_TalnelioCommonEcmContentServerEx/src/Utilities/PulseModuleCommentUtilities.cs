@@ -54,9 +54,9 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                         // as an exception and is handled by the catch below.
                         var response = httpClient.GetStringAsync(url).Result;
 
-                        // Any response containing the substring "error" anywhere is treated as a
+                        // A response that is not a JSON array and holds the word "error" is a
                         // failure. It is reported as a warning and yields no items.
-                        if (response.Contains("error")) {
+                        if (!response.TrimStart().StartsWith("[") && response.Contains("error")) {
                             executionReport.AddEntry(ExecutionReportEntryType.Warning, "Error while getting comment of '" + item.Name + "', ID: '" + nodeId + "', type: " + nodeType, new Exception(response));
                             Log.WriteLine(LogLevel.Warning, LogName, "Error while getting comment of '" + item.Name + "', ID: '" + nodeId + "', type: " + nodeType, new Exception(response));
                             return new List<Item>(0);
@@ -247,7 +247,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                 return 0;
             }
 
-            var queryDictionary = HttpUtility.ParseQueryString(relativeUri.ToString());
+            var queryDictionary = HttpUtility.ParseQueryString(href.Substring(href.IndexOf('?') + 1));
             if (queryDictionary["nodeId"] != null) {
                 int.TryParse(queryDictionary["nodeId"], out objectId);
             }
