@@ -80,13 +80,13 @@ namespace Tests
         [Fact]
         public void UnreadableEmailIsSkippedAndTaskLinksOfEveryPageAreKept()
         {
-            using (Server server = ServerFixture.StartChanged("late-mail-many-links.json", node =>
+            using (Server server = ServerFixture.StartChanged("late-mail-many-links.json", data =>
             {
-                ((JArray)node(3100)["children"]).Insert(0, JObject.Parse(
+                ((JArray)ServerFixture.Node(data, 3100)["children"]).Insert(0, JObject.Parse(
                     "{ 'id': 3103, 'type': 749, 'name': 'Late.eml', 'email': { 'subject': 'Late', 'sentdate': '2020-01-14T10:00:00Z' } }"));
                 foreach (int id in Enumerable.Range(3410, 25))
                 {
-                    ((JArray)node(3402)["children"]).Add(new JObject { ["id"] = id, ["type"] = 1, ["name"] = "Link " + id, ["original_id"] = 3001 });
+                    ((JArray)ServerFixture.Node(data, 3402)["children"]).Add(new JObject { ["id"] = id, ["type"] = 1, ["name"] = "Link " + id, ["original_id"] = 3001 });
                 }
             }))
             {

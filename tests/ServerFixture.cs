@@ -26,21 +26,19 @@ namespace Tests
         public Server Server { get; }
 
         /// <summary>Another server on the sample data whose tickets expire after a second.</summary>
-        public static Server StartWithShortTickets()
-        {
-            string data = DataFile("short-tickets.json");
-            File.WriteAllText(data, File.ReadAllText(DataFile("sample.json")).Replace("\"ticket_ttl\": 3600", "\"ticket_ttl\": 1"));
-            return Start("short-tickets.json");
-        }
+        public static Server StartWithShortTickets() => StartChanged("short-tickets.json", data => data["server"]["ticket_ttl"] = 1);
 
-        /// <summary>A server on the sample data after a change to its nodes, written to the data folder under the given name.</summary>
-        public static Server StartChanged(string dataFile, Action<Func<int, JObject>> change)
+        /// <summary>A server on the sample data after a change to it, written to the data folder under the given name.</summary>
+        public static Server StartChanged(string dataFile, Action<JObject> change)
         {
             JObject data = JObject.Parse(File.ReadAllText(DataFile("sample.json")));
-            change(id => (JObject)data["nodes"].SelectToken($"$..[?(@.id == {id})]"));
+            change(data);
             File.WriteAllText(DataFile(dataFile), data.ToString());
             return Start(dataFile);
         }
+
+        /// <summary>The node with this id, wherever it sits in the data's tree.</summary>
+        public static JObject Node(JObject data, int id) => (JObject)data["nodes"].SelectToken($"$..[?(@.id == {id})]");
 
         /// <summary>A server replacement on a data file of the tests' data folder, on a free loopback port.</summary>
         public static Server Start(string dataFile) =>

@@ -120,11 +120,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             try
             {
-                // As with Timeout, a missing or unparsable value sets _waitBeforeTokenRenew to 0,
-                // so the default is put back.
-                if (!int.TryParse(ConfigurationManager.AppSettings["ContentServerWaitBeforeTokenRenew"], out _waitBeforeTokenRenew))
+                // A missing or unparsable value keeps the field's default.
+                if (int.TryParse(ConfigurationManager.AppSettings["ContentServerWaitBeforeTokenRenew"], out var waitBeforeTokenRenew))
                 {
-                    _waitBeforeTokenRenew = 30000;
+                    _waitBeforeTokenRenew = waitBeforeTokenRenew;
                 }
                 Log.WriteLine(LogLevel.DEBUG, LogName, "ContentServerWaitBeforeTokenRenew: {0}", _waitBeforeTokenRenew);
             }

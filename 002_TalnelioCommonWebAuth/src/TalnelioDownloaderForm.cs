@@ -33,11 +33,9 @@ namespace Talnelio.Common.WebAuth
 
         public void Download(string address, string fileName)
         {
-            var client = _client;
-
-            client.DownloadProgressChanged += Client_DownloadProgressChanged;
-            client.DownloadFileCompleted += Client_DownloadFileCompleted;
-            client.DownloadFileAsync(new Uri(address), fileName);
+            _client.DownloadProgressChanged += Client_DownloadProgressChanged;
+            _client.DownloadFileCompleted += Client_DownloadFileCompleted;
+            _client.DownloadFileAsync(new Uri(address), fileName);
         }
 
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
