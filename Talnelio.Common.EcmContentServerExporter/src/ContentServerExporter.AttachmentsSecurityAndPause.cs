@@ -363,13 +363,13 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 // ContainsMember are not added twice.
                                 var groupMemberIds = GetGroupMemberIds(group.Id);
 
-                                foreach (var member in groupMemberIds)
+                                foreach (var memberId in groupMemberIds)
                                 {
-                                    var membership = GetEntityDetails(member);
+                                    var member = GetEntityDetails(memberId);
 
-                                    if (membership != null && !group.ContainsMember(membership, this, true))
+                                    if (member != null && !group.ContainsMember(member, this, true))
                                     {
-                                        group.AddMember(membership);
+                                        group.AddMember(member);
                                     }
                                 }
                                 entities.Add(group);
