@@ -42,10 +42,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // Repeating a key makes RestSharp send it once per value, so the listing is filtered
             // on every type given here. The repeated "fields" keys below work the same way.
-            restRequest.AddParameter("where_type", 144);
-            restRequest.AddParameter("where_type", 145);
-            restRequest.AddParameter("where_type", 335);
-            restRequest.AddParameter("where_type", 749);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.Document);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.TextDocument);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.XMLDTD);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.Email);
             restRequest.AddParameter("extra", "false");
             restRequest.AddParameter("limit", PageLimit);
             restRequest.AddParameter("fields", "data");
@@ -137,8 +137,8 @@ namespace Talnelio.Common.EcmContentServerExporter
             var restRequest = new RestRequest($"/api/v1/nodes/{id}/nodes");
             restRequest.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             restRequest.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
-            restRequest.AddParameter("where_type", 1);
-            restRequest.AddParameter("where_type", 206);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.Alias);
+            restRequest.AddParameter("where_type", (int)ContentServerSubType.Task);
             restRequest.AddParameter("extra", "false");
             restRequest.AddParameter("limit", PageLimit);
             restRequest.AddParameter("fields", "data");
