@@ -120,9 +120,8 @@ namespace Talnelio.Common.EcmContentServerExporter.ContentServerProperty
             foreach (ContentServerSubType itemType in
                 Enum.GetValues(typeof(ContentServerSubType)))
             {
-                // The cast is redundant with the typed foreach variable but harmless. The result
-                // is always a string, since ToString is called on it.
-                var convertedItemType = ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString();
+                // The result is always a string, since ToString is called on it.
+                var convertedItemType = ExporterUtilities.ConvertEnumToString(itemType).ToString();
                 if (!itemTypes.Contains(convertedItemType))
                 {
                     itemTypes.Add(convertedItemType);
