@@ -467,19 +467,17 @@ namespace Talnelio.Common.WebAuth
             }
 
             string edgePath = EnsureLatestMsEdgeDriveIsInstalled();
-            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
 
             var options = new OpenQA.Selenium.Edge.EdgeOptions
             {
                 BinaryLocation = edgePath,
-                UnhandledPromptBehavior = unhandlePromptBehavior
+                UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore
             };
 
             OpenQA.Selenium.Edge.EdgeDriverService service = OpenQA.Selenium.Edge.EdgeDriverService.CreateDefaultService();
             service.HideCommandPromptWindow = true;
-            var driver = new OpenQA.Selenium.Edge.EdgeDriver(service, options);
 
-            return driver;
+            return new OpenQA.Selenium.Edge.EdgeDriver(service, options);
         }
 
         private static IWebDriver GetFirefoxDriver()
@@ -489,17 +487,15 @@ namespace Talnelio.Common.WebAuth
                 return GetChromeDriver();
             }
 
-            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
-            var options2 = new OpenQA.Selenium.Firefox.FirefoxOptions
+            var options = new OpenQA.Selenium.Firefox.FirefoxOptions
             {
-                UnhandledPromptBehavior = unhandlePromptBehavior
+                UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore
             };
 
-            OpenQA.Selenium.Firefox.FirefoxDriverService service2 = OpenQA.Selenium.Firefox.FirefoxDriverService.CreateDefaultService();
-            service2.HideCommandPromptWindow = true;
-            var driver2 = new OpenQA.Selenium.Firefox.FirefoxDriver(service2, options2);
+            OpenQA.Selenium.Firefox.FirefoxDriverService service = OpenQA.Selenium.Firefox.FirefoxDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
 
-            return driver2;
+            return new OpenQA.Selenium.Firefox.FirefoxDriver(service, options);
         }
 
         private static IWebDriver GetChromeDriver()
@@ -510,32 +506,30 @@ namespace Talnelio.Common.WebAuth
             }
 
             EnsureLatestChromeDriveIsInstalled();
-            OpenQA.Selenium.Chrome.ChromeDriverService service3 = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
-            service3.HideCommandPromptWindow = true;
-            var ChromeOptions1 = new OpenQA.Selenium.Chrome.ChromeOptions();
+            OpenQA.Selenium.Chrome.ChromeDriverService service = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
+            var options = new OpenQA.Selenium.Chrome.ChromeOptions();
 
-            ChromeOptions1.AddArguments("disable-infobars"); // disabling Chrome notification info bar
+            options.AddArguments("disable-infobars"); // disabling Chrome notification info bar
 
-            ChromeOptions1.AddExcludedArgument("enable-automation");
-            ChromeOptions1.AddAdditionalChromeOption("useAutomationExtension", false);
-            var driver = new OpenQA.Selenium.Chrome.ChromeDriver(service3, ChromeOptions1);
+            options.AddExcludedArgument("enable-automation");
+            options.AddAdditionalChromeOption("useAutomationExtension", false);
 
-            return driver;
+            return new OpenQA.Selenium.Chrome.ChromeDriver(service, options);
         }
 
         private static IWebDriver GetInternetExplorerDriver()
         {
-            var options4 = new OpenQA.Selenium.IE.InternetExplorerOptions
+            var options = new OpenQA.Selenium.IE.InternetExplorerOptions
             {
                 IntroduceInstabilityByIgnoringProtectedModeSettings = true,
                 IgnoreZoomLevel = true
             };
 
-            OpenQA.Selenium.IE.InternetExplorerDriverService service4 = OpenQA.Selenium.IE.InternetExplorerDriverService.CreateDefaultService();
-            service4.HideCommandPromptWindow = true;
-            var driver4 = new OpenQA.Selenium.IE.InternetExplorerDriver(service4, options4);
+            OpenQA.Selenium.IE.InternetExplorerDriverService service = OpenQA.Selenium.IE.InternetExplorerDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
 
-            return driver4;
+            return new OpenQA.Selenium.IE.InternetExplorerDriver(service, options);
         }
 
         private static bool IsBrowserInstalled(string key)
