@@ -544,9 +544,7 @@ namespace Talnelio.Common.WebAuth
                     return true;
                 }
 
-                bool brw = InstalledBrowsers.Value.Any(x => Regex.IsMatch(x.Name, key, RegexOptions.IgnoreCase));
-
-                return brw;
+                return InstalledBrowsers.Value.Any(x => Regex.IsMatch(x.Name, key, RegexOptions.IgnoreCase));
             }
             catch (Exception e)
             {
