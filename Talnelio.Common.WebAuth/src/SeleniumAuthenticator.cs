@@ -81,12 +81,12 @@ namespace Talnelio.Common.WebAuth
                 yield break;
             }
 
-            foreach (string s in subKeyNames)
+            foreach (string subKeyName in subKeyNames)
             {
                 var browser = new Browser();
                 try
                 {
-                    using RegistryKey subKey = browserKeys.OpenSubKey(s);
+                    using RegistryKey subKey = browserKeys.OpenSubKey(subKeyName);
                     if (subKey == null)
                     {
                         continue;
@@ -213,9 +213,9 @@ namespace Talnelio.Common.WebAuth
         internal CookieContainer GetAuthenticatedCookieContainer(IExecutionReport report,
             IEnumerable<KeyValuePair<System.Uri, string>> pairs)
         {
-            KeyValuePair<System.Uri, string>[] trimmed =
+            KeyValuePair<System.Uri, string>[] pairArray =
                 pairs as KeyValuePair<System.Uri, string>[] ?? pairs.ToArray();
-            if (!trimmed.Any(x => GetValidCookies(x.Key, x.Value) == null))
+            if (!pairArray.Any(x => GetValidCookies(x.Key, x.Value) == null))
             {
                 return Container;
             }
@@ -232,7 +232,7 @@ namespace Talnelio.Common.WebAuth
                 INavigation nav = driver.Navigate();
                 WebDriverWait waitForSignIn = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
 
-                foreach (KeyValuePair<System.Uri, string> pair in trimmed.Where(pair =>
+                foreach (KeyValuePair<System.Uri, string> pair in pairArray.Where(pair =>
                     Container.GetCookies(pair.Key)[pair.Value] == null))
                 {
                     nav.GoToUrl(pair.Key);
@@ -247,7 +247,7 @@ namespace Talnelio.Common.WebAuth
                 // Add cache location if not assigned
                 if (string.IsNullOrEmpty(CacheLocation))
                 {
-                    string siteUrl = trimmed.First().Key.ToString();
+                    string siteUrl = pairArray.First().Key.ToString();
                     CacheLocation = Utils.GetTalnelioSiteCookie(siteUrl);
                 }
 
@@ -584,9 +584,9 @@ namespace Talnelio.Common.WebAuth
                     return;
                 }
 
-                string[] bv = version.Split('.');
+                string[] versionParts = version.Split('.');
                 string baseLatestUrl =
-                    $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", bv.Take(3))}";
+                    $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", versionParts.Take(3))}";
 
                 // Now we get actual URL
                 string id;
