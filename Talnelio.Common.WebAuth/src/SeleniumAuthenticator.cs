@@ -16,7 +16,6 @@ using Talnelio.Common.ExecutionReport;
 using Cookie = System.Net.Cookie;
 using Log = Talnelio.Common.Logging.Log;
 using LogLevel = Talnelio.Common.Logging.LogLevel;
-using Binder = System.Reflection.Binder;
 
 namespace Talnelio.Common.WebAuth
 {
