@@ -58,9 +58,9 @@ namespace Talnelio.Common.WebAuth
                     cookiesName));
             }
 
-            CookieContainer collection = auth.GetAuthenticatedCookieContainer(report, list);
+            CookieContainer container = auth.GetAuthenticatedCookieContainer(report, list);
 
-            return collection.GetCookies(_siteUri);
+            return container.GetCookies(_siteUri);
         }
     }
 }
