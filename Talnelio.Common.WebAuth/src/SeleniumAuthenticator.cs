@@ -16,7 +16,6 @@ using Talnelio.Common.ExecutionReport;
 using Cookie = System.Net.Cookie;
 using Log = Talnelio.Common.Logging.Log;
 using LogLevel = Talnelio.Common.Logging.LogLevel;
-using Binder = System.Reflection.Binder;
 
 namespace Talnelio.Common.WebAuth
 {
@@ -81,12 +80,12 @@ namespace Talnelio.Common.WebAuth
                 yield break;
             }
 
-            foreach (string s in subKeyNames)
+            foreach (string subKeyName in subKeyNames)
             {
                 var browser = new Browser();
                 try
                 {
-                    using RegistryKey subKey = browserKeys.OpenSubKey(s);
+                    using RegistryKey subKey = browserKeys.OpenSubKey(subKeyName);
                     if (subKey == null)
                     {
                         continue;
@@ -213,9 +212,9 @@ namespace Talnelio.Common.WebAuth
         internal CookieContainer GetAuthenticatedCookieContainer(IExecutionReport report,
             IEnumerable<KeyValuePair<System.Uri, string>> pairs)
         {
-            KeyValuePair<System.Uri, string>[] trimmed =
+            KeyValuePair<System.Uri, string>[] pairArray =
                 pairs as KeyValuePair<System.Uri, string>[] ?? pairs.ToArray();
-            if (!trimmed.Any(x => GetValidCookies(x.Key, x.Value) == null))
+            if (!pairArray.Any(x => GetValidCookies(x.Key, x.Value) == null))
             {
                 return Container;
             }
@@ -232,7 +231,7 @@ namespace Talnelio.Common.WebAuth
                 INavigation nav = driver.Navigate();
                 WebDriverWait waitForSignIn = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
 
-                foreach (KeyValuePair<System.Uri, string> pair in trimmed.Where(pair =>
+                foreach (KeyValuePair<System.Uri, string> pair in pairArray.Where(pair =>
                     Container.GetCookies(pair.Key)[pair.Value] == null))
                 {
                     nav.GoToUrl(pair.Key);
@@ -247,7 +246,7 @@ namespace Talnelio.Common.WebAuth
                 // Add cache location if not assigned
                 if (string.IsNullOrEmpty(CacheLocation))
                 {
-                    string siteUrl = trimmed.First().Key.ToString();
+                    string siteUrl = pairArray.First().Key.ToString();
                     CacheLocation = Utils.GetTalnelioSiteCookie(siteUrl);
                 }
 
@@ -467,19 +466,17 @@ namespace Talnelio.Common.WebAuth
             }
 
             string edgePath = EnsureLatestMsEdgeDriveIsInstalled();
-            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
 
             var options = new OpenQA.Selenium.Edge.EdgeOptions
             {
                 BinaryLocation = edgePath,
-                UnhandledPromptBehavior = unhandlePromptBehavior
+                UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore
             };
 
             OpenQA.Selenium.Edge.EdgeDriverService service = OpenQA.Selenium.Edge.EdgeDriverService.CreateDefaultService();
             service.HideCommandPromptWindow = true;
-            var driver = new OpenQA.Selenium.Edge.EdgeDriver(service, options);
 
-            return driver;
+            return new OpenQA.Selenium.Edge.EdgeDriver(service, options);
         }
 
         private static IWebDriver GetFirefoxDriver()
@@ -489,17 +486,15 @@ namespace Talnelio.Common.WebAuth
                 return GetChromeDriver();
             }
 
-            var unhandlePromptBehavior = UnhandledPromptBehavior.Ignore;
-            var options2 = new OpenQA.Selenium.Firefox.FirefoxOptions
+            var options = new OpenQA.Selenium.Firefox.FirefoxOptions
             {
-                UnhandledPromptBehavior = unhandlePromptBehavior
+                UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore
             };
 
-            OpenQA.Selenium.Firefox.FirefoxDriverService service2 = OpenQA.Selenium.Firefox.FirefoxDriverService.CreateDefaultService();
-            service2.HideCommandPromptWindow = true;
-            var driver2 = new OpenQA.Selenium.Firefox.FirefoxDriver(service2, options2);
+            OpenQA.Selenium.Firefox.FirefoxDriverService service = OpenQA.Selenium.Firefox.FirefoxDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
 
-            return driver2;
+            return new OpenQA.Selenium.Firefox.FirefoxDriver(service, options);
         }
 
         private static IWebDriver GetChromeDriver()
@@ -510,32 +505,30 @@ namespace Talnelio.Common.WebAuth
             }
 
             EnsureLatestChromeDriveIsInstalled();
-            OpenQA.Selenium.Chrome.ChromeDriverService service3 = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
-            service3.HideCommandPromptWindow = true;
-            var ChromeOptions1 = new OpenQA.Selenium.Chrome.ChromeOptions();
+            OpenQA.Selenium.Chrome.ChromeDriverService service = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
+            var options = new OpenQA.Selenium.Chrome.ChromeOptions();
 
-            ChromeOptions1.AddArguments("disable-infobars"); // disabling Chrome notification info bar
+            options.AddArguments("disable-infobars"); // disabling Chrome notification info bar
 
-            ChromeOptions1.AddExcludedArgument("enable-automation");
-            ChromeOptions1.AddAdditionalChromeOption("useAutomationExtension", false);
-            var driver = new OpenQA.Selenium.Chrome.ChromeDriver(service3, ChromeOptions1);
+            options.AddExcludedArgument("enable-automation");
+            options.AddAdditionalChromeOption("useAutomationExtension", false);
 
-            return driver;
+            return new OpenQA.Selenium.Chrome.ChromeDriver(service, options);
         }
 
         private static IWebDriver GetInternetExplorerDriver()
         {
-            var options4 = new OpenQA.Selenium.IE.InternetExplorerOptions
+            var options = new OpenQA.Selenium.IE.InternetExplorerOptions
             {
                 IntroduceInstabilityByIgnoringProtectedModeSettings = true,
                 IgnoreZoomLevel = true
             };
 
-            OpenQA.Selenium.IE.InternetExplorerDriverService service4 = OpenQA.Selenium.IE.InternetExplorerDriverService.CreateDefaultService();
-            service4.HideCommandPromptWindow = true;
-            var driver4 = new OpenQA.Selenium.IE.InternetExplorerDriver(service4, options4);
+            OpenQA.Selenium.IE.InternetExplorerDriverService service = OpenQA.Selenium.IE.InternetExplorerDriverService.CreateDefaultService();
+            service.HideCommandPromptWindow = true;
 
-            return driver4;
+            return new OpenQA.Selenium.IE.InternetExplorerDriver(service, options);
         }
 
         private static bool IsBrowserInstalled(string key)
@@ -550,9 +543,7 @@ namespace Talnelio.Common.WebAuth
                     return true;
                 }
 
-                bool brw = InstalledBrowsers.Value.Any(x => Regex.IsMatch(x.Name, key, RegexOptions.IgnoreCase));
-
-                return brw;
+                return InstalledBrowsers.Value.Any(x => Regex.IsMatch(x.Name, key, RegexOptions.IgnoreCase));
             }
             catch (Exception e)
             {
@@ -592,9 +583,9 @@ namespace Talnelio.Common.WebAuth
                     return;
                 }
 
-                string[] bv = version.Split('.');
+                string[] versionParts = version.Split('.');
                 string baseLatestUrl =
-                    $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", bv.Take(3))}";
+                    $"https://chromedriver.storage.googleapis.com/LATEST_RELEASE_{string.Join(".", versionParts.Take(3))}";
 
                 // Now we get actual URL
                 string id;
