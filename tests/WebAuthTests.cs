@@ -39,7 +39,7 @@ namespace Tests
         public void ChromeDriverCheckWithoutAListedChromeKeepsTheDriverInPlace()
         {
             // These machines list no browser, so the installed Chrome's version is unknown.
-            SeleniumAuthenticator.EnsureLatestChromeDriveIsInstalled();
+            SeleniumAuthenticator.EnsureLatestChromeDriverIsInstalled();
         }
 
         [Theory]

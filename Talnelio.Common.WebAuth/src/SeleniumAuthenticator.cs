@@ -191,8 +191,8 @@ namespace Talnelio.Common.WebAuth
 
                 nav.GoToUrl(uri);
 
-                WebDriverWait waitForSignin = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
-                if (!waitForSignin.Until(d => GetCookiesWithName(d, cookieName)))
+                WebDriverWait waitForSignIn = new WebDriverWait(driver, TimeSpan.FromSeconds(300));
+                if (!waitForSignIn.Until(d => GetCookiesWithName(d, cookieName)))
                 {
                     return null;
                 }
@@ -374,7 +374,7 @@ namespace Talnelio.Common.WebAuth
             return "";
         }
 
-        internal static string EnsureLatestMsEdgeDriveIsInstalled()
+        internal static string EnsureLatestMsEdgeDriverIsInstalled()
         {
             // Ensure latest edge driver - Ensure correct driver has been downloaded - use the edge driver for this version of edge
 
@@ -465,7 +465,7 @@ namespace Talnelio.Common.WebAuth
                 return GetChromeDriver();
             }
 
-            string edgePath = EnsureLatestMsEdgeDriveIsInstalled();
+            string edgePath = EnsureLatestMsEdgeDriverIsInstalled();
 
             var options = new OpenQA.Selenium.Edge.EdgeOptions
             {
@@ -504,7 +504,7 @@ namespace Talnelio.Common.WebAuth
                 return GetInternetExplorerDriver();
             }
 
-            EnsureLatestChromeDriveIsInstalled();
+            EnsureLatestChromeDriverIsInstalled();
             OpenQA.Selenium.Chrome.ChromeDriverService service = OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService();
             service.HideCommandPromptWindow = true;
             var options = new OpenQA.Selenium.Chrome.ChromeOptions();
@@ -553,7 +553,7 @@ namespace Talnelio.Common.WebAuth
             }
         }
 
-        internal static void EnsureLatestChromeDriveIsInstalled()
+        internal static void EnsureLatestChromeDriverIsInstalled()
         {
             // Ensure latest chrome driver - Ensure correct driver has been downloaded - use the chrome driver for this version of chrome
 
