@@ -82,14 +82,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 		  private Label _labelWebUsername;
 		  private Label _labelWebPassword;
 		  private TextBox _textBoxWebUsername;
-		  private TabPage _tabPage1;
-		  private GroupBox _groupBox5;
-		  private Label _label10;
-		  private Label _label11;
+		  private TabPage _tabPageActions;
+		  private GroupBox _groupBoxAutoPause;
+		  private Label _labelResumeTimeFormat;
+		  private Label _labelPauseTimeFormat;
 		  private DateTimePicker _resumeTimePicker;
-		  private Label _label12;
+		  private Label _labelResumeTime;
 		  private DateTimePicker _pauseTimePicker;
-		  private Label _label13;
+		  private Label _labelPauseTime;
 		  private CheckBox _chkUseAutoPause;
 
 		  public WizardPanelCustomOptions()
@@ -672,14 +672,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabPageRoots = new System.Windows.Forms.TabPage();
 					 this._textBoxAdditionalRoots = new System.Windows.Forms.TextBox();
 					 this._labelAdditionalRoots = new System.Windows.Forms.Label();
-					 this._tabPage1 = new System.Windows.Forms.TabPage();
-					 this._groupBox5 = new System.Windows.Forms.GroupBox();
-					 this._label10 = new System.Windows.Forms.Label();
-					 this._label11 = new System.Windows.Forms.Label();
+					 this._tabPageActions = new System.Windows.Forms.TabPage();
+					 this._groupBoxAutoPause = new System.Windows.Forms.GroupBox();
+					 this._labelResumeTimeFormat = new System.Windows.Forms.Label();
+					 this._labelPauseTimeFormat = new System.Windows.Forms.Label();
 					 this._resumeTimePicker = new System.Windows.Forms.DateTimePicker();
-					 this._label12 = new System.Windows.Forms.Label();
+					 this._labelResumeTime = new System.Windows.Forms.Label();
 					 this._pauseTimePicker = new System.Windows.Forms.DateTimePicker();
-					 this._label13 = new System.Windows.Forms.Label();
+					 this._labelPauseTime = new System.Windows.Forms.Label();
 					 this._chkUseAutoPause = new System.Windows.Forms.CheckBox();
 					 this._openFileDialog = new System.Windows.Forms.OpenFileDialog();
 					 this._tabControlItems.SuspendLayout();
@@ -692,8 +692,8 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabPageAdvanced.SuspendLayout();
 					 this._groupBoxPageAdvanced.SuspendLayout();
 					 this._tabPageRoots.SuspendLayout();
-					 this._tabPage1.SuspendLayout();
-					 this._groupBox5.SuspendLayout();
+					 this._tabPageActions.SuspendLayout();
+					 this._groupBoxAutoPause.SuspendLayout();
 					 this.SuspendLayout();
 					 // 
 					 // _tabControlItems
@@ -702,7 +702,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabControlItems.Controls.Add(this._tabPageItems);
 					 this._tabControlItems.Controls.Add(this._tabPageAdvanced);
 					 this._tabControlItems.Controls.Add(this._tabPageRoots);
-					 this._tabControlItems.Controls.Add(this._tabPage1);
+					 this._tabControlItems.Controls.Add(this._tabPageActions);
 					 this._tabControlItems.Dock = System.Windows.Forms.DockStyle.Fill;
 					 this._tabControlItems.Location = new System.Drawing.Point(0, 0);
 					 this._tabControlItems.Name = "_tabControlItems";
@@ -1406,50 +1406,50 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._labelAdditionalRoots.Size = new System.Drawing.Size(100, 23);
 					 this._labelAdditionalRoots.TabIndex = 47;
 					 // 
-					 // _tabPage1
+					 // _tabPageActions
 					 // 
-					 this._tabPage1.Controls.Add(this._groupBox5);
-					 this._tabPage1.Location = new System.Drawing.Point(4, 22);
-					 this._tabPage1.Name = "_tabPage1";
-					 this._tabPage1.Padding = new System.Windows.Forms.Padding(3);
-					 this._tabPage1.Size = new System.Drawing.Size(480, 248);
-					 this._tabPage1.TabIndex = 6;
-					 this._tabPage1.Text = "Actions";
-					 this._tabPage1.UseVisualStyleBackColor = true;
+					 this._tabPageActions.Controls.Add(this._groupBoxAutoPause);
+					 this._tabPageActions.Location = new System.Drawing.Point(4, 22);
+					 this._tabPageActions.Name = "_tabPageActions";
+					 this._tabPageActions.Padding = new System.Windows.Forms.Padding(3);
+					 this._tabPageActions.Size = new System.Drawing.Size(480, 248);
+					 this._tabPageActions.TabIndex = 6;
+					 this._tabPageActions.Text = "Actions";
+					 this._tabPageActions.UseVisualStyleBackColor = true;
 					 // 
-					 // _groupBox5
+					 // _groupBoxAutoPause
 					 // 
-					 this._groupBox5.Controls.Add(this._label10);
-					 this._groupBox5.Controls.Add(this._label11);
-					 this._groupBox5.Controls.Add(this._resumeTimePicker);
-					 this._groupBox5.Controls.Add(this._label12);
-					 this._groupBox5.Controls.Add(this._pauseTimePicker);
-					 this._groupBox5.Controls.Add(this._label13);
-					 this._groupBox5.Controls.Add(this._chkUseAutoPause);
-					 this._groupBox5.Location = new System.Drawing.Point(4, 0);
-					 this._groupBox5.Name = "_groupBox5";
-					 this._groupBox5.Size = new System.Drawing.Size(473, 114);
-					 this._groupBox5.TabIndex = 10;
-					 this._groupBox5.TabStop = false;
-					 this._groupBox5.Text = "Auto Pause";
+					 this._groupBoxAutoPause.Controls.Add(this._labelResumeTimeFormat);
+					 this._groupBoxAutoPause.Controls.Add(this._labelPauseTimeFormat);
+					 this._groupBoxAutoPause.Controls.Add(this._resumeTimePicker);
+					 this._groupBoxAutoPause.Controls.Add(this._labelResumeTime);
+					 this._groupBoxAutoPause.Controls.Add(this._pauseTimePicker);
+					 this._groupBoxAutoPause.Controls.Add(this._labelPauseTime);
+					 this._groupBoxAutoPause.Controls.Add(this._chkUseAutoPause);
+					 this._groupBoxAutoPause.Location = new System.Drawing.Point(4, 0);
+					 this._groupBoxAutoPause.Name = "_groupBoxAutoPause";
+					 this._groupBoxAutoPause.Size = new System.Drawing.Size(473, 114);
+					 this._groupBoxAutoPause.TabIndex = 10;
+					 this._groupBoxAutoPause.TabStop = false;
+					 this._groupBoxAutoPause.Text = "Auto Pause";
 					 // 
-					 // _label10
+					 // _labelResumeTimeFormat
 					 // 
-					 this._label10.AutoSize = true;
-					 this._label10.Location = new System.Drawing.Point(272, 63);
-					 this._label10.Name = "_label10";
-					 this._label10.Size = new System.Drawing.Size(112, 13);
-					 this._label10.TabIndex = 6;
-					 this._label10.Text = "(24 Hour Time Format)";
+					 this._labelResumeTimeFormat.AutoSize = true;
+					 this._labelResumeTimeFormat.Location = new System.Drawing.Point(272, 63);
+					 this._labelResumeTimeFormat.Name = "_labelResumeTimeFormat";
+					 this._labelResumeTimeFormat.Size = new System.Drawing.Size(112, 13);
+					 this._labelResumeTimeFormat.TabIndex = 6;
+					 this._labelResumeTimeFormat.Text = "(24 Hour Time Format)";
 					 // 
-					 // _label11
+					 // _labelPauseTimeFormat
 					 // 
-					 this._label11.AutoSize = true;
-					 this._label11.Location = new System.Drawing.Point(272, 37);
-					 this._label11.Name = "_label11";
-					 this._label11.Size = new System.Drawing.Size(112, 13);
-					 this._label11.TabIndex = 6;
-					 this._label11.Text = "(24 Hour Time Format)";
+					 this._labelPauseTimeFormat.AutoSize = true;
+					 this._labelPauseTimeFormat.Location = new System.Drawing.Point(272, 37);
+					 this._labelPauseTimeFormat.Name = "_labelPauseTimeFormat";
+					 this._labelPauseTimeFormat.Size = new System.Drawing.Size(112, 13);
+					 this._labelPauseTimeFormat.TabIndex = 6;
+					 this._labelPauseTimeFormat.Text = "(24 Hour Time Format)";
 					 // 
 					 // _resumeTimePicker
 					 // 
@@ -1462,14 +1462,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._resumeTimePicker.TabIndex = 5;
 					 this._resumeTimePicker.Value = new System.DateTime(2023, 2, 21, 17, 0, 0, 0);
 					 // 
-					 // _label12
+					 // _labelResumeTime
 					 // 
-					 this._label12.AutoSize = true;
-					 this._label12.Location = new System.Drawing.Point(30, 63);
-					 this._label12.Name = "_label12";
-					 this._label12.Size = new System.Drawing.Size(142, 13);
-					 this._label12.TabIndex = 4;
-					 this._label12.Text = "Resume export everyday at :";
+					 this._labelResumeTime.AutoSize = true;
+					 this._labelResumeTime.Location = new System.Drawing.Point(30, 63);
+					 this._labelResumeTime.Name = "_labelResumeTime";
+					 this._labelResumeTime.Size = new System.Drawing.Size(142, 13);
+					 this._labelResumeTime.TabIndex = 4;
+					 this._labelResumeTime.Text = "Resume export everyday at :";
 					 // 
 					 // _pauseTimePicker
 					 // 
@@ -1482,14 +1482,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._pauseTimePicker.TabIndex = 4;
 					 this._pauseTimePicker.Value = new System.DateTime(2022, 4, 12, 10, 0, 0, 0);
 					 // 
-					 // _label13
+					 // _labelPauseTime
 					 // 
-					 this._label13.AutoSize = true;
-					 this._label13.Location = new System.Drawing.Point(30, 39);
-					 this._label13.Name = "_label13";
-					 this._label13.Size = new System.Drawing.Size(133, 13);
-					 this._label13.TabIndex = 3;
-					 this._label13.Text = "Pause export everyday at :";
+					 this._labelPauseTime.AutoSize = true;
+					 this._labelPauseTime.Location = new System.Drawing.Point(30, 39);
+					 this._labelPauseTime.Name = "_labelPauseTime";
+					 this._labelPauseTime.Size = new System.Drawing.Size(133, 13);
+					 this._labelPauseTime.TabIndex = 3;
+					 this._labelPauseTime.Text = "Pause export everyday at :";
 					 // 
 					 // _chkUseAutoPause
 					 // 
@@ -1522,9 +1522,9 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._groupBoxPageAdvanced.PerformLayout();
 					 this._tabPageRoots.ResumeLayout(false);
 					 this._tabPageRoots.PerformLayout();
-					 this._tabPage1.ResumeLayout(false);
-					 this._groupBox5.ResumeLayout(false);
-					 this._groupBox5.PerformLayout();
+					 this._tabPageActions.ResumeLayout(false);
+					 this._groupBoxAutoPause.ResumeLayout(false);
+					 this._groupBoxAutoPause.PerformLayout();
 					 this.ResumeLayout(false);
 
 		  }
