@@ -304,13 +304,13 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 if(_checkBoxItemsVersions.Checked)
 					 {
 						  _textMaxNosOfVersions.Text = _textMaxNosOfVersions.Text.Trim();
-						  int abc;
-						  if(!int.TryParse(_textMaxNosOfVersions.Text, out abc))
+						  int maxVersions;
+						  if(!int.TryParse(_textMaxNosOfVersions.Text, out maxVersions))
 						  {
 								ShowWarning("Invalid value provided for max nos of versions. Enter only integer value.");
 								return false;
 						  }
-						  if(abc < 0)
+						  if(maxVersions < 0)
 						  {
 								ShowWarning("Invalid value provided for max nos of versions. Value can't be negative.");
 								return false;
