@@ -527,7 +527,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 _resumeTimePicker.Text = Options.OptionExporterOptionResume;
 					 _chkUseAutoPause.Checked = Options.OptionExportOptionUseAutoPauseAndResume;
 					 // Syncs the picker enable states with the loaded auto-pause flag.
-					 CheckAndUnchecked();
+					 AutoPauseStatusUpdate();
 		  }
 
 
@@ -1724,7 +1724,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         /// The pickers are enabled first and then disabled when auto pause is off; the result is
         /// enabled only when auto pause is checked.
         /// </summary>
-        private void CheckAndUnchecked()
+        private void AutoPauseStatusUpdate()
         {
             _pauseTimePicker.Enabled = true;
             _resumeTimePicker.Enabled = true;
@@ -1737,7 +1737,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         }
         private void chkUseAutoPause_CheckedChanged(object sender, EventArgs e)
         {
-            CheckAndUnchecked();
+            AutoPauseStatusUpdate();
         }
     }
 }
