@@ -1715,7 +1715,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         {
             int maxWidth = 0;
             using (Font fnt = new Font("Microsoft Sans Serif", 8.25f))
-                maxWidth = ((IEnumerable<int>)clb.Items.Cast<string>().Select(str => TextRenderer.MeasureText(str, fnt).Width))
+                maxWidth = clb.Items.Cast<string>().Select(str => TextRenderer.MeasureText(str, fnt).Width)
                                     .Concat(new int[] { maxWidth }).Max();
             return maxWidth;
         }
