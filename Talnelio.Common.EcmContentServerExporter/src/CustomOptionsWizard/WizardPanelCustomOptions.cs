@@ -979,7 +979,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._checkedListBoxItems.Name = "_checkedListBoxItems";
 					 this._checkedListBoxItems.TabIndex = 16;
 					 this._checkedListBoxItems.MultiColumn = true;
-					 this._checkedListBoxItems.ColumnWidth = MkStrWidth(this._checkedListBoxItems) + 20;
+					 this._checkedListBoxItems.ColumnWidth = MaxItemWidth(this._checkedListBoxItems) + 20;
 					 this._checkedListBoxItems.Dock = DockStyle.Fill;
 					 this._checkedListBoxItems.SelectedValueChanged += new System.EventHandler(this.CheckedListBoxItems_SelectedValueChanged);
 					 this._checkedListBoxItems.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.CheckedListBoxItems_ItemCheck);
@@ -1711,7 +1711,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         /// fixed here, not taken from the control, and the extra 0 keeps Max from failing on an
         /// empty list.
         /// </summary>
-        private static int MkStrWidth(CheckedListBox clb)
+        private static int MaxItemWidth(CheckedListBox clb)
         {
             int maxWidth = 0;
             using (Font fnt = new Font("Microsoft Sans Serif", 8.25f))
