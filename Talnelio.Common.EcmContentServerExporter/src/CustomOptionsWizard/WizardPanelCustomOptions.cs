@@ -62,7 +62,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 		  private GroupBox _groupBoxLinksFolders;
 		  private RadioButton _radioButtonExportDuplicateContainerAsLink;
 		  private RadioButton _radioButtonNeverExportDuplicateContainer;
-		  private Label _labelMaxNosOfVersions2;
+		  private Label _labelMaxNosOfVersionsHint;
 		  private CheckBox _checkBoxEmailVolume;
 		  private TextBox _textMaxNosOfVersions;
 		  private CheckBox _checkBoxPersonalWorkspace;
@@ -638,7 +638,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._radioButtonExportDuplicateContainerAsLink = new System.Windows.Forms.RadioButton();
 					 this._radioButtonNeverExportDuplicateContainer = new System.Windows.Forms.RadioButton();
 					 this._checkedListBoxItems = new System.Windows.Forms.CheckedListBox();
-					 this._labelMaxNosOfVersions2 = new System.Windows.Forms.Label();
+					 this._labelMaxNosOfVersionsHint = new System.Windows.Forms.Label();
 					 this._checkBoxEmailVolume = new System.Windows.Forms.CheckBox();
 					 this._textMaxNosOfVersions = new System.Windows.Forms.TextBox();
 					 this._checkBoxPersonalWorkspace = new System.Windows.Forms.CheckBox();
@@ -855,7 +855,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersions);
 					 this._groupBoxPageItems.Controls.Add(this._serverSubTypes);
 					 this._groupBoxPageItems.Controls.Add(this._groupBoxLinksFolders);
-					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersions2);
+					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersionsHint);
 					 this._groupBoxPageItems.Controls.Add(this._checkBoxEmailVolume);
 					 this._groupBoxPageItems.Controls.Add(this._textMaxNosOfVersions);
 					 this._groupBoxPageItems.Controls.Add(this._checkBoxPersonalWorkspace);
@@ -984,14 +984,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._checkedListBoxItems.SelectedValueChanged += new System.EventHandler(this.CheckedListBoxItems_SelectedValueChanged);
 					 this._checkedListBoxItems.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.CheckedListBoxItems_ItemCheck);
 					 // 
-					 // _labelMaxNosOfVersions2
+					 // _labelMaxNosOfVersionsHint
 					 // 
-					 this._labelMaxNosOfVersions2.AutoSize = true;
-					 this._labelMaxNosOfVersions2.Location = new System.Drawing.Point(196, 36);
-					 this._labelMaxNosOfVersions2.Name = "_labelMaxNosOfVersions2";
-					 this._labelMaxNosOfVersions2.Size = new System.Drawing.Size(145, 16);
-					 this._labelMaxNosOfVersions2.TabIndex = 12;
-					 this._labelMaxNosOfVersions2.Text = "'0' to export all versions";
+					 this._labelMaxNosOfVersionsHint.AutoSize = true;
+					 this._labelMaxNosOfVersionsHint.Location = new System.Drawing.Point(196, 36);
+					 this._labelMaxNosOfVersionsHint.Name = "_labelMaxNosOfVersionsHint";
+					 this._labelMaxNosOfVersionsHint.Size = new System.Drawing.Size(145, 16);
+					 this._labelMaxNosOfVersionsHint.TabIndex = 12;
+					 this._labelMaxNosOfVersionsHint.Text = "'0' to export all versions";
 					 // 
 					 // _checkBoxEmailVolume
 					 // 
@@ -1684,13 +1684,13 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 {
 						  _textMaxNosOfVersions.Enabled = false;
 						  _labelMaxNosOfVersions.Enabled = false;
-						  _labelMaxNosOfVersions2.Enabled = false;
+						  _labelMaxNosOfVersionsHint.Enabled = false;
 					 }
 					 else
 					 {
 						  _textMaxNosOfVersions.Enabled = true;
 						  _labelMaxNosOfVersions.Enabled = true;
-						  _labelMaxNosOfVersions2.Enabled = true;
+						  _labelMaxNosOfVersionsHint.Enabled = true;
 					 }
 		  }
 
