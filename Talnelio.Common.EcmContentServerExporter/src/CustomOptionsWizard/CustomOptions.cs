@@ -165,8 +165,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
             try
             {
                 var xml = Utils.SerializeToXml(this);
-                var base64String = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml));
-                return base64String;
+                return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml));
             }
             catch (Exception e)
             {
@@ -186,8 +185,8 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
             try
             {
                 var base64EncodedBytes = Convert.FromBase64String(value);
-                var xmlStrong = System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
-                return (CustomOptions)Utils.DeserializeFromXml(xmlStrong, typeof(CustomOptions));
+                var xml = System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
+                return (CustomOptions)Utils.DeserializeFromXml(xml, typeof(CustomOptions));
 
             }
             catch (Exception e)
