@@ -87,19 +87,19 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
             xmlDoc.LoadXml(xml);
             var navigator = xmlDoc.CreateNavigator();
 
-            var attributes = new List<XPathNavigator>();
+            var elements = new List<XPathNavigator>();
             // Only WebPassword is removed; the list form lets more element names be added to the
             // same loop.
-            attributes.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
-            foreach (var attribute in attributes)
+            elements.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
+            foreach (var element in elements)
             {
                 // A null node means no WebPassword element was written, for example when the
                 // password is null, so there is nothing to strip.
-                if (attribute != null)
+                if (element != null)
                 {
                     // DeleteSelf edits the loaded document in place, so the inner XML read
                     // afterwards no longer holds the password.
-                    attribute.DeleteSelf();   
+                    element.DeleteSelf();   
                 }
             }
             return navigator?.SelectSingleNode("CustomOptions")?.InnerXml;
@@ -116,15 +116,15 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
             xmlDoc.LoadXml(xml);
             var navigator = xmlDoc.CreateNavigator();
 
-            var attributes = new List<XPathNavigator>();
-            attributes.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
-            foreach (var attribute in attributes)
+            var elements = new List<XPathNavigator>();
+            elements.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
+            foreach (var element in elements)
             {
-                if (attribute != null)
+                if (element != null)
                 {
                     // Encrypts whatever is stored, so calling this twice encrypts an already
                     // encrypted value.
-                    attribute.SetValue(Utils.EncryptString(attribute.Value));
+                    element.SetValue(Utils.EncryptString(element.Value));
                 }
             }
             return Utils.DeserializeFromXml(navigator?.SelectSingleNode("CustomOptions")?.OuterXml, typeof(CustomOptions));
@@ -141,15 +141,15 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
             xmlDoc.LoadXml(xml);
             var navigator = xmlDoc.CreateNavigator();
 
-            var attributes = new List<XPathNavigator>();
-            attributes.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
-            foreach (var attribute in attributes)
+            var elements = new List<XPathNavigator>();
+            elements.Add(navigator?.SelectSingleNode("CustomOptions/WebPassword"));
+            foreach (var element in elements)
             {
-                if (attribute != null)
+                if (element != null)
                 {
                     // A plain password passed in here goes to DecryptString as if it were
                     // ciphertext.
-                    attribute.SetValue(Utils.DecryptString(attribute.Value));
+                    element.SetValue(Utils.DecryptString(element.Value));
                 }
             }
             return Utils.DeserializeFromXml(navigator?.SelectSingleNode("CustomOptions")?.OuterXml, typeof(CustomOptions));
