@@ -62,7 +62,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 		  private GroupBox _groupBoxLinksFolders;
 		  private RadioButton _radioButtonExportDuplicateContainerAsLink;
 		  private RadioButton _radioButtonNeverExportDuplicateContainer;
-		  private Label _labelMaxNosOfVersions2;
+		  private Label _labelMaxNosOfVersionsHint;
 		  private CheckBox _checkBoxEmailVolume;
 		  private TextBox _textMaxNosOfVersions;
 		  private CheckBox _checkBoxPersonalWorkspace;
@@ -82,14 +82,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 		  private Label _labelWebUsername;
 		  private Label _labelWebPassword;
 		  private TextBox _textBoxWebUsername;
-		  private TabPage _tabPage1;
-		  private GroupBox _groupBox5;
-		  private Label _label10;
-		  private Label _label11;
+		  private TabPage _tabPageActions;
+		  private GroupBox _groupBoxAutoPause;
+		  private Label _labelResumeTimeFormat;
+		  private Label _labelPauseTimeFormat;
 		  private DateTimePicker _resumeTimePicker;
-		  private Label _label12;
+		  private Label _labelResumeTime;
 		  private DateTimePicker _pauseTimePicker;
-		  private Label _label13;
+		  private Label _labelPauseTime;
 		  private CheckBox _chkUseAutoPause;
 
 		  public WizardPanelCustomOptions()
@@ -304,13 +304,13 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 if(_checkBoxItemsVersions.Checked)
 					 {
 						  _textMaxNosOfVersions.Text = _textMaxNosOfVersions.Text.Trim();
-						  int abc;
-						  if(!int.TryParse(_textMaxNosOfVersions.Text, out abc))
+						  int maxVersions;
+						  if(!int.TryParse(_textMaxNosOfVersions.Text, out maxVersions))
 						  {
 								ShowWarning("Invalid value provided for max nos of versions. Enter only integer value.");
 								return false;
 						  }
-						  if(abc < 0)
+						  if(maxVersions < 0)
 						  {
 								ShowWarning("Invalid value provided for max nos of versions. Value can't be negative.");
 								return false;
@@ -527,7 +527,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 _resumeTimePicker.Text = Options.OptionExporterOptionResume;
 					 _chkUseAutoPause.Checked = Options.OptionExportOptionUseAutoPauseAndResume;
 					 // Syncs the picker enable states with the loaded auto-pause flag.
-					 CheckAndUnchecked();
+					 AutoPauseStatusUpdate();
 		  }
 
 
@@ -638,7 +638,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._radioButtonExportDuplicateContainerAsLink = new System.Windows.Forms.RadioButton();
 					 this._radioButtonNeverExportDuplicateContainer = new System.Windows.Forms.RadioButton();
 					 this._checkedListBoxItems = new System.Windows.Forms.CheckedListBox();
-					 this._labelMaxNosOfVersions2 = new System.Windows.Forms.Label();
+					 this._labelMaxNosOfVersionsHint = new System.Windows.Forms.Label();
 					 this._checkBoxEmailVolume = new System.Windows.Forms.CheckBox();
 					 this._textMaxNosOfVersions = new System.Windows.Forms.TextBox();
 					 this._checkBoxPersonalWorkspace = new System.Windows.Forms.CheckBox();
@@ -672,14 +672,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabPageRoots = new System.Windows.Forms.TabPage();
 					 this._textBoxAdditionalRoots = new System.Windows.Forms.TextBox();
 					 this._labelAdditionalRoots = new System.Windows.Forms.Label();
-					 this._tabPage1 = new System.Windows.Forms.TabPage();
-					 this._groupBox5 = new System.Windows.Forms.GroupBox();
-					 this._label10 = new System.Windows.Forms.Label();
-					 this._label11 = new System.Windows.Forms.Label();
+					 this._tabPageActions = new System.Windows.Forms.TabPage();
+					 this._groupBoxAutoPause = new System.Windows.Forms.GroupBox();
+					 this._labelResumeTimeFormat = new System.Windows.Forms.Label();
+					 this._labelPauseTimeFormat = new System.Windows.Forms.Label();
 					 this._resumeTimePicker = new System.Windows.Forms.DateTimePicker();
-					 this._label12 = new System.Windows.Forms.Label();
+					 this._labelResumeTime = new System.Windows.Forms.Label();
 					 this._pauseTimePicker = new System.Windows.Forms.DateTimePicker();
-					 this._label13 = new System.Windows.Forms.Label();
+					 this._labelPauseTime = new System.Windows.Forms.Label();
 					 this._chkUseAutoPause = new System.Windows.Forms.CheckBox();
 					 this._openFileDialog = new System.Windows.Forms.OpenFileDialog();
 					 this._tabControlItems.SuspendLayout();
@@ -692,8 +692,8 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabPageAdvanced.SuspendLayout();
 					 this._groupBoxPageAdvanced.SuspendLayout();
 					 this._tabPageRoots.SuspendLayout();
-					 this._tabPage1.SuspendLayout();
-					 this._groupBox5.SuspendLayout();
+					 this._tabPageActions.SuspendLayout();
+					 this._groupBoxAutoPause.SuspendLayout();
 					 this.SuspendLayout();
 					 // 
 					 // _tabControlItems
@@ -702,7 +702,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._tabControlItems.Controls.Add(this._tabPageItems);
 					 this._tabControlItems.Controls.Add(this._tabPageAdvanced);
 					 this._tabControlItems.Controls.Add(this._tabPageRoots);
-					 this._tabControlItems.Controls.Add(this._tabPage1);
+					 this._tabControlItems.Controls.Add(this._tabPageActions);
 					 this._tabControlItems.Dock = System.Windows.Forms.DockStyle.Fill;
 					 this._tabControlItems.Location = new System.Drawing.Point(0, 0);
 					 this._tabControlItems.Name = "_tabControlItems";
@@ -855,7 +855,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersions);
 					 this._groupBoxPageItems.Controls.Add(this._serverSubTypes);
 					 this._groupBoxPageItems.Controls.Add(this._groupBoxLinksFolders);
-					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersions2);
+					 this._groupBoxPageItems.Controls.Add(this._labelMaxNosOfVersionsHint);
 					 this._groupBoxPageItems.Controls.Add(this._checkBoxEmailVolume);
 					 this._groupBoxPageItems.Controls.Add(this._textMaxNosOfVersions);
 					 this._groupBoxPageItems.Controls.Add(this._checkBoxPersonalWorkspace);
@@ -979,19 +979,19 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._checkedListBoxItems.Name = "_checkedListBoxItems";
 					 this._checkedListBoxItems.TabIndex = 16;
 					 this._checkedListBoxItems.MultiColumn = true;
-					 this._checkedListBoxItems.ColumnWidth = MkStrWidth(this._checkedListBoxItems) + 20;
+					 this._checkedListBoxItems.ColumnWidth = MaxItemWidth(this._checkedListBoxItems) + 20;
 					 this._checkedListBoxItems.Dock = DockStyle.Fill;
 					 this._checkedListBoxItems.SelectedValueChanged += new System.EventHandler(this.CheckedListBoxItems_SelectedValueChanged);
 					 this._checkedListBoxItems.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.CheckedListBoxItems_ItemCheck);
 					 // 
-					 // _labelMaxNosOfVersions2
+					 // _labelMaxNosOfVersionsHint
 					 // 
-					 this._labelMaxNosOfVersions2.AutoSize = true;
-					 this._labelMaxNosOfVersions2.Location = new System.Drawing.Point(196, 36);
-					 this._labelMaxNosOfVersions2.Name = "_labelMaxNosOfVersions2";
-					 this._labelMaxNosOfVersions2.Size = new System.Drawing.Size(145, 16);
-					 this._labelMaxNosOfVersions2.TabIndex = 12;
-					 this._labelMaxNosOfVersions2.Text = "'0' to export all versions";
+					 this._labelMaxNosOfVersionsHint.AutoSize = true;
+					 this._labelMaxNosOfVersionsHint.Location = new System.Drawing.Point(196, 36);
+					 this._labelMaxNosOfVersionsHint.Name = "_labelMaxNosOfVersionsHint";
+					 this._labelMaxNosOfVersionsHint.Size = new System.Drawing.Size(145, 16);
+					 this._labelMaxNosOfVersionsHint.TabIndex = 12;
+					 this._labelMaxNosOfVersionsHint.Text = "'0' to export all versions";
 					 // 
 					 // _checkBoxEmailVolume
 					 // 
@@ -1406,50 +1406,50 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._labelAdditionalRoots.Size = new System.Drawing.Size(100, 23);
 					 this._labelAdditionalRoots.TabIndex = 47;
 					 // 
-					 // _tabPage1
+					 // _tabPageActions
 					 // 
-					 this._tabPage1.Controls.Add(this._groupBox5);
-					 this._tabPage1.Location = new System.Drawing.Point(4, 22);
-					 this._tabPage1.Name = "_tabPage1";
-					 this._tabPage1.Padding = new System.Windows.Forms.Padding(3);
-					 this._tabPage1.Size = new System.Drawing.Size(480, 248);
-					 this._tabPage1.TabIndex = 6;
-					 this._tabPage1.Text = "Actions";
-					 this._tabPage1.UseVisualStyleBackColor = true;
+					 this._tabPageActions.Controls.Add(this._groupBoxAutoPause);
+					 this._tabPageActions.Location = new System.Drawing.Point(4, 22);
+					 this._tabPageActions.Name = "_tabPageActions";
+					 this._tabPageActions.Padding = new System.Windows.Forms.Padding(3);
+					 this._tabPageActions.Size = new System.Drawing.Size(480, 248);
+					 this._tabPageActions.TabIndex = 6;
+					 this._tabPageActions.Text = "Actions";
+					 this._tabPageActions.UseVisualStyleBackColor = true;
 					 // 
-					 // _groupBox5
+					 // _groupBoxAutoPause
 					 // 
-					 this._groupBox5.Controls.Add(this._label10);
-					 this._groupBox5.Controls.Add(this._label11);
-					 this._groupBox5.Controls.Add(this._resumeTimePicker);
-					 this._groupBox5.Controls.Add(this._label12);
-					 this._groupBox5.Controls.Add(this._pauseTimePicker);
-					 this._groupBox5.Controls.Add(this._label13);
-					 this._groupBox5.Controls.Add(this._chkUseAutoPause);
-					 this._groupBox5.Location = new System.Drawing.Point(4, 0);
-					 this._groupBox5.Name = "_groupBox5";
-					 this._groupBox5.Size = new System.Drawing.Size(473, 114);
-					 this._groupBox5.TabIndex = 10;
-					 this._groupBox5.TabStop = false;
-					 this._groupBox5.Text = "Auto Pause";
+					 this._groupBoxAutoPause.Controls.Add(this._labelResumeTimeFormat);
+					 this._groupBoxAutoPause.Controls.Add(this._labelPauseTimeFormat);
+					 this._groupBoxAutoPause.Controls.Add(this._resumeTimePicker);
+					 this._groupBoxAutoPause.Controls.Add(this._labelResumeTime);
+					 this._groupBoxAutoPause.Controls.Add(this._pauseTimePicker);
+					 this._groupBoxAutoPause.Controls.Add(this._labelPauseTime);
+					 this._groupBoxAutoPause.Controls.Add(this._chkUseAutoPause);
+					 this._groupBoxAutoPause.Location = new System.Drawing.Point(4, 0);
+					 this._groupBoxAutoPause.Name = "_groupBoxAutoPause";
+					 this._groupBoxAutoPause.Size = new System.Drawing.Size(473, 114);
+					 this._groupBoxAutoPause.TabIndex = 10;
+					 this._groupBoxAutoPause.TabStop = false;
+					 this._groupBoxAutoPause.Text = "Auto Pause";
 					 // 
-					 // _label10
+					 // _labelResumeTimeFormat
 					 // 
-					 this._label10.AutoSize = true;
-					 this._label10.Location = new System.Drawing.Point(272, 63);
-					 this._label10.Name = "_label10";
-					 this._label10.Size = new System.Drawing.Size(112, 13);
-					 this._label10.TabIndex = 6;
-					 this._label10.Text = "(24 Hour Time Format)";
+					 this._labelResumeTimeFormat.AutoSize = true;
+					 this._labelResumeTimeFormat.Location = new System.Drawing.Point(272, 63);
+					 this._labelResumeTimeFormat.Name = "_labelResumeTimeFormat";
+					 this._labelResumeTimeFormat.Size = new System.Drawing.Size(112, 13);
+					 this._labelResumeTimeFormat.TabIndex = 6;
+					 this._labelResumeTimeFormat.Text = "(24 Hour Time Format)";
 					 // 
-					 // _label11
+					 // _labelPauseTimeFormat
 					 // 
-					 this._label11.AutoSize = true;
-					 this._label11.Location = new System.Drawing.Point(272, 37);
-					 this._label11.Name = "_label11";
-					 this._label11.Size = new System.Drawing.Size(112, 13);
-					 this._label11.TabIndex = 6;
-					 this._label11.Text = "(24 Hour Time Format)";
+					 this._labelPauseTimeFormat.AutoSize = true;
+					 this._labelPauseTimeFormat.Location = new System.Drawing.Point(272, 37);
+					 this._labelPauseTimeFormat.Name = "_labelPauseTimeFormat";
+					 this._labelPauseTimeFormat.Size = new System.Drawing.Size(112, 13);
+					 this._labelPauseTimeFormat.TabIndex = 6;
+					 this._labelPauseTimeFormat.Text = "(24 Hour Time Format)";
 					 // 
 					 // _resumeTimePicker
 					 // 
@@ -1462,14 +1462,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._resumeTimePicker.TabIndex = 5;
 					 this._resumeTimePicker.Value = new System.DateTime(2023, 2, 21, 17, 0, 0, 0);
 					 // 
-					 // _label12
+					 // _labelResumeTime
 					 // 
-					 this._label12.AutoSize = true;
-					 this._label12.Location = new System.Drawing.Point(30, 63);
-					 this._label12.Name = "_label12";
-					 this._label12.Size = new System.Drawing.Size(142, 13);
-					 this._label12.TabIndex = 4;
-					 this._label12.Text = "Resume export everyday at :";
+					 this._labelResumeTime.AutoSize = true;
+					 this._labelResumeTime.Location = new System.Drawing.Point(30, 63);
+					 this._labelResumeTime.Name = "_labelResumeTime";
+					 this._labelResumeTime.Size = new System.Drawing.Size(142, 13);
+					 this._labelResumeTime.TabIndex = 4;
+					 this._labelResumeTime.Text = "Resume export everyday at :";
 					 // 
 					 // _pauseTimePicker
 					 // 
@@ -1482,14 +1482,14 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._pauseTimePicker.TabIndex = 4;
 					 this._pauseTimePicker.Value = new System.DateTime(2022, 4, 12, 10, 0, 0, 0);
 					 // 
-					 // _label13
+					 // _labelPauseTime
 					 // 
-					 this._label13.AutoSize = true;
-					 this._label13.Location = new System.Drawing.Point(30, 39);
-					 this._label13.Name = "_label13";
-					 this._label13.Size = new System.Drawing.Size(133, 13);
-					 this._label13.TabIndex = 3;
-					 this._label13.Text = "Pause export everyday at :";
+					 this._labelPauseTime.AutoSize = true;
+					 this._labelPauseTime.Location = new System.Drawing.Point(30, 39);
+					 this._labelPauseTime.Name = "_labelPauseTime";
+					 this._labelPauseTime.Size = new System.Drawing.Size(133, 13);
+					 this._labelPauseTime.TabIndex = 3;
+					 this._labelPauseTime.Text = "Pause export everyday at :";
 					 // 
 					 // _chkUseAutoPause
 					 // 
@@ -1522,9 +1522,9 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 this._groupBoxPageAdvanced.PerformLayout();
 					 this._tabPageRoots.ResumeLayout(false);
 					 this._tabPageRoots.PerformLayout();
-					 this._tabPage1.ResumeLayout(false);
-					 this._groupBox5.ResumeLayout(false);
-					 this._groupBox5.PerformLayout();
+					 this._tabPageActions.ResumeLayout(false);
+					 this._groupBoxAutoPause.ResumeLayout(false);
+					 this._groupBoxAutoPause.PerformLayout();
 					 this.ResumeLayout(false);
 
 		  }
@@ -1684,13 +1684,13 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
 					 {
 						  _textMaxNosOfVersions.Enabled = false;
 						  _labelMaxNosOfVersions.Enabled = false;
-						  _labelMaxNosOfVersions2.Enabled = false;
+						  _labelMaxNosOfVersionsHint.Enabled = false;
 					 }
 					 else
 					 {
 						  _textMaxNosOfVersions.Enabled = true;
 						  _labelMaxNosOfVersions.Enabled = true;
-						  _labelMaxNosOfVersions2.Enabled = true;
+						  _labelMaxNosOfVersionsHint.Enabled = true;
 					 }
 		  }
 
@@ -1711,11 +1711,11 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         /// fixed here, not taken from the control, and the extra 0 keeps Max from failing on an
         /// empty list.
         /// </summary>
-        private static int MkStrWidth(CheckedListBox clb)
+        private static int MaxItemWidth(CheckedListBox clb)
         {
             int maxWidth = 0;
             using (Font fnt = new Font("Microsoft Sans Serif", 8.25f))
-                maxWidth = ((IEnumerable<int>)clb.Items.Cast<string>().Select(str => TextRenderer.MeasureText(str, fnt).Width))
+                maxWidth = clb.Items.Cast<string>().Select(str => TextRenderer.MeasureText(str, fnt).Width)
                                     .Concat(new int[] { maxWidth }).Max();
             return maxWidth;
         }
@@ -1724,7 +1724,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         /// The pickers are enabled first and then disabled when auto pause is off; the result is
         /// enabled only when auto pause is checked.
         /// </summary>
-        private void CheckAndUnchecked()
+        private void AutoPauseStatusUpdate()
         {
             _pauseTimePicker.Enabled = true;
             _resumeTimePicker.Enabled = true;
@@ -1737,7 +1737,7 @@ namespace Talnelio.Common.EcmContentServerExporter.CustomOptionsWizard
         }
         private void chkUseAutoPause_CheckedChanged(object sender, EventArgs e)
         {
-            CheckAndUnchecked();
+            AutoPauseStatusUpdate();
         }
     }
 }
