@@ -41,7 +41,7 @@ public partial class ContentServerExporter : PauseAndResume, IEcmXmlStoreExporte
         var request = new RestRequest($"/api/v1/nodes/{topicId}/nodes");
         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
         request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
-        request.AddParameter("where_type", 134);
+        request.AddParameter("where_type", (int)ContentServerSubType.Reply);
         request.AddParameter("extra", "false");
         request.AddParameter("limit", PageLimit);
         request.AddParameter("fields", "data");
@@ -234,7 +234,7 @@ public partial class ContentServerExporter : PauseAndResume, IEcmXmlStoreExporte
         var request = new RestRequest($"/api/v1/nodes/{parentId}/nodes");
         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
         request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
-        request.AddParameter("where_type", 208);
+        request.AddParameter("where_type", (int)ContentServerSubType.News);
         request.AddParameter("extra", "false");
         request.AddParameter("limit", PageLimit);
         request.AddParameter("fields", "data");
@@ -347,7 +347,7 @@ public partial class ContentServerExporter : PauseAndResume, IEcmXmlStoreExporte
         var request = new RestRequest($"/api/v1/nodes/{parentId}/nodes");
         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
         request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
-        request.AddParameter("where_type", 206);
+        request.AddParameter("where_type", (int)ContentServerSubType.Task);
         request.AddParameter("extra", "false");
         request.AddParameter("limit", PageLimit);
         request.AddParameter("fields", "data");
