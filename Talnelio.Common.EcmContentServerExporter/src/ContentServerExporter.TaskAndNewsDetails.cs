@@ -79,7 +79,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // A parent id of -8 turns off security inheritance, and the parent id and folder
                 // name below come from the node's own parent_id and a fixed "My Assignments" label
                 // instead of from the parent folder.
-                if (parentId == -8)
+                if (parentId == (int)ContentServerSubType.MyAssignments)
                 {
                     dataitem.InheritSecurity = false;
                 }
@@ -98,7 +98,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data, "owner_user_id");
                 dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data, "create_user_id");
 
-                if (parentId == -8)
+                if (parentId == (int)ContentServerSubType.MyAssignments)
                 {
                     dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ParentIdProperty, data, "parent_id");
                     dataitem.SetItemPropertyValue(ContentServerProperties.ParentFolderNameProperty, "My Assignments");
