@@ -314,7 +314,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var restClient = GetRestClient();
                 Log.WriteLine(LogLevel.DEBUG, LogName, "Fetching roots of the server");
                 // Volume 141 is read and reported as Enterprise Workspace in the messages below.
-                var request = new RestRequest("/api/v1/volumes/" + 141.ToString());
+                var request = new RestRequest("/api/v1/volumes/" + ((int)ContentServerSubType.EnterpriseWorkspace).ToString());
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
                 request.AddParameter("fields", "data");
@@ -365,7 +365,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     {
                         // Personal workspaces have no server node here. The folder is synthetic,
                         // and its id, type and volume id are all "-7".
-                        var type = ((int)-7).ToString();
+                        var type = ((int)ContentServerSubType.PersonalWorkSpace).ToString();
                         var name = ContentServerSubType.PersonalWorkSpace.GetEnumDescription();
                         var personalWorkSpacesVolume = new Folder(null, name, type, ContentServerPropertiesSets.CustomizedFolderPropertySet) { Id = type };
                         personalWorkSpacesVolume.SetItemPropertyValue(ContentServerProperties.TitleProperty, name);
@@ -405,7 +405,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // a plain folder.
                     if (!string.IsNullOrWhiteSpace(_customOptions.ItemIdFilePath) && File.Exists(_customOptions.ItemIdFilePath))
                     {
-                        var type = ((int)-4).ToString();
+                        var type = ((int)ContentServerSubType.ITEM_FROM_CSV_FILE).ToString();
                         var name = Path.GetFileNameWithoutExtension(_customOptions.ItemIdFilePath);
                         var clusteredItemsFolder = new Folder(null, name, type, ContentServerPropertiesSets.CustomizedFolderPropertySet) { Id = type };
                         clusteredItemsFolder.SetItemPropertyValue(ContentServerProperties.TitleProperty, name);
