@@ -283,9 +283,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // categories 512 and 301 gives "doc301_512". Items with the same base set and the
                 // same categories therefore share one key, whatever order the server lists the
                 // categories in.
-                var definitionCategoryIds = (string) propertySet.Id + string.Join("_",
+                var definitionCategoryIds = propertySet.Id + string.Join("_",
                     categoryDataObject.Select(x =>
-                        (object) ((JsonObject) x)["id"]).OrderBy(x => x));
+                        ((JsonObject) x)["id"]).OrderBy(x => x));
 
                 // With no categories the joined part is empty and the key equals the base ID, so
                 // the base property set is returned unchanged.
@@ -293,8 +293,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 foreach (JsonObject equivalentCategory in categoryDataObject)
                 {
-                    var categoryId = ((object) equivalentCategory["id"]).ToString();
-                    var categoryName = ((object) equivalentCategory["name"]).ToString();
+                    var categoryId = equivalentCategory["id"].ToString();
+                    var categoryName = equivalentCategory["name"].ToString();
 
                     // The name is recorded before the attribute request, so a category whose
                     // attributes fail to load still appears in the description.
@@ -354,7 +354,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // The version is read from the first entry of the definitions object and
                         // becomes part of the property set ID. Two versions of one category
                         // therefore produce two separate sets.
-                        var categoryVersion = ((object) ((JsonObject) definitions[0])["version_number"]).ToString();
+                        var categoryVersion = ((JsonObject) definitions[0])["version_number"].ToString();
                         if (requiresPropertyCreation)
                         {
                             foreach (KeyValuePair<string, object> attribute in data)
