@@ -291,10 +291,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // the base property set is returned unchanged.
                 if (definitionCategoryIds.Equals(propertySet.Id)) return propertySet;
 
-                foreach (JsonObject equivalentCategory in categoryDataObject)
+                foreach (JsonObject category in categoryDataObject)
                 {
-                    var categoryId = equivalentCategory["id"].ToString();
-                    var categoryName = equivalentCategory["name"].ToString();
+                    var categoryId = category["id"].ToString();
+                    var categoryName = category["name"].ToString();
 
                     // The name is recorded before the attribute request, so a category whose
                     // attributes fail to load still appears in the description.
