@@ -51,34 +51,34 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // without delete gives Contributor. Adding delete and reserve without
                 // edit_permissions gives WebDesigner. Reordering the branches changes these
                 // results.
-                var permssion = ContentServerRoles.NoneRole;
+                var role = ContentServerRoles.NoneRole;
                 if (contentServerSecurityEntityPermission.Permissions.HasPermission("see") && !contentServerSecurityEntityPermission.Permissions.HasPermission("see_contents"))
                 {
-                    permssion = ContentServerRoles.ViewerRole;
+                    role = ContentServerRoles.ViewerRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("see_contents") && !contentServerSecurityEntityPermission.Permissions.HasPermission("modify"))
                 {
-                    permssion = ContentServerRoles.ReaderRole;
+                    role = ContentServerRoles.ReaderRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("add_items") && !contentServerSecurityEntityPermission.Permissions.HasPermission("delete"))
                 {
-                    permssion = ContentServerRoles.ContributorRole;
+                    role = ContentServerRoles.ContributorRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("reserve") &&
                          !contentServerSecurityEntityPermission.Permissions.HasPermission("edit_permissions"))
                 {
-                    permssion = ContentServerRoles.WebDesignerRole;
+                    role = ContentServerRoles.WebDesignerRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("delete_versions") &&
                          !contentServerSecurityEntityPermission.Permissions.HasPermission("reserve"))
                 {
-                    permssion = ContentServerRoles.PublisherRole;
+                    role = ContentServerRoles.PublisherRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("edit_permissions"))
                 {
-                    permssion = ContentServerRoles.AdministratorRole;
+                    role = ContentServerRoles.AdministratorRole;
                 }
-                acl.AddEntry(new AccessControlEntry(permssion.Mask, contentServerSecurityEntityPermission.SecurityEntity));
+                acl.AddEntry(new AccessControlEntry(role.Mask, contentServerSecurityEntityPermission.SecurityEntity));
             }
 
             return acl;
