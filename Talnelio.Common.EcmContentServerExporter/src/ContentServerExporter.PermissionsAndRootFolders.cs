@@ -125,7 +125,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         {
                             var data = (JsonObject) ((JsonObject) contentServerJsonContents)["data"];
                             var permission = (JsonObject)data["permissions"];
-                            var permissionsPermissions = (JsonArray) permission["permissions"];
+                            var permissionNames = (JsonArray) permission["permissions"];
                             var rightId = permission["right_id"]?.ToString();
                             // Entries without a right id or with unresolvable entity details are
                             // skipped silently, so the ACL may hold fewer entries than the server
@@ -143,7 +143,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             }
 
                             var contentServerPermissions = new EntityDetailsPermissions { SecurityEntity = entityDetails};
-                            foreach (var permissionObject in permissionsPermissions)
+                            foreach (var permissionObject in permissionNames)
                             {
                                 contentServerPermissions.Permissions.Add(permissionObject.ToString());
                             }
