@@ -480,23 +480,23 @@ namespace Talnelio.Common.EcmContentServerExporter
                                     for (int i = 0; i < rowPath.Length-1; i++)
                                     {
                                         var path = string.Join("/", rowPath.Take(i + 1).ToArray());
-                                        var nm = "";
+                                        var ancestorName = "";
                                         if(i == 0 && rowPath[i].Contains("Enterprise/") )
                                         {
-                                            nm = rowPath[i].Replace("Enterprise/", "");
+                                            ancestorName = rowPath[i].Replace("Enterprise/", "");
                                         }
                                         else if(i == 0 && rowPath[i].Contains("Direct Roots/"))
                                         {
-                                            nm = rowPath[i].Replace("Direct Roots/", "");
+                                            ancestorName = rowPath[i].Replace("Direct Roots/", "");
                                         }
                                         else
                                         {
-                                            nm = rowPath[i];
+                                            ancestorName = rowPath[i];
                                         }
                                         _itemsToReExport.FoldersToRexport.Add(
                                         new ReExportItem
                                         {
-                                            Name = nm,
+                                            Name = ancestorName,
                                             Path = path,
                                             ExportWhole = false,
                                         });
@@ -517,22 +517,22 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 for(int i = 0; i < rowPath.Length - 1; i++)
                                 {
                                     var path = string.Join("/", rowPath.Take(i + 1).ToArray());
-                                    var nm = "";
+                                    var ancestorName = "";
                                     if (i == 0 && rowPath[i].Contains("Enterprise/"))
                                     {
-                                        nm = rowPath[i].Replace("Enterprise/", "");
+                                        ancestorName = rowPath[i].Replace("Enterprise/", "");
                                     }
                                     else if (i == 0 && rowPath[i].Contains("Direct Roots/"))
                                     {
-                                        nm = rowPath[i].Replace("Direct Roots/", "");
+                                        ancestorName = rowPath[i].Replace("Direct Roots/", "");
                                     }
                                     else
                                     {
-                                        nm = rowPath[i];
+                                        ancestorName = rowPath[i];
                                     }
                                     _itemsToReExport.FoldersToRexport.Add(new ReExportItem
                                     {
-                                        Name = nm,
+                                        Name = ancestorName,
                                         Path = path,
                                         ExportWhole = false,
                                     });
