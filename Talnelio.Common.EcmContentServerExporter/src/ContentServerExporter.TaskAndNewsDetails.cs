@@ -42,17 +42,17 @@ namespace Talnelio.Common.EcmContentServerExporter
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
             try
             {
-                var getProperties = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
-                if (!getProperties.StatusCode.Equals(HttpStatusCode.OK))
+                var response = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
+                if (!response.StatusCode.Equals(HttpStatusCode.OK))
                 {
                     Log.WriteLine(LogLevel.DEBUG,
                         LogName,
-                        "Could not get properties of Task '" + name + "': " + id + ", " + getProperties.StatusCode.ResponseStatusErrorCode() + ", " + getProperties.ErrorMessage,
-                        new Exception(getProperties.Content));
+                        "Could not get properties of Task '" + name + "': " + id + ", " + response.StatusCode.ResponseStatusErrorCode() + ", " + response.ErrorMessage,
+                        new Exception(response.Content));
                     return dataitem;
                 }
 
-                var data = (JsonObject)SimpleJson.DeserializeObject<JsonObject>(getProperties.Content)["data"];
+                var data = (JsonObject)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
 
                 var comments = data["comments"].ToString();
                 // Missing or non-numeric fields here throw and end in the catch block, so the
@@ -190,17 +190,17 @@ namespace Talnelio.Common.EcmContentServerExporter
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
             try
             {
-                var getProperties = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
-                if (!getProperties.StatusCode.Equals(HttpStatusCode.OK))
+                var response = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
+                if (!response.StatusCode.Equals(HttpStatusCode.OK))
                 {
                     Log.WriteLine(LogLevel.DEBUG,
                         LogName,
-                        "Could not get properties of News '" + name + "': " + id + ", " + getProperties.StatusCode.ResponseStatusErrorCode() + ", " + getProperties.ErrorMessage,
-                        new Exception(getProperties.Content));
+                        "Could not get properties of News '" + name + "': " + id + ", " + response.StatusCode.ResponseStatusErrorCode() + ", " + response.ErrorMessage,
+                        new Exception(response.Content));
                     return items;
                 }
 
-                var data = (JsonObject)SimpleJson.DeserializeObject<JsonObject>(getProperties.Content)["data"];
+                var data = (JsonObject)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
 
                 // A null image_id becomes an empty string, which makes the image property an empty
                 // string.
@@ -341,8 +341,8 @@ namespace Talnelio.Common.EcmContentServerExporter
             var attachmentUrl = string.Empty;
             try
             {
-                var getProperties = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
-                if (!getProperties.StatusCode.Equals(HttpStatusCode.OK))
+                var response = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
+                if (!response.StatusCode.Equals(HttpStatusCode.OK))
                 {
                     // A non-OK response still yields a value: a plain object URL built with the
                     // Folder subtype, followed by the attachment name, in the same "url, name"
@@ -350,7 +350,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     return ExporterUtilities.GetObjectUrl(_url, attachmentId, 0, ContentServerSubType.Folder, LiveLinkScope.None) + ", " + attachmentName;
                 }
 
-                var data = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(getProperties.Content)["data"];
+                var data = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
 
                 string nodeName = null;
                 string verNum = null;
