@@ -354,14 +354,14 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 string nodeName = null;
                 string verNum = null;
-                foreach (JsonObject item2 in data)
+                foreach (JsonObject version in data)
                 {
-                    nodeName = item2["name"].ToString();
-                    verNum = item2["version_number"].ToString();
+                    nodeName = version["name"].ToString();
+                    verNum = version["version_number"].ToString();
 
                     // Stops at the first version whose name equals the attachment id; otherwise
                     // the name and version number of the last entry in the array are used.
-                    if (item2["name"].ToString() == attachmentId) break;
+                    if (version["name"].ToString() == attachmentId) break;
                 }
 
                 // For example, name "Team photo.jpg", node 1234 and version 2 give _url + "/" +
