@@ -31,7 +31,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             PropertySet taskListPropertySet)
         {
             var client = GetRestClient();
-            DataItem dataitem = null;
+            DataItem dataItem = null;
 
             var parentId = int.Parse(parent.GetPropertyValue(ContentServerProperties.IdProperty).ToString());
 
@@ -49,7 +49,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         LogName,
                         "Could not get properties of Task '" + name + "': " + id + ", " + response.StatusCode.ResponseStatusErrorCode() + ", " + response.ErrorMessage,
                         new Exception(response.Content));
-                    return dataitem;
+                    return dataItem;
                 }
 
                 var data = (JsonObject)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
@@ -66,7 +66,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // The folder name and the object URL both use the sanitized name and the node's
                 // own subtype.
-                dataitem = new DataItem(parent,
+                dataItem = new DataItem(parent,
                     FileUtil.GetValidFileSystemName(name),
                     ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0, (ContentServerSubType)itemType, LiveLinkScope.None),
                     taskListPropertySet,
@@ -81,86 +81,86 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // instead of from the parent folder.
                 if (parentId == (int)ContentServerSubType.MyAssignments)
                 {
-                    dataitem.InheritSecurity = false;
+                    dataItem.InheritSecurity = false;
                 }
 
                 // True only for a positive container size, so 0 gives false and 3 gives true.
-                dataitem.SetItemPropertyValue(ContentServerProperties.AttachmentsProperty, containerSize > 0);
-                dataitem.SetItemPropertyValue(ContentServerProperties.IdProperty, id);
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.VolIdProperty, data, "volume_id");
-                dataitem.SetItemPropertyValue(ContentServerProperties.ItemTypeProperty, itemType);
-                dataitem.SetItemPropertyValue(ContentServerProperties.ItemTypeTextProperty, ((ContentServerSubType)itemType).ConvertEnumToString());
-                dataitem.SetItemPropertyValue(ContentServerProperties.TitleProperty, FileUtil.GetValidFileSystemName(name));
+                dataItem.SetItemPropertyValue(ContentServerProperties.AttachmentsProperty, containerSize > 0);
+                dataItem.SetItemPropertyValue(ContentServerProperties.IdProperty, id);
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.VolIdProperty, data, "volume_id");
+                dataItem.SetItemPropertyValue(ContentServerProperties.ItemTypeProperty, itemType);
+                dataItem.SetItemPropertyValue(ContentServerProperties.ItemTypeTextProperty, ((ContentServerSubType)itemType).ConvertEnumToString());
+                dataItem.SetItemPropertyValue(ContentServerProperties.TitleProperty, FileUtil.GetValidFileSystemName(name));
 
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedProperty, data, "create_date");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedProperty, data, "modify_date");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DescriptionProperty, data, "description");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data, "owner_user_id");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data, "create_user_id");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedProperty, data, "create_date");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedProperty, data, "modify_date");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DescriptionProperty, data, "description");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.OwnedByProperty, data, "owner_user_id");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data, "create_user_id");
 
                 if (parentId == (int)ContentServerSubType.MyAssignments)
                 {
-                    dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ParentIdProperty, data, "parent_id");
-                    dataitem.SetItemPropertyValue(ContentServerProperties.ParentFolderNameProperty, "My Assignments");
+                    dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.ParentIdProperty, data, "parent_id");
+                    dataItem.SetItemPropertyValue(ContentServerProperties.ParentFolderNameProperty, "My Assignments");
                 }
                 else
                 {
-                    dataitem.SetItemPropertyValue(ContentServerProperties.ParentIdProperty, parentId);
-                    dataitem.SetItemPropertyValue(ContentServerProperties.ParentFolderNameProperty, parent.Name);
+                    dataItem.SetItemPropertyValue(ContentServerProperties.ParentIdProperty, parentId);
+                    dataItem.SetItemPropertyValue(ContentServerProperties.ParentFolderNameProperty, parent.Name);
                 }
 
-                dataitem.SetItemPropertyValue(ContentServerProperties.FolderPathProperty, parent.Path);
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.AssignedToProperty, data, "assigned_member_id");
+                dataItem.SetItemPropertyValue(ContentServerProperties.FolderPathProperty, parent.Path);
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.AssignedToProperty, data, "assigned_member_id");
 
-                dataitem.SetItemPropertyValue(ContentServerProperties.PriorityProperty, priority.GetPriority());
-                dataitem.SetItemPropertyValue(ContentServerProperties.StatusProperty, status.GetStatus());
-                dataitem.SetItemPropertyValue(ContentServerProperties.CommentsProperty, comments);
+                dataItem.SetItemPropertyValue(ContentServerProperties.PriorityProperty, priority.GetPriority());
+                dataItem.SetItemPropertyValue(ContentServerProperties.StatusProperty, status.GetStatus());
+                dataItem.SetItemPropertyValue(ContentServerProperties.CommentsProperty, comments);
 
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CommentsProperty, data, "comments");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.InstructionsProperty, data, "instructions");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateDueProperty, data, "due_date");
-                dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateStartProperty, data, "start_date");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.CommentsProperty, data, "comments");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.InstructionsProperty, data, "instructions");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateDueProperty, data, "due_date");
+                dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateStartProperty, data, "start_date");
                 // Any non-zero milestone id marks the task as a milestone.
-                dataitem.SetItemPropertyValue(ContentServerProperties.IsMilestoneProperty, milestoneId != 0);
+                dataItem.SetItemPropertyValue(ContentServerProperties.IsMilestoneProperty, milestoneId != 0);
                 // Completed and Cancelled tasks use the last modify date as their completion date.
                 // Every other status gets an explicit null, so the property is always set.
                 if (status.GetStatus() == "Completed" || status.GetStatus() == "Cancelled")
                 {
-                    dataitem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateCompleteProperty, data, "modify_date");
+                    dataItem.SetItemPropertyValueFromJsonObject(ContentServerProperties.DateCompleteProperty, data, "modify_date");
                 }
                 else
                 {
-                    dataitem.SetItemPropertyValue(ContentServerProperties.DateCompleteProperty, null);
+                    dataItem.SetItemPropertyValue(ContentServerProperties.DateCompleteProperty, null);
                 }
 
                 // Local attachment copies are fetched only when the option is on and the server
                 // reports a non-empty container.
                 if (_customOptions.ExportAttachments && containerSize > 0)
                 {
-                    foreach (var myAttachment in GetDesktopAttachmentsOfItem(dataitem))
+                    foreach (var myAttachment in GetDesktopAttachmentsOfItem(dataItem))
                     {
-                        dataitem.AddAttachment(myAttachment.Title, myAttachment.PhysicalPath, myAttachment.Id);
+                        dataItem.AddAttachment(myAttachment.Title, myAttachment.PhysicalPath, myAttachment.Id);
                     }
                 }
 
                 // Content server attachment titles are collected regardless of the
                 // ExportAttachments option. The property is written only when the result is
                 // non-empty.
-                var attachmentTitles = GetCsAttachmentsOfItem(dataitem);
+                var attachmentTitles = GetCsAttachmentsOfItem(dataItem);
                 if (!string.IsNullOrEmpty(attachmentTitles))
                 {
-                    dataitem.SetItemPropertyValue(ContentServerProperties.ContentServerAttachmentProperty, attachmentTitles);
+                    dataItem.SetItemPropertyValue(ContentServerProperties.ContentServerAttachmentProperty, attachmentTitles);
                 }
 
                 // With audit trail export off, the item is returned here, before the "Created
                 // Task" log line.
-                if (!_customOptions.ExportAuditTrail) return dataitem;
+                if (!_customOptions.ExportAuditTrail) return dataItem;
 
-                var auditDetails = GetObjectAuditTrail(dataitem);
-                dataitem.SetItemPropertyValue(ContentServerProperties.AuditTrailProperty, auditDetails);
+                var auditDetails = GetObjectAuditTrail(dataItem);
+                dataItem.SetItemPropertyValue(ContentServerProperties.AuditTrailProperty, auditDetails);
 
                 Log.WriteLine(LogLevel.INFO, LogName, "Created Task '{0}': {1}", name, id);
-                return dataitem;
+                return dataItem;
             }
             catch (Exception ex)
             {
