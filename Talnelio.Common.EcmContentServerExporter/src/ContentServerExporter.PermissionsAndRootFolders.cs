@@ -51,34 +51,34 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // without delete gives Contributor. Adding delete and reserve without
                 // edit_permissions gives WebDesigner. Reordering the branches changes these
                 // results.
-                var permssion = ContentServerRoles.NoneRole;
+                var role = ContentServerRoles.NoneRole;
                 if (contentServerSecurityEntityPermission.Permissions.HasPermission("see") && !contentServerSecurityEntityPermission.Permissions.HasPermission("see_contents"))
                 {
-                    permssion = ContentServerRoles.ViewerRole;
+                    role = ContentServerRoles.ViewerRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("see_contents") && !contentServerSecurityEntityPermission.Permissions.HasPermission("modify"))
                 {
-                    permssion = ContentServerRoles.ReaderRole;
+                    role = ContentServerRoles.ReaderRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("add_items") && !contentServerSecurityEntityPermission.Permissions.HasPermission("delete"))
                 {
-                    permssion = ContentServerRoles.ContributorRole;
+                    role = ContentServerRoles.ContributorRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("reserve") &&
                          !contentServerSecurityEntityPermission.Permissions.HasPermission("edit_permissions"))
                 {
-                    permssion = ContentServerRoles.WebDesignerRole;
+                    role = ContentServerRoles.WebDesignerRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("delete_versions") &&
                          !contentServerSecurityEntityPermission.Permissions.HasPermission("reserve"))
                 {
-                    permssion = ContentServerRoles.PublisherRole;
+                    role = ContentServerRoles.PublisherRole;
                 }
                 else if (contentServerSecurityEntityPermission.Permissions.HasPermission("edit_permissions"))
                 {
-                    permssion = ContentServerRoles.AdministratorRole;
+                    role = ContentServerRoles.AdministratorRole;
                 }
-                acl.AddEntry(new AccessControlEntry(permssion.Mask, contentServerSecurityEntityPermission.SecurityEntity));
+                acl.AddEntry(new AccessControlEntry(role.Mask, contentServerSecurityEntityPermission.SecurityEntity));
             }
 
             return acl;
@@ -125,7 +125,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         {
                             var data = (JsonObject) ((JsonObject) contentServerJsonContents)["data"];
                             var permission = (JsonObject)data["permissions"];
-                            var permissionsPermissions = (JsonArray) permission["permissions"];
+                            var permissionNames = (JsonArray) permission["permissions"];
                             var rightId = permission["right_id"]?.ToString();
                             // Entries without a right id or with unresolvable entity details are
                             // skipped silently, so the ACL may hold fewer entries than the server
@@ -143,7 +143,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             }
 
                             var contentServerPermissions = new EntityDetailsPermissions { SecurityEntity = entityDetails};
-                            foreach (var permissionObject in permissionsPermissions)
+                            foreach (var permissionObject in permissionNames)
                             {
                                 contentServerPermissions.Permissions.Add(permissionObject.ToString());
                             }
@@ -314,7 +314,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var restClient = GetRestClient();
                 Log.WriteLine(LogLevel.DEBUG, LogName, "Fetching roots of the server");
                 // Volume 141 is read and reported as Enterprise Workspace in the messages below.
-                var request = new RestRequest("/api/v1/volumes/" + 141.ToString());
+                var request = new RestRequest("/api/v1/volumes/" + ((int)ContentServerSubType.EnterpriseWorkspace).ToString());
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
                 request.AddParameter("fields", "data");
@@ -365,7 +365,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     {
                         // Personal workspaces have no server node here. The folder is synthetic,
                         // and its id, type and volume id are all "-7".
-                        var type = ((int)-7).ToString();
+                        var type = ((int)ContentServerSubType.PersonalWorkSpace).ToString();
                         var name = ContentServerSubType.PersonalWorkSpace.GetEnumDescription();
                         var personalWorkSpacesVolume = new Folder(null, name, type, ContentServerPropertiesSets.CustomizedFolderPropertySet) { Id = type };
                         personalWorkSpacesVolume.SetItemPropertyValue(ContentServerProperties.TitleProperty, name);
@@ -405,7 +405,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // a plain folder.
                     if (!string.IsNullOrWhiteSpace(_customOptions.ItemIdFilePath) && File.Exists(_customOptions.ItemIdFilePath))
                     {
-                        var type = ((int)-4).ToString();
+                        var type = ((int)ContentServerSubType.ITEM_FROM_CSV_FILE).ToString();
                         var name = Path.GetFileNameWithoutExtension(_customOptions.ItemIdFilePath);
                         var clusteredItemsFolder = new Folder(null, name, type, ContentServerPropertiesSets.CustomizedFolderPropertySet) { Id = type };
                         clusteredItemsFolder.SetItemPropertyValue(ContentServerProperties.TitleProperty, name);
@@ -480,23 +480,23 @@ namespace Talnelio.Common.EcmContentServerExporter
                                     for (int i = 0; i < rowPath.Length-1; i++)
                                     {
                                         var path = string.Join("/", rowPath.Take(i + 1).ToArray());
-                                        var nm = "";
+                                        var ancestorName = "";
                                         if(i == 0 && rowPath[i].Contains("Enterprise/") )
                                         {
-                                            nm = rowPath[i].Replace("Enterprise/", "");
+                                            ancestorName = rowPath[i].Replace("Enterprise/", "");
                                         }
                                         else if(i == 0 && rowPath[i].Contains("Direct Roots/"))
                                         {
-                                            nm = rowPath[i].Replace("Direct Roots/", "");
+                                            ancestorName = rowPath[i].Replace("Direct Roots/", "");
                                         }
                                         else
                                         {
-                                            nm = rowPath[i];
+                                            ancestorName = rowPath[i];
                                         }
                                         _itemsToReExport.FoldersToRexport.Add(
                                         new ReExportItem
                                         {
-                                            Name = nm,
+                                            Name = ancestorName,
                                             Path = path,
                                             ExportWhole = false,
                                         });
@@ -517,22 +517,22 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 for(int i = 0; i < rowPath.Length - 1; i++)
                                 {
                                     var path = string.Join("/", rowPath.Take(i + 1).ToArray());
-                                    var nm = "";
+                                    var ancestorName = "";
                                     if (i == 0 && rowPath[i].Contains("Enterprise/"))
                                     {
-                                        nm = rowPath[i].Replace("Enterprise/", "");
+                                        ancestorName = rowPath[i].Replace("Enterprise/", "");
                                     }
                                     else if (i == 0 && rowPath[i].Contains("Direct Roots/"))
                                     {
-                                        nm = rowPath[i].Replace("Direct Roots/", "");
+                                        ancestorName = rowPath[i].Replace("Direct Roots/", "");
                                     }
                                     else
                                     {
-                                        nm = rowPath[i];
+                                        ancestorName = rowPath[i];
                                     }
                                     _itemsToReExport.FoldersToRexport.Add(new ReExportItem
                                     {
-                                        Name = nm,
+                                        Name = ancestorName,
                                         Path = path,
                                         ExportWhole = false,
                                     });
