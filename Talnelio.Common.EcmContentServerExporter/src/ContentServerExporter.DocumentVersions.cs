@@ -53,7 +53,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var dataJson = (JsonObject)resultJson["data"];
             // The numeric node type is cast to the subtype enum so the URL is built for the right
             // kind of object.
-            var contentType = int.Parse(((object)dataJson["type"]).ToString());
+            var contentType = int.Parse(dataJson["type"].ToString());
             var objurl = ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), 0, (ContentServerSubType)contentType, LiveLinkScope.None);
             Log.WriteLine(LogLevel.Debug, LogName, "Fetched object url of the item '{0}': {1}", defaultUrl, itemId);
 
@@ -74,7 +74,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // This runs outside the try block, so a missing or non-numeric parent id propagates to
             // the caller.
-            var parentId = int.Parse(((Item)parent).GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
+            var parentId = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
             var restClient = GetRestClient();
             var request = new RestRequest($"/api/v1/nodes/{itemId.ToString()}/versions");
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
@@ -109,7 +109,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         }
                         catch
                         {
-                            if (int.Parse(((Item)parent).GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == 751) { extension += "msg"; }
+                            if (int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == 751) { extension += "msg"; }
                         }
                     }
                 }
@@ -186,9 +186,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                             // loop stops on the next step.
                             if (j < lastVersionIndex) { break; }
                         }
-                        var locked = bool.Parse(((object)retval["locked"]).ToString());
-                        var versionNumber = int.Parse(((object)retval["version_number"]).ToString());
-                        var versionNumberName = ((object)retval["version_number_name"]).ToString();
+                        var locked = bool.Parse(retval["locked"].ToString());
+                        var versionNumber = int.Parse(retval["version_number"].ToString());
+                        var versionNumberName = retval["version_number_name"].ToString();
                         // Each version becomes its own Document under the same unique name,
                         // distinguished by its version label and by a URL carrying its version
                         // number.
@@ -198,16 +198,16 @@ namespace Talnelio.Common.EcmContentServerExporter
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(subType));
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.IdProperty, itemId);
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileSizeProperty, retval, "file_size");
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(((object)retval["file_name"]).ToString()));
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(retval["file_name"].ToString()));
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileType, retval, "file_type");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.TitleProperty, FileUtil.GetValidFileSystemName(name));
                         // Every version gets the creation date of element 0. This keeps the item's
                         // original creation date on all versions, not each version's own date.
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedProperty, (JsonObject)resultObject[0], "create_date");
-                        var versionModified = DateTime.Parse(((object)retval["modify_date"]).ToString());
+                        var versionModified = DateTime.Parse(retval["modify_date"].ToString());
                         if (j == lastVersionIndex)
                         {
-                            var documentModified = DateTime.Parse(((object)mainDocument["modify_date"]).ToString());
+                            var documentModified = DateTime.Parse(mainDocument["modify_date"].ToString());
                             // The newest version takes the later of the node's and the version's
                             // modify date. This catches metadata changes made to the node after
                             // its last version was added.
@@ -236,8 +236,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionDescriptionProperty, retval, "description");
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnedByProperty, retval, "owner_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentIdProperty, parentId);
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentFolderNameProperty, ((Item)parent).Name);
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FolderPathProperty, ((Item)parent).Path);
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentFolderNameProperty, parent.Name);
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FolderPathProperty, parent.Path);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.DownloadUrlProperty, ExporterUtilities.GetObjectDownloadUrl(_url, itemId, versionNumber));
                         // Lock date and user are recorded only when the version reports itself as
                         // locked.
