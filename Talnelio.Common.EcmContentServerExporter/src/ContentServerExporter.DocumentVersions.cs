@@ -109,7 +109,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         }
                         catch
                         {
-                            if (int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == 751) { extension += "msg"; }
+                            if (int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == (int)ContentServerSubType.EmailFolder) { extension += "msg"; }
                         }
                     }
                 }
