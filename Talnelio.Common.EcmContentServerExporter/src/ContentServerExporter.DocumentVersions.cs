@@ -53,11 +53,11 @@ namespace Talnelio.Common.EcmContentServerExporter
             var dataJson = (JsonObject)resultJson["data"];
             // The numeric node type is cast to the subtype enum so the URL is built for the right
             // kind of object.
-            var contentType = int.Parse(dataJson["type"].ToString());
-            var objurl = ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), 0, (ContentServerSubType)contentType, LiveLinkScope.None);
+            var nodeType = int.Parse(dataJson["type"].ToString());
+            var objectUrl = ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), 0, (ContentServerSubType)nodeType, LiveLinkScope.None);
             Log.WriteLine(LogLevel.Debug, LogName, "Fetched object url of the item '{0}': {1}", defaultUrl, itemId);
 
-            return objurl;
+            return objectUrl;
         }
 
         /// <summary>
@@ -89,23 +89,23 @@ namespace Talnelio.Common.EcmContentServerExporter
                     return list;
                 }
 
-                var resultObject = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
+                var versions = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
                 // An empty array gives -1 here. The extension lookup then fails over to the name,
                 // and the loop below does not run.
-                var lastVersionIndex = resultObject.Count - 1;
+                var lastVersionIndex = versions.Count - 1;
                 // The name is sanitized once here and then reused for the file name candidates and
                 // the title.
                 name = FileUtil.GetValidFileSystemName(name);
                 string extension;
                 try
                 {
-                    extension = ((JsonObject)resultObject[lastVersionIndex])["file_type"]?.ToString();
+                    extension = ((JsonObject)versions[lastVersionIndex])["file_type"]?.ToString();
                     if (string.IsNullOrEmpty(extension))
                     {
                         try
                         {
                             // An unknown MIME type gives null, which is sent to the catch below.
-                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)resultObject[lastVersionIndex])["mime_type"].ToString()) ?? throw new ArgumentException("Unknown MIME type");
+                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)versions[lastVersionIndex])["mime_type"].ToString()) ?? throw new ArgumentException("Unknown MIME type");
                         }
                         catch
                         {
@@ -164,7 +164,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // starts at index 7, so indices 9, 8 and 7 are exported. A limit of 0 or less
                     // exports all versions, and a limit at or above the count clamps to 0. An
                     // empty or non-numeric limit counts as 0, so all versions are exported.
-                    firstElementIndex = resultObject.Count - maxVersionToExtract > 0 ? resultObject.Count - maxVersionToExtract : 0;
+                    firstElementIndex = versions.Count - maxVersionToExtract > 0 ? versions.Count - maxVersionToExtract : 0;
                 }
                 // Walks from the last array element down to the first, so the element at the last
                 // index is treated as the current version and the element at index 0 as the
@@ -179,16 +179,16 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // are still processed.
                     try
                     {
-                        var retval = resultObject[j] as JsonObject;
+                        var version = versions[j] as JsonObject;
                         if (!_customOptions.ExportVersions)
                         {
                             // With version export off, only the last element is processed. The
                             // loop stops on the next step.
                             if (j < lastVersionIndex) { break; }
                         }
-                        var locked = bool.Parse(retval["locked"].ToString());
-                        var versionNumber = int.Parse(retval["version_number"].ToString());
-                        var versionNumberName = retval["version_number_name"].ToString();
+                        var locked = bool.Parse(version["locked"].ToString());
+                        var versionNumber = int.Parse(version["version_number"].ToString());
+                        var versionNumberName = version["version_number_name"].ToString();
                         // Each version becomes its own Document under the same unique name,
                         // distinguished by its version label and by a URL carrying its version
                         // number.
@@ -197,14 +197,14 @@ namespace Talnelio.Common.EcmContentServerExporter
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeProperty, itemType);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(subType));
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.IdProperty, itemId);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileSizeProperty, retval, "file_size");
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(retval["file_name"].ToString()));
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileType, retval, "file_type");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileSizeProperty, version, "file_size");
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(version["file_name"].ToString()));
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileType, version, "file_type");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.TitleProperty, FileUtil.GetValidFileSystemName(name));
                         // Every version gets the creation date of element 0. This keeps the item's
                         // original creation date on all versions, not each version's own date.
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedProperty, (JsonObject)resultObject[0], "create_date");
-                        var versionModified = DateTime.Parse(retval["modify_date"].ToString());
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedProperty, (JsonObject)versions[0], "create_date");
+                        var versionModified = DateTime.Parse(version["modify_date"].ToString());
                         if (j == lastVersionIndex)
                         {
                             var documentModified = DateTime.Parse(mainDocument["modify_date"].ToString());
@@ -229,12 +229,12 @@ namespace Talnelio.Common.EcmContentServerExporter
                         }
                         // The creator is likewise taken from element 0. The modifier and owner
                         // fields below come from the version itself.
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedByProperty, (JsonObject)resultObject[0], "owner_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ModifiedByProperty, retval, "owner_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnerIdProperty, retval, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedByProperty, (JsonObject)versions[0], "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ModifiedByProperty, version, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnerIdProperty, version, "owner_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.DescriptionProperty, descriptionGeneral);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionDescriptionProperty, retval, "description");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnedByProperty, retval, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionDescriptionProperty, version, "description");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnedByProperty, version, "owner_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentIdProperty, parentId);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentFolderNameProperty, parent.Name);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FolderPathProperty, parent.Path);
@@ -243,17 +243,17 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // locked.
                         if (locked)
                         {
-                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedDateProperty, retval, "locked_date");
-                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedUserIdProperty, retval, "locked_user_id");
+                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedDateProperty, version, "locked_date");
+                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedUserIdProperty, version, "locked_user_id");
                         }
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.MimeTypeProperty, retval, "mime_type");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderIdProperty, retval, "provider_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderNameProperty, retval, "provider_name");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.MimeTypeProperty, version, "mime_type");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderIdProperty, version, "provider_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderNameProperty, version, "provider_name");
 
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionIdProperty, retval, "version_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionIdProperty, version, "version_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VersionNumberProperty, versionNumber);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, retval, "version_number_major");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMinorNumberProperty, retval, "version_number_minor");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, version, "version_number_major");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMinorNumberProperty, version, "version_number_minor");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VolIdProperty, volumeId);
                         // Audit trail and records management lookups run per version, each adding
                         // server calls for every exported version.
@@ -300,17 +300,17 @@ namespace Talnelio.Common.EcmContentServerExporter
                             list.AddRange(commentItems);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex2);
-                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex2);
+                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
+                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex3);
-                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex3);
+                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
             }
             Log.WriteLine(LogLevel.Debug, LogName, "Extracted Versions of the " + ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString() + " '{0}': {1}", name, itemId);
             // OrderBy is stable and every version shares the same name, so versions keep their
