@@ -83,7 +83,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var response = restClient.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
                 if (!response.StatusCode.Equals(HttpStatusCode.OK))
                 {
-                    Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}, {ExporterUtilities.ResponseStatusErrorCode(response.StatusCode)}, {response.ErrorMessage}", new Exception(response.Content));
+                    Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}, {ExporterUtilities.ResponseStatusErrorCode(response.StatusCode)}, {response.ErrorMessage}", new Exception(response.Content));
                     // A non-OK response only logs a warning and yields no documents. No execution
                     // report entry is added.
                     return list;
@@ -192,7 +192,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // Each version becomes its own Document under the same unique name,
                         // distinguished by its version label and by a URL carrying its version
                         // number.
-                        var document = new Document(parent, FileUtil.GetValidFileSystemName(uniqueName), ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), versionNumber, (ContentServerSubType)itemType, LiveLinkScope.None), propertySet, null, versionNumberName, string.Empty, false, false);
+                        var document = new Document(parent, FileUtil.GetValidFileSystemName(uniqueName), ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), versionNumber, subType, LiveLinkScope.None), propertySet, null, versionNumberName, string.Empty, false, false);
 
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeProperty, itemType);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(subType));
@@ -302,17 +302,17 @@ namespace Talnelio.Common.EcmContentServerExporter
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
-                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
+                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
+                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex);
+                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
             }
-            Log.WriteLine(LogLevel.Debug, LogName, "Extracted Versions of the " + ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString() + " '{0}': {1}", name, itemId);
+            Log.WriteLine(LogLevel.Debug, LogName, "Extracted Versions of the " + ExporterUtilities.ConvertEnumToString(subType).ToString() + " '{0}': {1}", name, itemId);
             // OrderBy is stable and every version shares the same name, so versions keep their
             // newest-first order within the result.
             return list.OrderBy(i => i.Name).ToArray();
