@@ -25,7 +25,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         /// </summary>
         IEnumerable<Item> GetMessages(ContentServerSubType docContentServerSubType, Folder parent, PropertyValuePair[] filters, bool useOrCondition, int numberOfItems)
         {
-            var iTem = new List<Item>();
+            var items = new List<Item>();
             var client = GetRestClient();
             var parentOtId = int.Parse(parent.GetPropertyValue(ContentServerProperties.IdProperty).ToString());
             Log.WriteLine(LogLevel.Debug, LogName, "Extracting " + docContentServerSubType.ConvertEnumToString() + " of the folder '{0}': {1}", parent.Name, parentOtId);
@@ -88,8 +88,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                             // Each child becomes one document per exported version, so one child
                             // can add several entries.
-                            var items = GetMessageVersions(parent, otId, itemName, itemType, volumeId, propertySet, filters, useOrCondition, categories, attributePropertyValuePairForCurrentItem);
-                            iTem.AddRange(items);
+                            var messageVersions = GetMessageVersions(parent, otId, itemName, itemType, volumeId, propertySet, filters, useOrCondition, categories, attributePropertyValuePairForCurrentItem);
+                            items.AddRange(messageVersions);
                         }
                         catch (Exception exception)
                         {
@@ -116,7 +116,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 page++;
             } while (page <= totalPages);
             Log.WriteLine(LogLevel.Information, LogName, "Extracted " + docContentServerSubType.ConvertEnumToString().ToString() + " of the folder '{0}': {1}", parent.Name, parentOtId);
-            return iTem.OrderBy(i => i.Name).ToArray();
+            return items.OrderBy(i => i.Name).ToArray();
         }
 
         private static string GetFileNameWithExtension(string name, string mimeType)
