@@ -230,10 +230,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                     var basePropertySet = itemType.GetItemBasePropertySet();
                     // Categories apply only when the item's property set differs from the base set
                     // for its type.
-                    var builtInItemPropertyBagOrPassThroughFolder = propertySet.Id != basePropertySet.Id;
+                    var hasOwnPropertySet = propertySet.Id != basePropertySet.Id;
                     // The category values were read once per item by the caller and are copied
                     // onto each version.
-                    if (_customOptions.ExportCategoriesAndAttributes && isCategoriesPropertiesExists && builtInItemPropertyBagOrPassThroughFolder)
+                    if (_customOptions.ExportCategoriesAndAttributes && isCategoriesPropertiesExists && hasOwnPropertySet)
                     {
                         document.SetItemPropertyValue(ContentServerProperties.CategoryProperty, string.Join(":", categories));
                         document.SetItemPropertyValue(ContentServerProperties.CategoriesProperty, categories.ToArray());
