@@ -191,13 +191,13 @@ namespace Talnelio.Common.EcmContentServerExporter
                             }
 
                             var hasCategories = _categoryPropertySets.ContainsKey(itemPropertySet.Id);
-                            var base_property_set = ExporterUtilities.GetItemBasePropertySet(type);
-                            var is_type_not_supported = (itemPropertySet.Id != base_property_set.Id);
+                            var basePropertySet = ExporterUtilities.GetItemBasePropertySet(type);
+                            var hasOwnPropertySet = (itemPropertySet.Id != basePropertySet.Id);
                             // Categories and attributes are written only when the option is on and
                             // the item's property set is registered with categories. The set must
                             // also differ from the base set for its type. Categories join with
                             // ":", so ["A","B"] gives "A:B".
-                            if (_customOptions.ExportCategoriesAndAttributes && hasCategories && is_type_not_supported) {
+                            if (_customOptions.ExportCategoriesAndAttributes && hasCategories && hasOwnPropertySet) {
                                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperties.CategoryProperty, String.Join(":", categories));
                                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperties.CategoriesProperty, categories.ToArray());
                                 foreach (var attribute in attributeProperties) {
