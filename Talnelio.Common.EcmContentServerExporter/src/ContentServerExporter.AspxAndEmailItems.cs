@@ -113,7 +113,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 // judged on the final file name.
                                 name = ExporterUtilities.CheckDuplicateNameAndGetUnUsedName(parent, name + ".ASPX", _executionReport);
                                 item = new Document(parent, name,
-                                    ExporterUtilities.GetObjectUrl(_url, nodeId.ToString(), 1, (ContentServerSubType)type, LiveLinkScope.None),
+                                    ExporterUtilities.GetObjectUrl(_url, nodeId.ToString(), LiveReportPlus.Alias, (ContentServerSubType)type, LiveLinkScope.None),
                                     itemPropertySet,
                                     null, "1", string.Empty, false, false
                                     );
