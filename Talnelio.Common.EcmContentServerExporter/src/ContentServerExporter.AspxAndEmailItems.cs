@@ -332,7 +332,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     }
                     catch
                     {
-                        if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == 751)
+                        if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == (int)ContentServerSubType.EmailFolder)
                         {
                             extension = ".msg";
                         }
