@@ -282,8 +282,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     foreach (JsonObject node in results) {
                         // A true result leaves the rest of this page. The next page is still
                         // requested unless stop is seen at the top of the loop.
-                        var stopOrPause = ExtractEmail(docContentServerSubType, parent, node, parentId, items);
-                        if (stopOrPause) { break; }
+                        var stopSignaled = ExtractEmail(docContentServerSubType, parent, node, parentId, items);
+                        if (stopSignaled) { break; }
                     }
                 } catch (Exception ex) {
                     Log.WriteLine(LogLevel.Error, LogName, "Could not get " + ExporterUtilities.ConvertEnumToString(docContentServerSubType) + " of folder '" + parent.Name + "': " + parentId + " using REST API V2", ex);
