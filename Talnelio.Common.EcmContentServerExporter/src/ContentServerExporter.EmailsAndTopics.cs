@@ -284,7 +284,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             req.AddParameter("where_type", (int) ContentServerSubType.Topic);
             req.AddParameter("extra", "false");
             // fields is added twice so that the response carries both data and page_total.
-            req.AddParameter("limit", ContentServerExporter.PageLimit);
+            req.AddParameter("limit", PageLimit);
             req.AddParameter("fields", "data");
             req.AddParameter("fields", "page_total");
             int currentPage = 1;
