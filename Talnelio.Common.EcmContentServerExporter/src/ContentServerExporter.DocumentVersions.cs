@@ -174,7 +174,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // Checked before each version, so a stop leaves the versions gathered so far
                     // in the result. A pause blocks here until released.
                     if (_psi.StopSignaled) { break; }
-                    if (_psi.PausedSignaled) { base.WaitOne(); }
+                    if (_psi.PausedSignaled) { WaitOne(); }
                     // A failure on one version is logged and reported, and the remaining versions
                     // are still processed.
                     try
