@@ -113,7 +113,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                 // judged on the final file name.
                                 name = ExporterUtilities.CheckDuplicateNameAndGetUnUsedName(parent, name + ".ASPX", _executionReport);
                                 item = new Document(parent, name,
-                                    ExporterUtilities.GetObjectUrl(_url, nodeId.ToString(), 1, (ContentServerSubType)type, LiveLinkScope.None),
+                                    ExporterUtilities.GetObjectUrl(_url, nodeId.ToString(), LiveReportPlus.Alias, (ContentServerSubType)type, LiveLinkScope.None),
                                     itemPropertySet,
                                     null, "1", string.Empty, false, false
                                     );
@@ -191,13 +191,13 @@ namespace Talnelio.Common.EcmContentServerExporter
                             }
 
                             var hasCategories = _categoryPropertySets.ContainsKey(itemPropertySet.Id);
-                            var base_property_set = ExporterUtilities.GetItemBasePropertySet(type);
-                            var is_type_not_supported = (itemPropertySet.Id != base_property_set.Id);
+                            var basePropertySet = ExporterUtilities.GetItemBasePropertySet(type);
+                            var hasOwnPropertySet = (itemPropertySet.Id != basePropertySet.Id);
                             // Categories and attributes are written only when the option is on and
                             // the item's property set is registered with categories. The set must
                             // also differ from the base set for its type. Categories join with
                             // ":", so ["A","B"] gives "A:B".
-                            if (_customOptions.ExportCategoriesAndAttributes && hasCategories && is_type_not_supported) {
+                            if (_customOptions.ExportCategoriesAndAttributes && hasCategories && hasOwnPropertySet) {
                                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperties.CategoryProperty, String.Join(":", categories));
                                 ExporterUtilities.SetItemPropertyValue(item, ContentServerProperties.CategoriesProperty, categories.ToArray());
                                 foreach (var attribute in attributeProperties) {
@@ -282,8 +282,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     foreach (JsonObject node in results) {
                         // A true result leaves the rest of this page. The next page is still
                         // requested unless stop is seen at the top of the loop.
-                        var stopOrPause = ExtractEmail(docContentServerSubType, parent, node, parentId, items);
-                        if (stopOrPause) { break; }
+                        var stopSignaled = ExtractEmail(docContentServerSubType, parent, node, parentId, items);
+                        if (stopSignaled) { break; }
                     }
                 } catch (Exception ex) {
                     Log.WriteLine(LogLevel.Error, LogName, "Could not get " + ExporterUtilities.ConvertEnumToString(docContentServerSubType) + " of folder '" + parent.Name + "': " + parentId + " using REST API V2", ex);
@@ -332,7 +332,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     }
                     catch
                     {
-                        if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == 751)
+                        if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == (int)ContentServerSubType.EmailFolder)
                         {
                             extension = ".msg";
                         }

@@ -53,11 +53,11 @@ namespace Talnelio.Common.EcmContentServerExporter
             var dataJson = (JsonObject)resultJson["data"];
             // The numeric node type is cast to the subtype enum so the URL is built for the right
             // kind of object.
-            var contentType = int.Parse(((object)dataJson["type"]).ToString());
-            var objurl = ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), 0, (ContentServerSubType)contentType, LiveLinkScope.None);
+            var nodeType = int.Parse(dataJson["type"].ToString());
+            var objectUrl = ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), 0, (ContentServerSubType)nodeType, LiveLinkScope.None);
             Log.WriteLine(LogLevel.Debug, LogName, "Fetched object url of the item '{0}': {1}", defaultUrl, itemId);
 
-            return objurl;
+            return objectUrl;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // This runs outside the try block, so a missing or non-numeric parent id propagates to
             // the caller.
-            var parentId = int.Parse(((Item)parent).GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
+            var parentId = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
             var restClient = GetRestClient();
             var request = new RestRequest($"/api/v1/nodes/{itemId.ToString()}/versions");
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
@@ -83,33 +83,33 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var response = restClient.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
                 if (!response.StatusCode.Equals(HttpStatusCode.OK))
                 {
-                    Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}, {ExporterUtilities.ResponseStatusErrorCode(response.StatusCode)}, {response.ErrorMessage}", new Exception(response.Content));
+                    Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}, {ExporterUtilities.ResponseStatusErrorCode(response.StatusCode)}, {response.ErrorMessage}", new Exception(response.Content));
                     // A non-OK response only logs a warning and yields no documents. No execution
                     // report entry is added.
                     return list;
                 }
 
-                var resultObject = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
+                var versions = (JsonArray)SimpleJson.DeserializeObject<JsonObject>(response.Content)["data"];
                 // An empty array gives -1 here. The extension lookup then fails over to the name,
                 // and the loop below does not run.
-                var lastVersionIndex = resultObject.Count - 1;
+                var lastVersionIndex = versions.Count - 1;
                 // The name is sanitized once here and then reused for the file name candidates and
                 // the title.
                 name = FileUtil.GetValidFileSystemName(name);
                 string extension;
                 try
                 {
-                    extension = ((JsonObject)resultObject[lastVersionIndex])["file_type"]?.ToString();
+                    extension = ((JsonObject)versions[lastVersionIndex])["file_type"]?.ToString();
                     if (string.IsNullOrEmpty(extension))
                     {
                         try
                         {
                             // An unknown MIME type gives null, which is sent to the catch below.
-                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)resultObject[lastVersionIndex])["mime_type"].ToString()) ?? throw new ArgumentException("Unknown MIME type");
+                            extension = MimeTypeMap.GetExtensionFromMimeType(((JsonObject)versions[lastVersionIndex])["mime_type"].ToString()) ?? throw new ArgumentException("Unknown MIME type");
                         }
                         catch
                         {
-                            if (int.Parse(((Item)parent).GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == 751) { extension += "msg"; }
+                            if (int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString()) == (int)ContentServerSubType.EmailFolder) { extension += "msg"; }
                         }
                     }
                 }
@@ -164,7 +164,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // starts at index 7, so indices 9, 8 and 7 are exported. A limit of 0 or less
                     // exports all versions, and a limit at or above the count clamps to 0. An
                     // empty or non-numeric limit counts as 0, so all versions are exported.
-                    firstElementIndex = resultObject.Count - maxVersionToExtract > 0 ? resultObject.Count - maxVersionToExtract : 0;
+                    firstElementIndex = versions.Count - maxVersionToExtract > 0 ? versions.Count - maxVersionToExtract : 0;
                 }
                 // Walks from the last array element down to the first, so the element at the last
                 // index is treated as the current version and the element at index 0 as the
@@ -174,40 +174,40 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // Checked before each version, so a stop leaves the versions gathered so far
                     // in the result. A pause blocks here until released.
                     if (_psi.StopSignaled) { break; }
-                    if (_psi.PausedSignaled) { base.WaitOne(); }
+                    if (_psi.PausedSignaled) { WaitOne(); }
                     // A failure on one version is logged and reported, and the remaining versions
                     // are still processed.
                     try
                     {
-                        var retval = resultObject[j] as JsonObject;
+                        var version = versions[j] as JsonObject;
                         if (!_customOptions.ExportVersions)
                         {
                             // With version export off, only the last element is processed. The
                             // loop stops on the next step.
                             if (j < lastVersionIndex) { break; }
                         }
-                        var locked = bool.Parse(((object)retval["locked"]).ToString());
-                        var versionNumber = int.Parse(((object)retval["version_number"]).ToString());
-                        var versionNumberName = ((object)retval["version_number_name"]).ToString();
+                        var locked = bool.Parse(version["locked"].ToString());
+                        var versionNumber = int.Parse(version["version_number"].ToString());
+                        var versionNumberName = version["version_number_name"].ToString();
                         // Each version becomes its own Document under the same unique name,
                         // distinguished by its version label and by a URL carrying its version
                         // number.
-                        var document = new Document(parent, FileUtil.GetValidFileSystemName(uniqueName), ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), versionNumber, (ContentServerSubType)itemType, LiveLinkScope.None), propertySet, null, versionNumberName, string.Empty, false, false);
+                        var document = new Document(parent, FileUtil.GetValidFileSystemName(uniqueName), ExporterUtilities.GetObjectUrl(_url, itemId.ToString(), versionNumber, subType, LiveLinkScope.None), propertySet, null, versionNumberName, string.Empty, false, false);
 
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeProperty, itemType);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(subType));
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.IdProperty, itemId);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileSizeProperty, retval, "file_size");
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(((object)retval["file_name"]).ToString()));
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileType, retval, "file_type");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileSizeProperty, version, "file_size");
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FileName, FileUtil.GetValidFileSystemName(version["file_name"].ToString()));
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.FileType, version, "file_type");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.TitleProperty, FileUtil.GetValidFileSystemName(name));
                         // Every version gets the creation date of element 0. This keeps the item's
                         // original creation date on all versions, not each version's own date.
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedProperty, (JsonObject)resultObject[0], "create_date");
-                        var versionModified = DateTime.Parse(((object)retval["modify_date"]).ToString());
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedProperty, (JsonObject)versions[0], "create_date");
+                        var versionModified = DateTime.Parse(version["modify_date"].ToString());
                         if (j == lastVersionIndex)
                         {
-                            var documentModified = DateTime.Parse(((object)mainDocument["modify_date"]).ToString());
+                            var documentModified = DateTime.Parse(mainDocument["modify_date"].ToString());
                             // The newest version takes the later of the node's and the version's
                             // modify date. This catches metadata changes made to the node after
                             // its last version was added.
@@ -229,31 +229,31 @@ namespace Talnelio.Common.EcmContentServerExporter
                         }
                         // The creator is likewise taken from element 0. The modifier and owner
                         // fields below come from the version itself.
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedByProperty, (JsonObject)resultObject[0], "owner_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ModifiedByProperty, retval, "owner_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnerIdProperty, retval, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.CreatedByProperty, (JsonObject)versions[0], "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ModifiedByProperty, version, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnerIdProperty, version, "owner_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.DescriptionProperty, descriptionGeneral);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionDescriptionProperty, retval, "description");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnedByProperty, retval, "owner_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionDescriptionProperty, version, "description");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.OwnedByProperty, version, "owner_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentIdProperty, parentId);
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentFolderNameProperty, ((Item)parent).Name);
-                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FolderPathProperty, ((Item)parent).Path);
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.ParentFolderNameProperty, parent.Name);
+                        ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.FolderPathProperty, parent.Path);
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.DownloadUrlProperty, ExporterUtilities.GetObjectDownloadUrl(_url, itemId, versionNumber));
                         // Lock date and user are recorded only when the version reports itself as
                         // locked.
                         if (locked)
                         {
-                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedDateProperty, retval, "locked_date");
-                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedUserIdProperty, retval, "locked_user_id");
+                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedDateProperty, version, "locked_date");
+                            ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.LockedUserIdProperty, version, "locked_user_id");
                         }
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.MimeTypeProperty, retval, "mime_type");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderIdProperty, retval, "provider_id");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderNameProperty, retval, "provider_name");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.MimeTypeProperty, version, "mime_type");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderIdProperty, version, "provider_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.ProviderNameProperty, version, "provider_name");
 
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionIdProperty, retval, "version_id");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionIdProperty, version, "version_id");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VersionNumberProperty, versionNumber);
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, retval, "version_number_major");
-                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMinorNumberProperty, retval, "version_number_minor");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMajorNumberProperty, version, "version_number_major");
+                        ExporterUtilities.SetItemPropertyValueFromJsonObject(document, ContentServerProperty.ContentServerProperties.VersionMinorNumberProperty, version, "version_number_minor");
                         ExporterUtilities.SetItemPropertyValue(document, ContentServerProperty.ContentServerProperties.VolIdProperty, volumeId);
                         // Audit trail and records management lookups run per version, each adding
                         // server calls for every exported version.
@@ -300,19 +300,19 @@ namespace Talnelio.Common.EcmContentServerExporter
                             list.AddRange(commentItems);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex2);
-                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex2);
+                        Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
+                        _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex3);
-                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString()} '{name}': {itemId}", ex3);
+                Log.WriteLine(LogLevel.Warning, LogName, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, $"Could not get Versions of {ExporterUtilities.ConvertEnumToString(subType).ToString()} '{name}': {itemId}", ex);
             }
-            Log.WriteLine(LogLevel.Debug, LogName, "Extracted Versions of the " + ExporterUtilities.ConvertEnumToString((ContentServerSubType)itemType).ToString() + " '{0}': {1}", name, itemId);
+            Log.WriteLine(LogLevel.Debug, LogName, "Extracted Versions of the " + ExporterUtilities.ConvertEnumToString(subType).ToString() + " '{0}': {1}", name, itemId);
             // OrderBy is stable and every version shares the same name, so versions keep their
             // newest-first order within the result.
             return list.OrderBy(i => i.Name).ToArray();
