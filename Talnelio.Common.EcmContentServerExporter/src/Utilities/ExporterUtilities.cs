@@ -40,10 +40,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             // Only the character just before the last underscore is replaced, e.g. "12_3_4"
             // becomes "12_x_4". The key is unchanged when there is no underscore or it is the
             // first character.
-            int lastPositionIndexOf = oldAttributeId.LastIndexOf('_');
+            int lastUnderscoreIndex = oldAttributeId.LastIndexOf('_');
             StringBuilder sb = new StringBuilder(oldAttributeId);
-            if(lastPositionIndexOf > 0)
-                sb[(lastPositionIndexOf - 1)] = 'x';
+            if(lastUnderscoreIndex > 0)
+                sb[(lastUnderscoreIndex - 1)] = 'x';
 
             return sb.ToString();
         }
@@ -52,14 +52,14 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// and choices from its definition. When neither the raw key nor the rewritten key is in
         /// the definitions, the error is logged and the lookups below then throw.
         /// </summary>
-        internal static Property GetAttributeProperty(JsonObject bObjects1Definitions, KeyValuePair<string, object> bObject1)
+        internal static Property GetAttributeProperty(JsonObject definitions, KeyValuePair<string, object> attribute)
         {
             Property property;
-            string key = bObject1.Key;
+            string key = attribute.Key;
             string title = null;
             try
             {
-                title = ((JsonObject)bObjects1Definitions[key])["name"].ToString();
+                title = ((JsonObject)definitions[key])["name"].ToString();
             }
             catch (Exception)
             {
@@ -67,24 +67,24 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
                 // returned Property carries the rewritten id, not the raw key.
                 try
                 {
-                    key = GetAttributeId(bObject1.Key);
-                    title = ((JsonObject)bObjects1Definitions[key])["name"].ToString();
+                    key = GetAttributeId(attribute.Key);
+                    title = ((JsonObject)definitions[key])["name"].ToString();
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(LogLevel.Error, LogName, "GetAttributeProperty(): bObjects1Definitions :" + bObjects1Definitions, e);
+                    Log.WriteLine(LogLevel.Error, LogName, "GetAttributeProperty(): bObjects1Definitions :" + definitions, e);
                 }
             }
          
             // "type" and "multi_value" are read with no guard, so a definition missing either one
             // throws out of this method.
-            int type = int.Parse(((JsonObject)bObjects1Definitions[key])["type"].ToString());
-            bool isMultiValue = bool.Parse(((JsonObject)bObjects1Definitions[key])["multi_value"].ToString());
+            int type = int.Parse(((JsonObject)definitions[key])["type"].ToString());
+            bool isMultiValue = bool.Parse(((JsonObject)definitions[key])["multi_value"].ToString());
             // A definition missing "persona" throws inside this try and is swallowed, so the code
             // falls through to the general mapping below.
             try
             {
-                if (((JsonObject)bObjects1Definitions[key])["persona"].ToString() == Persona.User)
+                if (((JsonObject)definitions[key])["persona"].ToString() == Persona.User)
                 {
                     // With a user persona, multi-valued maps to Text and single-valued to Number.
                     if (isMultiValue)
@@ -103,38 +103,38 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             {
                 property = new Property(key, title, PropertyType.Multiselect);
                 
-                var validValues = (JsonArray)((JsonObject)bObjects1Definitions[key])["valid_values"]; 
+                var validValues = (JsonArray)((JsonObject)definitions[key])["valid_values"]; 
                 // Choices come from "valid_values" when it is non-empty; otherwise from the
                 // entry's own value, which must then be a JsonArray or the cast throws.
                 if(validValues != null && validValues.Count > 0)
                     property.Choices.AddRange(validValues);
                 else
-                    property.Choices.AddRange((JsonArray)bObject1.Value);
+                    property.Choices.AddRange((JsonArray)attribute.Value);
             }
             else
             {
-                string itemType = string.Empty;
-                // A missing "attrType" leaves itemType empty, so the "10013" branch is not taken.
+                string attrType = string.Empty;
+                // A missing "attrType" leaves attrType empty, so the "10013" branch is not taken.
                 try
                 {
-                    itemType = ((JsonObject)bObjects1Definitions[key])["attrType"].ToString();
+                    attrType = ((JsonObject)definitions[key])["attrType"].ToString();
                 }
                 catch (Exception)
                 {
                 }
                 // "valid_values" is serialised to text and parsed back before counting, so the key
                 // must exist and hold a JSON array.
-                if (((JsonArray)SimpleJson.DeserializeObject(((JsonObject)bObjects1Definitions[key])["valid_values"].ToString())).Count > 0)
+                if (((JsonArray)SimpleJson.DeserializeObject(((JsonObject)definitions[key])["valid_values"].ToString())).Count > 0)
                 {
                     property = new Property(key, title, PropertyType.Dropdown);
 
-                    var validValues = (JsonArray)((JsonObject)bObjects1Definitions[key])["valid_values"];
+                    var validValues = (JsonArray)((JsonObject)definitions[key])["valid_values"];
                     if (validValues != null && validValues.Count > 0)
                         property.Choices.AddRange(validValues);
                     else
-                        property.Choices.AddRange((JsonArray)bObject1.Value);
+                        property.Choices.AddRange((JsonArray)attribute.Value);
                 }
-                else if(itemType=="10013")
+                else if(attrType==((int)ATTR_TYPES.ATTR_TYPE_TABLE_KEY_LOOKUP).ToString())
                     property = new Property(key, title, PropertyType.Dropdown);
 
                 else
