@@ -373,12 +373,11 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         }
 
         /// <summary>
-        /// The argument is compared against subtype values and the literal -4, not against node
-        /// ids.
+        /// The argument is compared against subtype values, not against node ids.
         /// </summary>
         internal static bool HasNoSubContainer(int parentId)
         {
-            return parentId == -4
+            return parentId == (int)ContentServerSubType.ITEM_FROM_CSV_FILE
                 || parentId == (int)ContentServerSubType.Discussion
                 || parentId == (int) ContentServerSubType.AdministrationWorkspace;
         }
@@ -579,10 +578,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         
             // Object id "2000" gets a /fetch/2000/customview.html path rather than the plain query
             // on baseUrl.
-            if (objectId == "2000")
+            if (objectId == ((int)LiveLinkRoot.RootId).ToString())
             {
                 outBuff.Append("/fetch/");
-                outBuff.Append(2000);
+                outBuff.Append((int)LiveLinkRoot.RootId);
                 outBuff.Append("/customview.html?func=ll&objId=");
                 outBuff.Append(objectId);
             }
@@ -622,10 +621,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             StringBuilder outBuff = new StringBuilder();
             outBuff.Append(baseUrl);
 
-            if (objectId == "2000")
+            if (objectId == ((int)LiveLinkRoot.RootId).ToString())
             {
                 outBuff.Append("/fetch/");
-                outBuff.Append(2000);
+                outBuff.Append((int)LiveLinkRoot.RootId);
                 outBuff.Append("/customview.html?func=ll&objId=");
                 outBuff.Append(objectId);
             }
@@ -764,11 +763,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
 
         internal static bool HasDirectItems(Folder parent)
         {
-            int parentStype = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString());
+            int parentType = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString());
             int id = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
-            // Compares the id with enum values for some checks and the type for others. The
-            // subtypes -7 and -9 are excluded by literal value.
-            return !(parentStype == -7 || parentStype == -9 || id == (int)ContentServerSubType.AdministrationWorkspace || parentStype == (int)ContentServerSubType.WorkflowMap || parentStype == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkSpace);
+            // Compares the id with enum values for some checks and the type for others.
+            return !(parentType == (int)ContentServerSubType.PersonalWorkSpace || parentType == (int)ContentServerSubType.InitiatedWorkflowMap || id == (int)ContentServerSubType.AdministrationWorkspace || parentType == (int)ContentServerSubType.WorkflowMap || parentType == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkSpace);
         }
 
         internal static string GetEnumDescription(this Enum enumValue)
