@@ -555,15 +555,15 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
 					|| action == LiveLinkAction.InitiatedWorkflowMap)
             {
 				Uri uri = new Uri(baseUrl);
-				var host = uri.AbsolutePath;
-                outBuff.Append("?func=work.StatusHeader&WorkID="+objectId+"&SubWorkID="+ objectId+ "&nexturl="+ host + "?func=Personal.Assignments");
+				var basePath = uri.AbsolutePath;
+                outBuff.Append("?func=work.StatusHeader&WorkID="+objectId+"&SubWorkID="+ objectId+ "&nexturl="+ basePath + "?func=Personal.Assignments");
                 return outBuff.ToString();
             }
             if (action == LiveLinkAction.WorkflowMap)
             {
 				Uri uri = new Uri(baseUrl);
-				var host = uri.AbsolutePath;
-                outBuff.Append("?func=ll&objId=" + objectId + "&objAction=initiate&paneindex=0&nexturl="+ host + "?func=ll&objId=" + objectId + "&objAction=browse");
+				var basePath = uri.AbsolutePath;
+                outBuff.Append("?func=ll&objId=" + objectId + "&objAction=initiate&paneindex=0&nexturl="+ basePath + "?func=ll&objId=" + objectId + "&objAction=browse");
                 return outBuff.ToString();
             }
 			
@@ -772,8 +772,8 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         internal static string GetEnumDescription(this Enum enumValue)
         {
             // Throws if the value has no named field, for example a number outside the enum.
-            var fi = enumValue.GetType().GetField(enumValue.ToString());
-            var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = enumValue.GetType().GetField(enumValue.ToString());
+            var attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             if (attributes.Length == 0)
                 return enumValue.ToString();
@@ -808,16 +808,16 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             }
             catch (Exception e)
             {
-                string tempParentPath = string.Empty;
+                string parentPath = string.Empty;
 
                 if (item.Parent != null)
                 {
-                    tempParentPath = " located in '" + item.Parent.Path + "'";
+                    parentPath = " located in '" + item.Parent.Path + "'";
                 }
                 // Inside the catch, parsing the id can throw again and escape the handler.
                 int itemId = int.Parse(item.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
                 Log.WriteLine(LogLevel.Error, LogName, "Error: Setting value '{0}' for '{1}' property from JSON key: '{2}' to the item '{3}': {4})"
-                        + tempParentPath, value, property.Id, jsonKey, item.Name, itemId, e);
+                        + parentPath, value, property.Id, jsonKey, item.Name, itemId, e);
             }
         }
 
@@ -912,15 +912,15 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         internal static string CheckDuplicateNameAndGetUnUsedName(Folder parent, string name, IExecutionReport executionReport)
         {
             // check duplicate names and rename with unique name
-            string rt = parent.GetUnusedName(Path.GetFileNameWithoutExtension(name) + Path.GetExtension(name), Path.GetFileNameWithoutExtension(name) + " {0}" + Path.GetExtension(name), false);
-            if (name.Equals(rt))
+            string unusedName = parent.GetUnusedName(Path.GetFileNameWithoutExtension(name) + Path.GetExtension(name), Path.GetFileNameWithoutExtension(name) + " {0}" + Path.GetExtension(name), false);
+            if (name.Equals(unusedName))
             {
-                return rt;
+                return unusedName;
             }
 
-            executionReport.AddEntry(ExecutionReportEntryType.Warning, "Due to duplicate items having the same name, the file '" + name + "' has been renamed to '" + rt + "'");
-            Log.WriteLine(LogLevel.Warn, LogName, "Due to duplicate items having the same name, the file '{0}' has been renamed to '{1}'", name, rt);
-            return rt;
+            executionReport.AddEntry(ExecutionReportEntryType.Warning, "Due to duplicate items having the same name, the file '" + name + "' has been renamed to '" + unusedName + "'");
+            Log.WriteLine(LogLevel.Warn, LogName, "Due to duplicate items having the same name, the file '{0}' has been renamed to '{1}'", name, unusedName);
+            return unusedName;
         }
 
         /// <summary>
