@@ -121,7 +121,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
             var topicItem = new DataItem(commentDiscussionBoard, name, topicUrl, ContentServerPropertiesSets.CustomizedTopicPropertySet, topicId, commentDiscussionBoard.Id);
             var description = ExporterUtilities.GetEnumDescription(ContentServerSubType.Topic);
 
-            ExporterUtilities.SetItemPropertyValue(topicItem, ContentServerProperties.ItemTypeProperty, 130);
+            ExporterUtilities.SetItemPropertyValue(topicItem, ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.Topic);
             ExporterUtilities.SetItemPropertyValue(topicItem, ContentServerProperties.ItemTypeTextProperty, (ExporterUtilities.ConvertEnumToString(ContentServerSubType.Topic)));
             ExporterUtilities.SetItemPropertyValue(topicItem, ContentServerProperties.VolIdProperty, commentDiscussionBoard.Id);
             ExporterUtilities.SetItemPropertyValue(topicItem, ContentServerProperties.IdProperty, nodeId);
@@ -159,20 +159,20 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                 // The name comes from the plain text before any rich-text rewriting below.
                 var name = FileUtil.GetValidFileSystemName(content);
                 var richText = item["richtext"].ToString();
-                var htmlToColaor = new HtmlDocument();
-                htmlToColaor.LoadHtml(richText);
+                var htmlDocument = new HtmlDocument();
+                htmlDocument.LoadHtml(richText);
                 // For generated activity entries, the content is rebuilt as prefix text, a link to
                 // the node and, if present, the trailing text and a link to the target object.
                 if (richText.Contains("OTCSP_sgmprefix")) {
-                    var title = htmlToColaor.DocumentNode.SelectSingleNode("//span[@class='OTCSP_sgmprefix']").InnerHtml;
-                    var node = htmlToColaor.DocumentNode.SelectSingleNode("//span[@class='OTCSP_nodeLink']");
+                    var title = htmlDocument.DocumentNode.SelectSingleNode("//span[@class='OTCSP_sgmprefix']").InnerHtml;
+                    var node = htmlDocument.DocumentNode.SelectSingleNode("//span[@class='OTCSP_nodeLink']");
                     var idValue = GetObjectIdFromUrl(node.Attributes["url"].Value);
                     // Links are rewritten to point at the server's open action for the extracted
                     // object id.
                     var url = string.Format("{0}?func=ll&objId={1}&objAction=Open", cgi, idValue);
                     var innerHtml = "<a href='" + url + "'>" + node.InnerHtml + "</a>";
 
-                    var functionNode = htmlToColaor.DocumentNode.SelectSingleNode("//div[@class='functionMenuDiv']");
+                    var functionNode = htmlDocument.DocumentNode.SelectSingleNode("//div[@class='functionMenuDiv']");
 
                     // When nothing follows the function menu, the content is just the prefix and
                     // the node link.
@@ -199,9 +199,9 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
 
                 var replyRichText = item["in_reply_doc_richtext"].ToString();
                 // The same HtmlDocument is reused. LoadHtml replaces the earlier rich text.
-                htmlToColaor.LoadHtml(replyRichText);
+                htmlDocument.LoadHtml(replyRichText);
                 if (replyRichText.Contains("OTCSP_nodeLink")) {
-                    var nodeSpan = htmlToColaor.DocumentNode.SelectSingleNode("//span[@class='OTCSP_nodeLink']");
+                    var nodeSpan = htmlDocument.DocumentNode.SelectSingleNode("//span[@class='OTCSP_nodeLink']");
                     var replyOnNodeId = GetObjectIdFromUrl(nodeSpan.Attributes["url"].Value);
                     var url = string.Format("{0}?func=ll&objId={1}&objAction=Open", cgi, replyOnNodeId);
 
@@ -210,7 +210,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                     content = "commented on <a href='" + url + "'>" + nodeSpan.InnerHtml + "</a>" + Environment.NewLine + content;
                 }
 
-                var authorId = ((JsonObject) (object) item["user"])["id"];
+                var authorId = ((JsonObject) item["user"])["id"];
                 // Names must be unique within the board, so a colliding name is replaced by an
                 // unused one.
                 name = ExporterUtilities.CheckDuplicateNameAndGetUnUsedName(commentDiscussionBoard, name, executionReport);
@@ -220,7 +220,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                 var commentItem = new DataItem(commentDiscussionBoard, name, string.Format(ManualCommentUrl, cgi, pulseId), ContentServerPropertiesSets.CommentPropertySet,
                     nodeId, parentIdOfReply) {InheritSecurity = true};
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.IdProperty, pulseId);
-                ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.ItemTypeProperty, -6);
+                ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.Comment);
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.ItemTypeTextProperty, (ExporterUtilities.ConvertEnumToString(ContentServerSubType.Comment)));
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.TitleProperty, name);
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.CreatedProperty, createdDate);
@@ -243,7 +243,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
         /// </summary>
         private static int GetObjectIdFromUrl(string href) {
             var objectId = 0;
-            if (!Uri.TryCreate(href, UriKind.RelativeOrAbsolute, out var relativeUri)) {
+            if (!Uri.TryCreate(href, UriKind.RelativeOrAbsolute, out _)) {
                 return 0;
             }
 
@@ -263,11 +263,11 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
         /// parent id for all topics and comments.
         /// </summary>
         internal static Folder CreateDiscussionBoard() {
-            var commentBoardId = (-5).ToString();
+            var commentBoardId = ((int)ContentServerSubType.CommentDiscussionBoard).ToString();
             var description = ExporterUtilities.GetEnumDescription(ContentServerSubType.CommentDiscussionBoard);
             var commentBoard = new Folder(null, description, commentBoardId, ContentServerPropertiesSets.CustomizedFolderPropertySet) {Id = commentBoardId};
             ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.TitleProperty, description);
-            ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.ItemTypeProperty, 215);
+            ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.Discussion);
             ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.ItemTypeTextProperty, (ExporterUtilities.ConvertEnumToString(ContentServerSubType.Discussion)));
             ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.IdProperty, commentBoardId);
             ExporterUtilities.SetItemPropertyValue(commentBoard, ContentServerProperties.VolIdProperty, commentBoardId);
