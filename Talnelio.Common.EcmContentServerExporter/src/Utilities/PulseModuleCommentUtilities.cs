@@ -149,16 +149,16 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
         /// </summary>
         private static IEnumerable<Item> CreateComments(JsonArray responseObject, string cgi, Folder commentDiscussionBoard, IExecutionReport executionReport, string parentIdOfReply) {
             var commentItems = new List<Item>();
-            foreach (JsonObject item in responseObject) {
-                var pulseId = item["id"];
-                var nodeId = "pulse#" + item["id"];
+            foreach (JsonObject comment in responseObject) {
+                var pulseId = comment["id"];
+                var commentItemId = "pulse#" + comment["id"];
                 // This requires the exact invariant-culture form "ddd MMM dd HH:mm:ss yyyy". Any
                 // other form throws a FormatException.
-                var createdDate = DateTime.ParseExact(item["created_at"].ToString(), "ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture);
-                var content = item["text"].ToString();
+                var createdDate = DateTime.ParseExact(comment["created_at"].ToString(), "ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture);
+                var content = comment["text"].ToString();
                 // The name comes from the plain text before any rich-text rewriting below.
                 var name = FileUtil.GetValidFileSystemName(content);
-                var richText = item["richtext"].ToString();
+                var richText = comment["richtext"].ToString();
                 var htmlDocument = new HtmlDocument();
                 htmlDocument.LoadHtml(richText);
                 // For generated activity entries, the content is rebuilt as prefix text, a link to
@@ -197,7 +197,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                     }
                 }
 
-                var replyRichText = item["in_reply_doc_richtext"].ToString();
+                var replyRichText = comment["in_reply_doc_richtext"].ToString();
                 // The same HtmlDocument is reused. LoadHtml replaces the earlier rich text.
                 htmlDocument.LoadHtml(replyRichText);
                 if (replyRichText.Contains("OTCSP_nodeLink")) {
@@ -210,7 +210,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                     content = "commented on <a href='" + url + "'>" + nodeSpan.InnerHtml + "</a>" + Environment.NewLine + content;
                 }
 
-                var authorId = ((JsonObject) item["user"])["id"];
+                var authorId = ((JsonObject) comment["user"])["id"];
                 // Names must be unique within the board, so a colliding name is replaced by an
                 // unused one.
                 name = ExporterUtilities.CheckDuplicateNameAndGetUnUsedName(commentDiscussionBoard, name, executionReport);
@@ -218,7 +218,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities {
                 // The "pulse#" prefix keeps comment ids apart from node ids. InheritSecurity takes
                 // permissions from the parent.
                 var commentItem = new DataItem(commentDiscussionBoard, name, string.Format(ManualCommentUrl, cgi, pulseId), ContentServerPropertiesSets.CommentPropertySet,
-                    nodeId, parentIdOfReply) {InheritSecurity = true};
+                    commentItemId, parentIdOfReply) {InheritSecurity = true};
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.IdProperty, pulseId);
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.ItemTypeProperty, (int)ContentServerSubType.Comment);
                 ExporterUtilities.SetItemPropertyValue(commentItem, ContentServerProperties.ItemTypeTextProperty, (ExporterUtilities.ConvertEnumToString(ContentServerSubType.Comment)));
