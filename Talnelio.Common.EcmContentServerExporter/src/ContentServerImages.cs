@@ -236,135 +236,135 @@ namespace Talnelio.Common.EcmContentServerExporter
             // calls in InitializeImageList; inserting a bitmap there shifts every later index.
             switch (itemType)
             {
-                case 215: //Discussion
+                case (int)ContentServerSubType.Discussion: //Discussion
                     return 1;
 
-                case 202: //Project
+                case (int)ContentServerSubType.Project: //Project
                     return 2;
 
-                case 207: //Channel
+                case (int)ContentServerSubType.Channel: //Channel
                     return 3;
 
-                case 204: //Task list
+                case (int)ContentServerSubType.TaskList: //Task list
                     return 4;
 
-                case 205: //Task group
+                case (int)ContentServerSubType.TaskGroup: //Task group
                     return 5;
 
-                case 141: //Enterprise workspace
+                case (int)ContentServerSubType.EnterpriseWorkspace: //Enterprise workspace
                     return 6;
 
-                case 142: //Personal workspace
+                case (int)ContentServerSubType.MyWorkspace: //Personal workspace
                     return 7;
 
-                case 140: //Link
+                case (int)ContentServerSubType.URL: //Link
                     return 8;
 
-                case 212: //Milestone
+                case (int)ContentServerSubType.TaskMilestone: //Milestone
                     return 9;
 
-                case 134: //Reply
+                case (int)ContentServerSubType.Reply: //Reply
                     return 10;
 
-                case 130: //Topic
+                case (int)ContentServerSubType.Topic: //Topic
                     return 11;
 
-                case 206: //Task
+                case (int)ContentServerSubType.Task: //Task
                     return 12;
 
-                case 208: //News
+                case (int)ContentServerSubType.News: //News
                     return 13;
 
-                case 356: //Blog
+                case (int)ContentServerSubType.Blog: //Blog
                     return 14;
 
-                case 348: //Blog comment
+                case (int)ContentServerSubType.BlogComment: //Blog comment
                     return 15;
 
-                case 357: //Blog entry
+                case (int)ContentServerSubType.BlogEntry: //Blog entry
                     return 16;
 
-                case 3030202: //Community
+                case (int)ContentServerSubType.Community: //Community
                     return 17;
 
-                case 751: //Email folder
+                case (int)ContentServerSubType.EmailFolder: //Email folder
                     return 18;
 
-                case 123475: //FAQ
+                case (int)ContentServerSubType.FAQ: //FAQ
                     return 19;
 
-                case 123476: //FAQ entry
+                case (int)ContentServerSubType.FAQEntry: //FAQ entry
                     return 20;
 
-                case 123469: //Forum
+                case (int)ContentServerSubType.Forum: //Forum
                     return 21;
 
-                case 123470: //Forum topic
+                case (int)ContentServerSubType.ForumTopic: //Forum topic
                     return 22;
 
-                case 3030329: //Library
+                case (int)ContentServerSubType.Library: //Library
                     return 23;
 
-                case 3030310: //Mail archive
+                case (int)ContentServerSubType.MailArchive: //Mail archive
                     return 24;
 
-                case 666: //Meeting room
+                case (int)ContentServerSubType.MeetingRoom: //Meeting room
                     return 25;
 
-                case 750: //Email volume
+                case (int)ContentServerSubType.EmailVolume: //Email volume
                     return 26;
 
-                case 848: //Business workspace
+                case (int)ContentServerSubType.BusinessWorkspace: //Business workspace
                     return 27;
 
-                case 298: //Collection
+                case (int)ContentServerSubType.Collection: //Collection
                     return 28;
 
-                case 20541: //Document template volume
+                case (int)ContentServerSubType.DocumentTemplateVolume: //Document template volume
                     return 29;
 
-                case 128: //Workflow map
+                case (int)ContentServerSubType.WorkflowMap: //Workflow map
                     return 30;
 
-                case 154: //Folder attachment
+                case (int)ContentServerSubType.WorkflowAttachment: //Folder attachment
                     return 31;
 
-                case 153: //Workflow step
+                case (int)ContentServerSubType.WorkflowStep: //Workflow step
                     return 32;
 
-                case -9: //Initiated workflow
+                case (int)ContentServerSubType.InitiatedWorkflowMap: //Initiated workflow
                     return 33;
 
-                case -8: //Assignments (users)
+                case (int)ContentServerSubType.MyAssignments: //Assignments (users)
                     return 34;
 
-                case 557: //Email container
+                case (int)ContentServerSubType.EmailContainer: //Email container
                     return 35;
 
-                case 854: //Related business workspace
+                case (int)ContentServerSubType.RelatedBusinessWorkspace: //Related business workspace
                     return 36;
 
-                case 5006: //Project workspaces
+                case (int)ContentServerSubType.ProjectWorkspaces: //Project workspaces
                     return 37;
 
-                case 5001: //Project profile
+                case (int)ContentServerSubType.ProjectProfile: //Project profile
                     return 38;
 
-                case 5010: //Storage category
+                case (int)ContentServerSubType.StorageCategory: //Storage category
                     return 39;
 
-                case 5011: //Storage
+                case (int)ContentServerSubType.Storage: //Storage
                     return 40;
 
-                case 223: //Form
+                case (int)ContentServerSubType.Form: //Form
                     return 41;
 
-                case 412: //Physical item container
+                case (int)ContentServerSubType.PhysicalItemContainer: //Physical item container
                 // Types 412 and 424 share the same icon.
-                case 424:
+                case (int)ContentServerSubType.PhysicalItemBox:
                     return 42;
 
-                case -411: //Physical item as container
+                case (int)ContentServerSubType.PhysicalItemAsContainer: //Physical item as container
                     return 43;
 
                 // Any type not listed, negative ones included, gets the Folder icon at index 0.
