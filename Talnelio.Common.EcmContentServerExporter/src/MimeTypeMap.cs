@@ -443,18 +443,18 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // Add the reverse mapping for every entry whose value is not yet a key.
             // Thus the first entry of a given type is used for the reverse lookup.
-            foreach (var mime in mappings.ToList())
+            foreach (var mapping in mappings.ToList())
             {
                 // An extension that appears several times keeps only the first MIME type listed
                 // for it. For example "aiff" maps back to "audio/aiff", not "audio/x-aiff".
                 // Reordering the entries above changes which type the reverse lookup returns.
-                if (!mappings.ContainsKey(mime.Value))
+                if (!mappings.ContainsKey(mapping.Value))
                 {
                     // Reverse keys share the dictionary with the MIME keys. A lookup by extension
                     // is therefore answered from the same table, and a MIME type given to the
                     // lookup method can never match an extension key by accident, because every
                     // MIME key contains a slash.
-                    mappings.Add(mime.Value, mime.Key);
+                    mappings.Add(mapping.Value, mapping.Key);
                 }
             }
 
@@ -476,11 +476,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             if (mimeType == null)
                 return null;
 
-            string ext;
-            if (Mappings.Value.TryGetValue(mimeType, out ext))
-            {
-                extension = ext;
-            }
+            Mappings.Value.TryGetValue(mimeType, out extension);
 
             return extension;
         }
