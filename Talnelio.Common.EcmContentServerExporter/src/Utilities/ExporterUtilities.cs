@@ -40,10 +40,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             // Only the character just before the last underscore is replaced, e.g. "12_3_4"
             // becomes "12_x_4". The key is unchanged when there is no underscore or it is the
             // first character.
-            int lastPositionIndexOf = oldAttributeId.LastIndexOf('_');
+            int lastUnderscoreIndex = oldAttributeId.LastIndexOf('_');
             StringBuilder sb = new StringBuilder(oldAttributeId);
-            if(lastPositionIndexOf > 0)
-                sb[(lastPositionIndexOf - 1)] = 'x';
+            if(lastUnderscoreIndex > 0)
+                sb[(lastUnderscoreIndex - 1)] = 'x';
 
             return sb.ToString();
         }
@@ -52,14 +52,14 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// and choices from its definition. When neither the raw key nor the rewritten key is in
         /// the definitions, the error is logged and the lookups below then throw.
         /// </summary>
-        internal static Property GetAttributeProperty(JsonObject bObjects1Definitions, KeyValuePair<string, object> bObject1)
+        internal static Property GetAttributeProperty(JsonObject definitions, KeyValuePair<string, object> attribute)
         {
             Property property;
-            string key = bObject1.Key;
+            string key = attribute.Key;
             string title = null;
             try
             {
-                title = ((JsonObject)bObjects1Definitions[key])["name"].ToString();
+                title = ((JsonObject)definitions[key])["name"].ToString();
             }
             catch (Exception)
             {
@@ -67,24 +67,24 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
                 // returned Property carries the rewritten id, not the raw key.
                 try
                 {
-                    key = GetAttributeId(bObject1.Key);
-                    title = ((JsonObject)bObjects1Definitions[key])["name"].ToString();
+                    key = GetAttributeId(attribute.Key);
+                    title = ((JsonObject)definitions[key])["name"].ToString();
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLine(LogLevel.Error, LogName, "GetAttributeProperty(): bObjects1Definitions :" + bObjects1Definitions, e);
+                    Log.WriteLine(LogLevel.Error, LogName, "GetAttributeProperty(): bObjects1Definitions :" + definitions, e);
                 }
             }
          
             // "type" and "multi_value" are read with no guard, so a definition missing either one
             // throws out of this method.
-            int type = int.Parse(((JsonObject)bObjects1Definitions[key])["type"].ToString());
-            bool isMultiValue = bool.Parse(((JsonObject)bObjects1Definitions[key])["multi_value"].ToString());
+            int type = int.Parse(((JsonObject)definitions[key])["type"].ToString());
+            bool isMultiValue = bool.Parse(((JsonObject)definitions[key])["multi_value"].ToString());
             // A definition missing "persona" throws inside this try and is swallowed, so the code
             // falls through to the general mapping below.
             try
             {
-                if (((JsonObject)bObjects1Definitions[key])["persona"].ToString() == Persona.User)
+                if (((JsonObject)definitions[key])["persona"].ToString() == Persona.User)
                 {
                     // With a user persona, multi-valued maps to Text and single-valued to Number.
                     if (isMultiValue)
@@ -103,38 +103,38 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             {
                 property = new Property(key, title, PropertyType.Multiselect);
                 
-                var validValues = (JsonArray)((JsonObject)bObjects1Definitions[key])["valid_values"]; 
+                var validValues = (JsonArray)((JsonObject)definitions[key])["valid_values"]; 
                 // Choices come from "valid_values" when it is non-empty; otherwise from the
                 // entry's own value, which must then be a JsonArray or the cast throws.
                 if(validValues != null && validValues.Count > 0)
                     property.Choices.AddRange(validValues);
                 else
-                    property.Choices.AddRange((JsonArray)bObject1.Value);
+                    property.Choices.AddRange((JsonArray)attribute.Value);
             }
             else
             {
-                string itemType = string.Empty;
-                // A missing "attrType" leaves itemType empty, so the "10013" branch is not taken.
+                string attrType = string.Empty;
+                // A missing "attrType" leaves attrType empty, so the "10013" branch is not taken.
                 try
                 {
-                    itemType = ((JsonObject)bObjects1Definitions[key])["attrType"].ToString();
+                    attrType = ((JsonObject)definitions[key])["attrType"].ToString();
                 }
                 catch (Exception)
                 {
                 }
                 // "valid_values" is serialised to text and parsed back before counting, so the key
                 // must exist and hold a JSON array.
-                if (((JsonArray)SimpleJson.DeserializeObject(((JsonObject)bObjects1Definitions[key])["valid_values"].ToString())).Count > 0)
+                if (((JsonArray)SimpleJson.DeserializeObject(((JsonObject)definitions[key])["valid_values"].ToString())).Count > 0)
                 {
                     property = new Property(key, title, PropertyType.Dropdown);
 
-                    var validValues = (JsonArray)((JsonObject)bObjects1Definitions[key])["valid_values"];
+                    var validValues = (JsonArray)((JsonObject)definitions[key])["valid_values"];
                     if (validValues != null && validValues.Count > 0)
                         property.Choices.AddRange(validValues);
                     else
-                        property.Choices.AddRange((JsonArray)bObject1.Value);
+                        property.Choices.AddRange((JsonArray)attribute.Value);
                 }
-                else if(itemType=="10013")
+                else if(attrType==((int)ATTR_TYPES.ATTR_TYPE_TABLE_KEY_LOOKUP).ToString())
                     property = new Property(key, title, PropertyType.Dropdown);
 
                 else
@@ -373,12 +373,11 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         }
 
         /// <summary>
-        /// The argument is compared against subtype values and the literal -4, not against node
-        /// ids.
+        /// The argument is compared against subtype values, not against node ids.
         /// </summary>
         internal static bool HasNoSubContainer(int parentId)
         {
-            return parentId == -4
+            return parentId == (int)ContentServerSubType.ITEM_FROM_CSV_FILE
                 || parentId == (int)ContentServerSubType.Discussion
                 || parentId == (int) ContentServerSubType.AdministrationWorkspace;
         }
@@ -556,15 +555,15 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
 					|| action == LiveLinkAction.InitiatedWorkflowMap)
             {
 				Uri uri = new Uri(baseUrl);
-				var host = uri.AbsolutePath;
-                outBuff.Append("?func=work.StatusHeader&WorkID="+objectId+"&SubWorkID="+ objectId+ "&nexturl="+ host + "?func=Personal.Assignments");
+				var basePath = uri.AbsolutePath;
+                outBuff.Append("?func=work.StatusHeader&WorkID="+objectId+"&SubWorkID="+ objectId+ "&nexturl="+ basePath + "?func=Personal.Assignments");
                 return outBuff.ToString();
             }
             if (action == LiveLinkAction.WorkflowMap)
             {
 				Uri uri = new Uri(baseUrl);
-				var host = uri.AbsolutePath;
-                outBuff.Append("?func=ll&objId=" + objectId + "&objAction=initiate&paneindex=0&nexturl="+ host + "?func=ll&objId=" + objectId + "&objAction=browse");
+				var basePath = uri.AbsolutePath;
+                outBuff.Append("?func=ll&objId=" + objectId + "&objAction=initiate&paneindex=0&nexturl="+ basePath + "?func=ll&objId=" + objectId + "&objAction=browse");
                 return outBuff.ToString();
             }
 			
@@ -579,10 +578,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         
             // Object id "2000" gets a /fetch/2000/customview.html path rather than the plain query
             // on baseUrl.
-            if (objectId == "2000")
+            if (objectId == ((int)LiveLinkRoot.RootId).ToString())
             {
                 outBuff.Append("/fetch/");
-                outBuff.Append(2000);
+                outBuff.Append((int)LiveLinkRoot.RootId);
                 outBuff.Append("/customview.html?func=ll&objId=");
                 outBuff.Append(objectId);
             }
@@ -622,10 +621,10 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             StringBuilder outBuff = new StringBuilder();
             outBuff.Append(baseUrl);
 
-            if (objectId == "2000")
+            if (objectId == ((int)LiveLinkRoot.RootId).ToString())
             {
                 outBuff.Append("/fetch/");
-                outBuff.Append(2000);
+                outBuff.Append((int)LiveLinkRoot.RootId);
                 outBuff.Append("/customview.html?func=ll&objId=");
                 outBuff.Append(objectId);
             }
@@ -764,18 +763,17 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
 
         internal static bool HasDirectItems(Folder parent)
         {
-            int parentStype = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString());
+            int parentType = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.ItemTypeProperty).ToString());
             int id = int.Parse(parent.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
-            // Compares the id with enum values for some checks and the type for others. The
-            // subtypes -7 and -9 are excluded by literal value.
-            return !(parentStype == -7 || parentStype == -9 || id == (int)ContentServerSubType.AdministrationWorkspace || parentStype == (int)ContentServerSubType.WorkflowMap || parentStype == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkSpace);
+            // Compares the id with enum values for some checks and the type for others.
+            return !(parentType == (int)ContentServerSubType.PersonalWorkSpace || parentType == (int)ContentServerSubType.InitiatedWorkflowMap || id == (int)ContentServerSubType.AdministrationWorkspace || parentType == (int)ContentServerSubType.WorkflowMap || parentType == (int)ContentServerSubType.MyCanvas || id == (int)ContentServerSubType.PersonalWorkSpace);
         }
 
         internal static string GetEnumDescription(this Enum enumValue)
         {
             // Throws if the value has no named field, for example a number outside the enum.
-            var fi = enumValue.GetType().GetField(enumValue.ToString());
-            var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = enumValue.GetType().GetField(enumValue.ToString());
+            var attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             if (attributes.Length == 0)
                 return enumValue.ToString();
@@ -810,16 +808,16 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
             }
             catch (Exception e)
             {
-                string tempParentPath = string.Empty;
+                string parentPath = string.Empty;
 
                 if (item.Parent != null)
                 {
-                    tempParentPath = " located in '" + item.Parent.Path + "'";
+                    parentPath = " located in '" + item.Parent.Path + "'";
                 }
                 // Inside the catch, parsing the id can throw again and escape the handler.
                 int itemId = int.Parse(item.GetPropertyValue(ContentServerProperty.ContentServerProperties.IdProperty).ToString());
                 Log.WriteLine(LogLevel.Error, LogName, "Error: Setting value '{0}' for '{1}' property from JSON key: '{2}' to the item '{3}': {4})"
-                        + tempParentPath, value, property.Id, jsonKey, item.Name, itemId, e);
+                        + parentPath, value, property.Id, jsonKey, item.Name, itemId, e);
             }
         }
 
@@ -914,15 +912,15 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         internal static string CheckDuplicateNameAndGetUnUsedName(Folder parent, string name, IExecutionReport executionReport)
         {
             // check duplicate names and rename with unique name
-            string rt = parent.GetUnusedName(Path.GetFileNameWithoutExtension(name) + Path.GetExtension(name), Path.GetFileNameWithoutExtension(name) + " {0}" + Path.GetExtension(name), false);
-            if (name.Equals(rt))
+            string unusedName = parent.GetUnusedName(Path.GetFileNameWithoutExtension(name) + Path.GetExtension(name), Path.GetFileNameWithoutExtension(name) + " {0}" + Path.GetExtension(name), false);
+            if (name.Equals(unusedName))
             {
-                return rt;
+                return unusedName;
             }
 
-            executionReport.AddEntry(ExecutionReportEntryType.Warning, "Due to duplicate items having the same name, the file '" + name + "' has been renamed to '" + rt + "'");
-            Log.WriteLine(LogLevel.Warn, LogName, "Due to duplicate items having the same name, the file '{0}' has been renamed to '{1}'", name, rt);
-            return rt;
+            executionReport.AddEntry(ExecutionReportEntryType.Warning, "Due to duplicate items having the same name, the file '" + name + "' has been renamed to '" + unusedName + "'");
+            Log.WriteLine(LogLevel.Warn, LogName, "Due to duplicate items having the same name, the file '{0}' has been renamed to '{1}'", name, unusedName);
+            return unusedName;
         }
 
         /// <summary>
