@@ -78,7 +78,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var otdsAuthQuery = ConfigurationManager.AppSettings["OtdsAuthQuery"];
             if (!string.IsNullOrEmpty(otdsAuthQuery))
             {
-                Log.WriteLine("OpenText Content Server Exporter", "Content Server OtdsAuthQuery: {0}", otdsAuthQuery);
+                Log.WriteLine(LogName, "Content Server OtdsAuthQuery: {0}", otdsAuthQuery);
                 // The query is appended directly to the CGI URL for cookie authentication, so the
                 // setting must be given without a leading '?'.
                 _otdsAuthQuery = "?" + otdsAuthQuery;
@@ -93,7 +93,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     _timeout = 300000;
                 }
-                Log.WriteLine("OpenText Content Server Exporter", "Content Server API Timeout: {0}", _timeout);
+                Log.WriteLine(LogName, "Content Server API Timeout: {0}", _timeout);
             }
             catch (Exception e)
             {
@@ -110,7 +110,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     otdsAuthNoSso = true;
                 }
-                Log.WriteLine(LogLevel.DEBUG, "OpenText Content Server Exporter", "ContentServerOtdsAuthNoSso: {0}", otdsAuthNoSso);
+                Log.WriteLine(LogLevel.DEBUG, LogName, "ContentServerOtdsAuthNoSso: {0}", otdsAuthNoSso);
             }
             catch (Exception e)
             {
@@ -154,11 +154,11 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // bool.Parse throws on a missing or invalid setting. The catch below depends on
                 // that to fall back to exporting nested groups.
                 _exportNestedGroups = bool.Parse(ConfigurationManager.AppSettings["ContentServerExportNestedGroups"]);
-                Log.WriteLine("OpenText Content Server Exporter", "ContentServerExportNestedGroups: {0}", _exportNestedGroups);
+                Log.WriteLine(LogName, "ContentServerExportNestedGroups: {0}", _exportNestedGroups);
             }
             catch (Exception e)
             {
-                Log.WriteLine("OpenText Content Server Exporter",
+                Log.WriteLine(LogName,
                     "Warning: Error reading configuration parameter 'ContentServerExportNestedGroups'. Default value of 'true' will be used.", e);
                 _exportNestedGroups = true;
             }
