@@ -208,7 +208,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             if (parentGroup != null &&
                                 !parentGroup.ContainsMember(member, this))
                             {
-                                (entity as Group).AddMember(member);
+                                parentGroup.AddMember(member);
                             }
                             continue;
                         }
@@ -232,7 +232,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         if (parentGroup1 != null &&
                             !parentGroup1.ContainsMember(member, this))
                         {
-                            (entity as Group)?.AddMember(member);
+                            parentGroup1.AddMember(member);
                         }
                     }
                     catch (Exception e)
