@@ -607,7 +607,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // Node type 223 is rendered to PDF through the browser using the session cookie. The
             // call blocks on the task because this method is synchronous.
-            if (itemType == 223)
+            if (itemType == (int)ContentServerSubType.Form)
             {
                 Task<bool> task = FormUtilities.DownloadFormToPdf(item, destPath, _cookieParam, _executionReport, _apiRetryAttempts);
                 task.Wait();
