@@ -682,9 +682,9 @@ namespace Talnelio.Common.EcmContentServerExporter
             // Counts attempts upward from the remaining retry budget: with _apiRetryAttempts 10
             // and retryCount 10 this is attempt 1, and with retryCount 8 it is attempt 3. The
             // number is only logged.
-            int apiRetryAttempts = _apiRetryAttempts - retryCount + 1;
+            int attempt = _apiRetryAttempts - retryCount + 1;
             Log.WriteLine(LogLevel.DEBUG, LogName,
-                "DownloadUsingApi(): Downloading the item '{0}': {1} at attempt: '{2}'", itemName, id, apiRetryAttempts);
+                "DownloadUsingApi(): Downloading the item '{0}': {1} at attempt: '{2}'", itemName, id, attempt);
             // The timeout is chosen per document, with _timeout as the fallback passed to the
             // helper.
             using (DownloadWebClient client = new DownloadWebClient(ExporterUtilities.GetDocumentTimeout(doc, _timeout)))
@@ -702,12 +702,12 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // The stored version number selects which version's content is fetched. It
                     // goes in both the header and the REST path, for example
                     // /api/v1/nodes/1234/versions/3/content.
-                    string version_number = doc.GetPropertyValue(ContentServerProperties.VersionNumberProperty)
+                    string versionNumber = doc.GetPropertyValue(ContentServerProperties.VersionNumberProperty)
                         .ToString();
-                    client.Headers.Add("version_number", version_number);
+                    client.Headers.Add("version_number", versionNumber);
 
                     req = _url.TrimEnd('/')
-                          + "/api/v1/nodes/" + id + "/versions/" + version_number + "/content";
+                          + "/api/v1/nodes/" + id + "/versions/" + versionNumber + "/content";
 
                     Stopwatch stopWatch = Stopwatch.StartNew();
                     using (Stream stream = client.OpenRead(req))
