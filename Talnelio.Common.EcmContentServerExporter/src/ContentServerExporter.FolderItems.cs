@@ -230,18 +230,18 @@ namespace Talnelio.Common.EcmContentServerExporter
 
 			// Once delta data is loaded, a folder that is not the parent of any delta item yields
 			// nothing.
-			if (_dataIdWithParentIdFileFromFileForDelta.Any() && !_dataIdWithParentIdFileFromFileForDelta.ContainsValue(parentId))
+			if (_dataIdWithParentIdFromFileForDelta.Any() && !_dataIdWithParentIdFromFileForDelta.ContainsValue(parentId))
 			{
 				return allItems.ToArray();
 			}
 
-			if (_dataIdWithParentIdFileFromFileForDelta.ContainsValue(parentId))
+			if (_dataIdWithParentIdFromFileForDelta.ContainsValue(parentId))
 			{
 				Log.WriteLine(LogLevel.Info, LogName, $"Exporting the item(s) of the folder '{container.Name}': {parentId} for delta.");
 
 				// Keys are data IDs and values are parent IDs; only the listed items are fetched,
 				// one by one.
-				foreach (var item in _dataIdWithParentIdFileFromFileForDelta.Where(x => x.Value == parentId)
+				foreach (var item in _dataIdWithParentIdFromFileForDelta.Where(x => x.Value == parentId)
 					.Select(x => x.Key).ToArray())
 				{
 					var list = GetItemUsingId(item, container);

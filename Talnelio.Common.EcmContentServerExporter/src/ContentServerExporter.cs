@@ -61,7 +61,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         private readonly ConcurrentDictionary<int, SecurityEntity> _securityEntityCache =
             new ConcurrentDictionary<int, SecurityEntity>();
 
-        private Dictionary<int, string> _dataIdWithParentIdFileFromFileForDelta = new Dictionary<int, string>();
+        private Dictionary<int, string> _dataIdWithParentIdFromFileForDelta = new Dictionary<int, string>();
 
         private List<int> _directRoots = new List<int>();
 
@@ -455,7 +455,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             // before, which is empty on the first Connect.
             if (!string.IsNullOrEmpty(_customOptions.DeltaItemIdFilePath))
             {
-                _dataIdWithParentIdFileFromFileForDelta = ReadFileUtilities
+                _dataIdWithParentIdFromFileForDelta = ReadFileUtilities
                     .ReadItemsFromFile(_executionReport, _customOptions.DeltaItemIdFilePath, "Delta item");
             }
             _customOptionsPanel?.SaveCustomOptionsToFile();
