@@ -241,13 +241,13 @@ namespace Talnelio.Common.EcmContentServerExporter
 
 				// Keys are data IDs and values are parent IDs; only the listed items are fetched,
 				// one by one.
-				foreach (var item in _dataIdWithParentIdFromFileForDelta.Where(x => x.Value == parentId)
+				foreach (var dataId in _dataIdWithParentIdFromFileForDelta.Where(x => x.Value == parentId)
 					.Select(x => x.Key).ToArray())
 				{
-					var list = GetItemUsingId(item, container);
-					if (list != null)
+					var items = GetItemUsingId(dataId, container);
+					if (items != null)
 					{
-						allItems.AddRange(list);
+						allItems.AddRange(items);
 					}
 				}
 
@@ -298,10 +298,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 			// IDs. An empty file falls through to the normal listing.
 			if (int.Parse(parentId) == (int)LiveLinkRoot.RootId)
 			{
-				var fdua = ReadFileUtilities.ReadItemIdFromFile(_executionReport, _customOptions.ItemIdFilePath);
-				if (fdua.Any())
+				var itemIds = ReadFileUtilities.ReadItemIdFromFile(_executionReport, _customOptions.ItemIdFilePath);
+				if (itemIds.Any())
 				{
-					foreach (var foldersItem in fdua.Select(id => GetEnterpriseFolderOrFiles(id, container)))
+					foreach (var foldersItem in itemIds.Select(id => GetEnterpriseFolderOrFiles(id, container)))
 					{
 						allItems.AddRange(foldersItem);
 					}
