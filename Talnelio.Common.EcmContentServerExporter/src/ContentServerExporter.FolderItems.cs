@@ -465,8 +465,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 						return new Item[] { };
 					}
 
-					ReExportItem currentlyReExportingFolder = null;
-					currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
+					ReExportItem currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
 						x.Path == container.Path && x.Count == x.FailedItemCount);
 					if (currentlyReExportingFolder == null)
 						currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.Where(x =>
