@@ -119,7 +119,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 							return entity;
 						}
 
-						var memberIds = GetGroupMemberIds(((Group)entity).Id);
+						var memberIds = GetGroupMemberIds(entity.Id);
 
 						foreach (var memberId in memberIds)
 						{
