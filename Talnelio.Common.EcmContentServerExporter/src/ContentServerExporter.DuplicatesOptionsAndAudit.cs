@@ -89,8 +89,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var itemBasePropertySet = ExporterUtilities.GetItemBasePropertySet(type);
                 // Category data is written only for items that carry a category property set
                 // rather than the plain base set for their type.
-                var isNotCategorySet = propertySet.Id != itemBasePropertySet.Id;
-                if (_customOptions.ExportCategoriesAndAttributes == true && containsCategory && isNotCategorySet)
+                var hasOwnPropertySet = propertySet.Id != itemBasePropertySet.Id;
+                if (_customOptions.ExportCategoriesAndAttributes == true && containsCategory && hasOwnPropertySet)
                 {
                     // Categories are joined with ':', so ["Finance", "Legal"] becomes
                     // "Finance:Legal". The array form is stored separately.
