@@ -282,9 +282,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                         return string.Empty;
                     }
 
-                    var executableObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
-                    totalPages = int.Parse(executableObject["page_total"].ToString());
-                    var objects = (JsonArray)executableObject["data"];
+                    var responseObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
+                    totalPages = int.Parse(responseObject["page_total"].ToString());
+                    var objects = (JsonArray)responseObject["data"];
 
                     // The user lookup is reused only across consecutive entries with the same
                     // user_id, and the cache starts over on every page.
@@ -385,8 +385,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     return;
                 }
 
-                var executableObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
-                var rmClassifications = (JsonArray)executableObject["data"];
+                var responseObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
+                var rmClassifications = (JsonArray)responseObject["data"];
 
                 // API returns the array in ascending order so last element of the array is the RM data we are looking for
                 var lastElementIndex = rmClassifications.Count - 1;
