@@ -59,14 +59,14 @@ namespace Talnelio.Common.EcmContentServerExporter
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.OwnedByProperty, jsonObject, "wnd_owner");
                 if (jsonObject["wnd_createdby"].ToString() == UnKnownFeature)
                 {
-                    var parentFolderOwner = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
-                    jsonObject["wnd_createdby"] = parentFolderOwner;
+                    var parentFolderCreatedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
+                    jsonObject["wnd_createdby"] = parentFolderCreatedBy;
                 }
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.CreatedByProperty, jsonObject, "wnd_createdby");
                 if (jsonObject["wnd_modifiedby"].ToString() == UnKnownFeature)
                 {
-                    var parentFolderOwner = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
-                    jsonObject["wnd_modifiedby"] = parentFolderOwner;
+                    var parentFolderModifiedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
+                    jsonObject["wnd_modifiedby"] = parentFolderModifiedBy;
                 }
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.ModifiedByProperty, jsonObject, "wnd_modifiedby");
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.VolIdProperty, jsonObject, "volume_id");
