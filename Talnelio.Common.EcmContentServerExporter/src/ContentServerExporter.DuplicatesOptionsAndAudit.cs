@@ -284,13 +284,13 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                     var responseObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
                     totalPages = int.Parse(responseObject["page_total"].ToString());
-                    var objects = (JsonArray)responseObject["data"];
+                    var auditObjects = (JsonArray)responseObject["data"];
 
                     // The user lookup is reused only across consecutive entries with the same
                     // user_id, and the cache starts over on every page.
                     string previousUserId = null;
                     SecurityEntity securityEntity = null;
-                    foreach (var auditObject in objects.Cast<JsonObject>().TakeWhile(x => _psi.StopSignaled == false))
+                    foreach (var auditObject in auditObjects.Cast<JsonObject>().TakeWhile(x => _psi.StopSignaled == false))
                     {
                         if (_psi.PausedSignaled)
                         {
