@@ -180,9 +180,9 @@ namespace Talnelio.Common.EcmContentServerExporter
             // Rows are grouped by parent Id, so each parent entity is resolved once and then
             // receives all of its child rows. Every parent and child Id has to be an integer
             // string, or Int32.Parse throws.
-            foreach (IGrouping<string, EntityDetails> account in assignments.GroupBy(x => x.Id))
+            foreach (IGrouping<string, EntityDetails> parentRows in assignments.GroupBy(x => x.Id))
             {
-                String id = account.Key;
+                String id = parentRows.Key;
                 SecurityEntity entity = null;
 
                 // An empty parent Id leaves entity null. Its children are still cached, but they
@@ -193,7 +193,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     entity = GetEntityDetails(id);
                 }
 
-                foreach (EntityDetails assignment in account)
+                foreach (EntityDetails assignment in parentRows)
                 {
                     try
                     {
