@@ -534,7 +534,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             client.Headers.Add("version_number", "1");
 
                             req = _url.TrimEnd('/')
-                                  + "/api/v1/nodes/" + attachment.Id + "/versions/" + 1.ToString() + "/content";
+                                  + "/api/v1/nodes/" + attachment.Id + "/versions/1/content";
                             using (Stream stream = client.OpenRead(req))
                             {
                                 using (FileStream fs = File.Create(destPath))
