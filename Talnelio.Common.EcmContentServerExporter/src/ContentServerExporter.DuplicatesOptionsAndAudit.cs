@@ -59,14 +59,14 @@ namespace Talnelio.Common.EcmContentServerExporter
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.OwnedByProperty, jsonObject, "wnd_owner");
                 if (jsonObject["wnd_createdby"].ToString() == UnKnownFeature)
                 {
-                    var parentFolderOwner = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
-                    jsonObject["wnd_createdby"] = parentFolderOwner;
+                    var parentFolderCreatedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
+                    jsonObject["wnd_createdby"] = parentFolderCreatedBy;
                 }
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.CreatedByProperty, jsonObject, "wnd_createdby");
                 if (jsonObject["wnd_modifiedby"].ToString() == UnKnownFeature)
                 {
-                    var parentFolderOwner = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
-                    jsonObject["wnd_modifiedby"] = parentFolderOwner;
+                    var parentFolderModifiedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
+                    jsonObject["wnd_modifiedby"] = parentFolderModifiedBy;
                 }
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.ModifiedByProperty, jsonObject, "wnd_modifiedby");
                 ExporterUtilities.SetItemPropertyValueFromJsonObject(item, ContentServerProperty.ContentServerProperties.VolIdProperty, jsonObject, "volume_id");
@@ -89,8 +89,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var itemBasePropertySet = ExporterUtilities.GetItemBasePropertySet(type);
                 // Category data is written only for items that carry a category property set
                 // rather than the plain base set for their type.
-                var isNotCategorySet = propertySet.Id != itemBasePropertySet.Id;
-                if (_customOptions.ExportCategoriesAndAttributes == true && containsCategory && isNotCategorySet)
+                var hasOwnPropertySet = propertySet.Id != itemBasePropertySet.Id;
+                if (_customOptions.ExportCategoriesAndAttributes == true && containsCategory && hasOwnPropertySet)
                 {
                     // Categories are joined with ':', so ["Finance", "Legal"] becomes
                     // "Finance:Legal". The array form is stored separately.
@@ -282,15 +282,15 @@ namespace Talnelio.Common.EcmContentServerExporter
                         return string.Empty;
                     }
 
-                    var executableObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
-                    totalPages = int.Parse(executableObject["page_total"].ToString());
-                    var objects = (JsonArray)executableObject["data"];
+                    var responseObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
+                    totalPages = int.Parse(responseObject["page_total"].ToString());
+                    var auditObjects = (JsonArray)responseObject["data"];
 
                     // The user lookup is reused only across consecutive entries with the same
                     // user_id, and the cache starts over on every page.
                     string previousUserId = null;
                     SecurityEntity securityEntity = null;
-                    foreach (var auditObject in objects.Cast<JsonObject>().TakeWhile(x => _psi.StopSignaled == false))
+                    foreach (var auditObject in auditObjects.Cast<JsonObject>().TakeWhile(x => _psi.StopSignaled == false))
                     {
                         if (_psi.PausedSignaled)
                         {
@@ -385,8 +385,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                     return;
                 }
 
-                var executableObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
-                var rmClassifications = (JsonArray)executableObject["data"];
+                var responseObject = (JsonObject)SimpleJson.DeserializeObject(response.Content, typeof(JsonObject));
+                var rmClassifications = (JsonArray)responseObject["data"];
 
                 // API returns the array in ascending order so last element of the array is the RM data we are looking for
                 var lastElementIndex = rmClassifications.Count - 1;

@@ -119,7 +119,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 							return entity;
 						}
 
-						var memberIds = GetGroupMemberIds(((Group)entity).Id);
+						var memberIds = GetGroupMemberIds(entity.Id);
 
 						foreach (var memberId in memberIds)
 						{
@@ -230,24 +230,24 @@ namespace Talnelio.Common.EcmContentServerExporter
 
 			// Once delta data is loaded, a folder that is not the parent of any delta item yields
 			// nothing.
-			if (_dataIdWithParentIdFileFromFileForDelta.Any() && !_dataIdWithParentIdFileFromFileForDelta.ContainsValue(parentId))
+			if (_dataIdWithParentIdFromFileForDelta.Any() && !_dataIdWithParentIdFromFileForDelta.ContainsValue(parentId))
 			{
 				return allItems.ToArray();
 			}
 
-			if (_dataIdWithParentIdFileFromFileForDelta.ContainsValue(parentId))
+			if (_dataIdWithParentIdFromFileForDelta.ContainsValue(parentId))
 			{
 				Log.WriteLine(LogLevel.Info, LogName, $"Exporting the item(s) of the folder '{container.Name}': {parentId} for delta.");
 
 				// Keys are data IDs and values are parent IDs; only the listed items are fetched,
 				// one by one.
-				foreach (var item in _dataIdWithParentIdFileFromFileForDelta.Where(x => x.Value == parentId)
+				foreach (var dataId in _dataIdWithParentIdFromFileForDelta.Where(x => x.Value == parentId)
 					.Select(x => x.Key).ToArray())
 				{
-					var list = GetItemUsingId(item, container);
-					if (list != null)
+					var items = GetItemUsingId(dataId, container);
+					if (items != null)
 					{
-						allItems.AddRange(list);
+						allItems.AddRange(items);
 					}
 				}
 
@@ -298,10 +298,10 @@ namespace Talnelio.Common.EcmContentServerExporter
 			// IDs. An empty file falls through to the normal listing.
 			if (int.Parse(parentId) == (int)LiveLinkRoot.RootId)
 			{
-				var fdua = ReadFileUtilities.ReadItemIdFromFile(_executionReport, _customOptions.ItemIdFilePath);
-				if (fdua.Any())
+				var itemIds = ReadFileUtilities.ReadItemIdFromFile(_executionReport, _customOptions.ItemIdFilePath);
+				if (itemIds.Any())
 				{
-					foreach (var foldersItem in fdua.Select(id => GetEnterpriseFolderOrFiles(id, container)))
+					foreach (var foldersItem in itemIds.Select(id => GetEnterpriseFolderOrFiles(id, container)))
 					{
 						allItems.AddRange(foldersItem);
 					}
@@ -465,8 +465,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 						return new Item[] { };
 					}
 
-					ReExportItem currentlyReExportingFolder = null;
-					currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
+					ReExportItem currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
 						x.Path == container.Path && x.Count == x.FailedItemCount);
 					if (currentlyReExportingFolder == null)
 						currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.Where(x =>

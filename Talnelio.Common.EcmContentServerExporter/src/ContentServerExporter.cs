@@ -61,7 +61,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         private readonly ConcurrentDictionary<int, SecurityEntity> _securityEntityCache =
             new ConcurrentDictionary<int, SecurityEntity>();
 
-        private Dictionary<int, string> _dataIdWithParentIdFileFromFileForDelta = new Dictionary<int, string>();
+        private Dictionary<int, string> _dataIdWithParentIdFromFileForDelta = new Dictionary<int, string>();
 
         private List<int> _directRoots = new List<int>();
 
@@ -78,7 +78,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var otdsAuthQuery = ConfigurationManager.AppSettings["OtdsAuthQuery"];
             if (!string.IsNullOrEmpty(otdsAuthQuery))
             {
-                Log.WriteLine("OpenText Content Server Exporter", "Content Server OtdsAuthQuery: {0}", otdsAuthQuery);
+                Log.WriteLine(LogName, "Content Server OtdsAuthQuery: {0}", otdsAuthQuery);
                 // The query is appended directly to the CGI URL for cookie authentication, so the
                 // setting must be given without a leading '?'.
                 _otdsAuthQuery = "?" + otdsAuthQuery;
@@ -93,7 +93,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     _timeout = 300000;
                 }
-                Log.WriteLine("OpenText Content Server Exporter", "Content Server API Timeout: {0}", _timeout);
+                Log.WriteLine(LogName, "Content Server API Timeout: {0}", _timeout);
             }
             catch (Exception e)
             {
@@ -110,7 +110,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     otdsAuthNoSso = true;
                 }
-                Log.WriteLine(LogLevel.DEBUG, "OpenText Content Server Exporter", "ContentServerOtdsAuthNoSso: {0}", otdsAuthNoSso);
+                Log.WriteLine(LogLevel.DEBUG, LogName, "ContentServerOtdsAuthNoSso: {0}", otdsAuthNoSso);
             }
             catch (Exception e)
             {
@@ -154,11 +154,11 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // bool.Parse throws on a missing or invalid setting. The catch below depends on
                 // that to fall back to exporting nested groups.
                 _exportNestedGroups = bool.Parse(ConfigurationManager.AppSettings["ContentServerExportNestedGroups"]);
-                Log.WriteLine("OpenText Content Server Exporter", "ContentServerExportNestedGroups: {0}", _exportNestedGroups);
+                Log.WriteLine(LogName, "ContentServerExportNestedGroups: {0}", _exportNestedGroups);
             }
             catch (Exception e)
             {
-                Log.WriteLine("OpenText Content Server Exporter",
+                Log.WriteLine(LogName,
                     "Warning: Error reading configuration parameter 'ContentServerExportNestedGroups'. Default value of 'true' will be used.", e);
                 _exportNestedGroups = true;
             }
@@ -180,9 +180,9 @@ namespace Talnelio.Common.EcmContentServerExporter
             // Rows are grouped by parent Id, so each parent entity is resolved once and then
             // receives all of its child rows. Every parent and child Id has to be an integer
             // string, or Int32.Parse throws.
-            foreach (IGrouping<string, EntityDetails> account in assignments.GroupBy(x => x.Id))
+            foreach (IGrouping<string, EntityDetails> parentRows in assignments.GroupBy(x => x.Id))
             {
-                String id = account.Key;
+                String id = parentRows.Key;
                 SecurityEntity entity = null;
 
                 // An empty parent Id leaves entity null. Its children are still cached, but they
@@ -193,7 +193,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     entity = GetEntityDetails(id);
                 }
 
-                foreach (EntityDetails assignment in account)
+                foreach (EntityDetails assignment in parentRows)
                 {
                     try
                     {
@@ -208,7 +208,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             if (parentGroup != null &&
                                 !parentGroup.ContainsMember(member, this))
                             {
-                                (entity as Group).AddMember(member);
+                                parentGroup.AddMember(member);
                             }
                             continue;
                         }
@@ -232,7 +232,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         if (parentGroup1 != null &&
                             !parentGroup1.ContainsMember(member, this))
                         {
-                            (entity as Group)?.AddMember(member);
+                            parentGroup1.AddMember(member);
                         }
                     }
                     catch (Exception e)
@@ -455,7 +455,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             // before, which is empty on the first Connect.
             if (!string.IsNullOrEmpty(_customOptions.DeltaItemIdFilePath))
             {
-                _dataIdWithParentIdFileFromFileForDelta = ReadFileUtilities
+                _dataIdWithParentIdFromFileForDelta = ReadFileUtilities
                     .ReadItemsFromFile(_executionReport, _customOptions.DeltaItemIdFilePath, "Delta item");
             }
             _customOptionsPanel?.SaveCustomOptionsToFile();
@@ -534,7 +534,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                             client.Headers.Add("version_number", "1");
 
                             req = _url.TrimEnd('/')
-                                  + "/api/v1/nodes/" + attachment.Id + "/versions/" + 1.ToString() + "/content";
+                                  + "/api/v1/nodes/" + attachment.Id + "/versions/1/content";
                             using (Stream stream = client.OpenRead(req))
                             {
                                 using (FileStream fs = File.Create(destPath))
@@ -607,7 +607,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             // Node type 223 is rendered to PDF through the browser using the session cookie. The
             // call blocks on the task because this method is synchronous.
-            if (itemType == 223)
+            if (itemType == (int)ContentServerSubType.Form)
             {
                 Task<bool> task = FormUtilities.DownloadFormToPdf(item, destPath, _cookieParam, _executionReport, _apiRetryAttempts);
                 task.Wait();
@@ -682,9 +682,9 @@ namespace Talnelio.Common.EcmContentServerExporter
             // Counts attempts upward from the remaining retry budget: with _apiRetryAttempts 10
             // and retryCount 10 this is attempt 1, and with retryCount 8 it is attempt 3. The
             // number is only logged.
-            int apiRetryAttempts = _apiRetryAttempts - retryCount + 1;
+            int attempt = _apiRetryAttempts - retryCount + 1;
             Log.WriteLine(LogLevel.DEBUG, LogName,
-                "DownloadUsingApi(): Downloading the item '{0}': {1} at attempt: '{2}'", itemName, id, apiRetryAttempts);
+                "DownloadUsingApi(): Downloading the item '{0}': {1} at attempt: '{2}'", itemName, id, attempt);
             // The timeout is chosen per document, with _timeout as the fallback passed to the
             // helper.
             using (DownloadWebClient client = new DownloadWebClient(ExporterUtilities.GetDocumentTimeout(doc, _timeout)))
@@ -702,12 +702,12 @@ namespace Talnelio.Common.EcmContentServerExporter
                     // The stored version number selects which version's content is fetched. It
                     // goes in both the header and the REST path, for example
                     // /api/v1/nodes/1234/versions/3/content.
-                    string version_number = doc.GetPropertyValue(ContentServerProperties.VersionNumberProperty)
+                    string versionNumber = doc.GetPropertyValue(ContentServerProperties.VersionNumberProperty)
                         .ToString();
-                    client.Headers.Add("version_number", version_number);
+                    client.Headers.Add("version_number", versionNumber);
 
                     req = _url.TrimEnd('/')
-                          + "/api/v1/nodes/" + id + "/versions/" + version_number + "/content";
+                          + "/api/v1/nodes/" + id + "/versions/" + versionNumber + "/content";
 
                     Stopwatch stopWatch = Stopwatch.StartNew();
                     using (Stream stream = client.OpenRead(req))
