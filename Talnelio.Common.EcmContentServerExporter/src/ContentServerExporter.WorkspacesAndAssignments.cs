@@ -124,9 +124,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                         categories.ToArray());
                     // Each entry is written as its own property on the folder, next to the fixed
                     // properties set above.
-                    foreach (var key in propertySetValuesDictionary)
+                    foreach (var pair in propertySetValuesDictionary)
                     {
-                        ExporterUtilities.SetItemPropertyValue(personalWorkSpaceFolder, key.Key, key.Value);
+                        ExporterUtilities.SetItemPropertyValue(personalWorkSpaceFolder, pair.Key, pair.Value);
                     }
                 }
 
@@ -196,20 +196,20 @@ namespace Talnelio.Common.EcmContentServerExporter
                     {
                         var json = (JsonObject)assignment["assignments"];
 
-                        var _type = int.Parse(json["type"].ToString());
+                        var type = int.Parse(json["type"].ToString());
                         // A non-null workflow_id takes precedence over the item's own id. So Id,
                         // the URL and IdProperty may all carry the workflow id.
-                        var _id = json["workflow_id"] != null ? int.Parse(json["workflow_id"].ToString()) : int.Parse(json["id"].ToString());
+                        var id = json["workflow_id"] != null ? int.Parse(json["workflow_id"].ToString()) : int.Parse(json["id"].ToString());
 
                         var originalName = json["name"].ToString();
                         var itemName = FileUtil.GetValidFileSystemName(originalName);
                         // Only container subtypes become folders here. GetAssignmentsItems calls
                         // the same endpoint and keeps the opposite set, so each assignment lands
                         // in at most one of the two results.
-                        if (!ExporterUtilities.IsContainer((ContentServerSubType)_type))
+                        if (!ExporterUtilities.IsContainer((ContentServerSubType)type))
                         {
                             Log.WriteLine(LogLevel.Debug, LogName, "'{0}': {1} is not a container (type: {2})", itemName,
-                                _id, _type);
+                                id, type);
                             continue;
                         }
 
@@ -226,10 +226,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                         var propertySet = ContentServerPropertiesSets.CustomizedWorkFlowStepPropertySet;
                         var workFlowStepFolder = new Folder(parent,
                             FileUtil.GetValidFileSystemName(unduplicatedName),
-                            ExporterUtilities.GetObjectUrl(_url, _id.ToString(), 0,
-                                (ContentServerSubType)_type, LiveLinkScope.None),
+                            ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0,
+                                (ContentServerSubType)type, LiveLinkScope.None),
                             propertySet)
-                        { Id = _id.ToString() };
+                        { Id = id.ToString() };
 
                         // This is parsed before any property is set, so a non-numeric
                         // container_size drops the whole assignment. A size of 3 gives Attachments
@@ -275,11 +275,11 @@ namespace Talnelio.Common.EcmContentServerExporter
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(workFlowStepFolder, ContentServerProperties.StatusNameProperty,
                             json, "status_name");
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.ItemTypeProperty,
-                            _type);
+                            type);
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.AttachmentsProperty,
                             containerSize > 0);
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.ItemTypeTextProperty,
-                            ExporterUtilities.ConvertEnumToString((ContentServerSubType)_type));
+                            ExporterUtilities.ConvertEnumToString((ContentServerSubType)type));
                         // Path and name are copied from parent when this line runs and are not
                         // updated if the parent changes later.
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.FolderPathProperty,
@@ -288,10 +288,10 @@ namespace Talnelio.Common.EcmContentServerExporter
                             parent.Name);
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.ParentIdProperty,
                             parentId);
-                        // This is the resolved _id, which may be the workflow id rather than the
+                        // This is the resolved id, which may be the workflow id rather than the
                         // assignment's own id.
                         ExporterUtilities.SetItemPropertyValue(workFlowStepFolder, ContentServerProperties.IdProperty,
-                            _id);
+                            id);
 
                         ExporterUtilities.SetItemPropertyValueFromJsonObject(workFlowStepFolder, ContentServerProperties.WorkFlowOpenInSmartUiProperty,
                             json, "workflow_open_in_smart_ui");
@@ -435,20 +435,20 @@ namespace Talnelio.Common.EcmContentServerExporter
                         var initiatedWorkFlow = FileUtil.GetValidFileSystemName(pair.Value);
                         // These folders are created with a null parent, so they sit outside any
                         // exported tree.
-                        var c = new Folder(null, initiatedWorkFlow,
+                        var initiatedWorkflowStep = new Folder(null, initiatedWorkFlow,
                             ExporterUtilities.GetObjectUrl(_url, pair.Key.ToString(), 0,
                                 ContentServerSubType.InitiatedWorkflowMap, LiveLinkScope.None), propertySet)
                         { Id = pair.Key.ToString() };
                         // The numeric item type is written as a literal, while the type text comes
                         // from InitiatedWorkflowMap. The two must be kept in step by hand.
-                        ExporterUtilities.SetItemPropertyValue(c, ContentServerProperties.ItemTypeProperty,
+                        ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.ItemTypeProperty,
                             -9);
-                        ExporterUtilities.SetItemPropertyValue(c, ContentServerProperties.ItemTypeTextProperty,
+                        ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.ItemTypeTextProperty,
                             ExporterUtilities.ConvertEnumToString(ContentServerSubType.InitiatedWorkflowMap));
-                        ExporterUtilities.SetItemPropertyValue(c, ContentServerProperties.IdProperty, pair.Key);
-                        ExporterUtilities.SetItemPropertyValue(c, ContentServerProperties.TitleProperty,
+                        ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.IdProperty, pair.Key);
+                        ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.TitleProperty,
                             initiatedWorkFlow);
-                        initiatedWorkflowSteps.Add(c);
+                        initiatedWorkflowSteps.Add(initiatedWorkflowStep);
                     }
                     catch (Exception ex)
                     {
