@@ -29,7 +29,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             var client = GetRestClient();
             // The request path does not depend on parent. Parent supplies only the ParentId
             // property and the log text.
-            var request = new RestRequest($"/api/v1/volumes/{(142).ToString()}");
+            var request = new RestRequest($"/api/v1/volumes/{(int)ContentServerSubType.MyWorkspace}");
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
 
@@ -187,8 +187,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // Each element of "results" must hold a "data" object. A missing or non-array
                 // "results" throws to the outer catch, which fails the whole parent.
-                foreach (var assignment in (from JsonObject dataPackage in (JsonArray)resultsObject["results"]
-                                            select (JsonObject)dataPackage["data"]).Cast<JsonObject>())
+                foreach (var assignment in from JsonObject dataPackage in (JsonArray)resultsObject["results"]
+                                            select (JsonObject)dataPackage["data"])
                 {
                     // A failure on one assignment skips only that assignment, logged and
                     // reported; the loop continues with the next one.
@@ -357,8 +357,8 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 var resultsObject = SimpleJson.DeserializeObject<JsonObject>(response.Content);
 
-                foreach (var assignment in (from JsonObject dataPackage in (JsonArray)resultsObject["results"]
-                                            select (JsonObject)dataPackage["data"]).Cast<JsonObject>())
+                foreach (var assignment in from JsonObject dataPackage in (JsonArray)resultsObject["results"]
+                                            select (JsonObject)dataPackage["data"])
                 {
                     // A failure on one assignment skips only that assignment, logged and
                     // reported; the loop continues with the next one.
@@ -439,10 +439,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                             ExporterUtilities.GetObjectUrl(_url, pair.Key.ToString(), 0,
                                 ContentServerSubType.InitiatedWorkflowMap, LiveLinkScope.None), propertySet)
                         { Id = pair.Key.ToString() };
-                        // The numeric item type is written as a literal, while the type text comes
-                        // from InitiatedWorkflowMap. The two must be kept in step by hand.
                         ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.ItemTypeProperty,
-                            -9);
+                            (int)ContentServerSubType.InitiatedWorkflowMap);
                         ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.ItemTypeTextProperty,
                             ExporterUtilities.ConvertEnumToString(ContentServerSubType.InitiatedWorkflowMap));
                         ExporterUtilities.SetItemPropertyValue(initiatedWorkflowStep, ContentServerProperties.IdProperty, pair.Key);
