@@ -61,7 +61,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 foreach (var dataPackage in from JsonObject package in dataPackages
                                             let data = (JsonObject)package["data"]
                                             select data)
-                { try { attachmentFolderId = int.Parse(((object)dataPackage["attachment_folder_id"]).ToString()); break; } catch (Exception) { } }
+                { try { attachmentFolderId = int.Parse(dataPackage["attachment_folder_id"].ToString()); break; } catch (Exception) { } }
                 if (attachmentFolderId == 0) return folders;
 
                 Log.WriteLine(LogLevel.Trace, LogName, "Extracted attachment folder ID of the WorkFlow Map '{0}': {1}", parent.Name, id);
@@ -111,9 +111,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // node[0] reads the first top-level member by position, so this depends on the
                 // response's member order. It relies on that member being the node's data object.
-                var id = int.Parse(((object)((JsonObject)node[0])["id"]).ToString());
-                var name = ((object)((JsonObject)node[0])["name"]).ToString();
-                var type = int.Parse(((object)((JsonObject)node[0])["type"]).ToString());
+                var id = int.Parse(((JsonObject)node[0])["id"].ToString());
+                var name = ((JsonObject)node[0])["name"].ToString();
+                var type = int.Parse(((JsonObject)node[0])["type"].ToString());
                 var subType = (ContentServerSubType)type;
 
                 if (!ExporterUtilities.IsContainer(subType))
@@ -124,8 +124,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 var categoriesNames = new List<string>();
                 var itemAttributes = new Dictionary<Property, object>();
-                var categories = ContentServerProperties.CategoriesProperty;
-                var set = GetItemCustomPropertySetAndValues(id, name, 0, categoriesNames, itemAttributes, categories);
+                var set = GetItemCustomPropertySetAndValues(id, name, 0, categoriesNames, itemAttributes, ContentServerProperties.CategoriesProperty);
                 
                 // For a parent of item type 128 the folder is renamed "Attachments". Because name
                 // is reassigned here, both the folder name and TitleProperty take the new value.
@@ -228,7 +227,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var data = (JsonArray)((JsonObject)SimpleJson.DeserializeObject<JsonObject>(response.Content)["results"])["data"];
                 // Fewer than two activities counts as no attachment. For example, 1 activity gives
                 // 1 - 2 = -1 and returns null without scanning.
-                if (((List<object>)data).Count - 2 < 0)
+                if (data.Count - 2 < 0)
                 {
                     Log.WriteLine(LogLevel.Trace, LogName, "'" + parent.Name + "(" + parentId + ")' has not any attachment.");
                     return null;
@@ -237,12 +236,12 @@ namespace Talnelio.Common.EcmContentServerExporter
                 var attachmentId = default(string);
                 // Only activities whose action_properties contain a "node" entry are considered;
                 // the first non-empty node id is used.
-                foreach (var ppis_node in data.Cast<JsonObject>().Select(activitiesData => activitiesData?["action_properties"])
-                    .Where(ppis_node => ppis_node != null && ((JsonObject)ppis_node).ContainsKey("node")))
+                foreach (var actionProperties in data.Cast<JsonObject>().Select(activity => activity?["action_properties"])
+                    .Where(actionProperties => actionProperties != null && ((JsonObject)actionProperties).ContainsKey("node")))
                 {
                     // The null-conditional chain also covers ToString, so a null "node" yields a
                     // null id and the scan moves on to the next activity.
-                    attachmentId = ((JsonObject)((JsonObject)ppis_node)["node"])?["id"].ToString();
+                    attachmentId = ((JsonObject)((JsonObject)actionProperties)["node"])?["id"].ToString();
                     if (!string.IsNullOrEmpty(attachmentId))
                         break;
                 }
@@ -296,9 +295,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // parent_id is read before the type check so the recursion below has an id to
                 // climb to.
-                var rootparentId = ((object)attachmentNode["parent_id"]).ToString();
-                var rootNodeType = int.Parse(((object)attachmentNode["type"]).ToString());
-                var rootId = ((object)attachmentNode["id"]).ToString();
+                var rootparentId = attachmentNode["parent_id"].ToString();
+                var rootNodeType = int.Parse(attachmentNode["type"].ToString());
+                var rootId = attachmentNode["id"].ToString();
 
                 // Works as a single step, not a loop: any node whose type is not 154 recurses once
                 // on its parent_id and returns that result. Climbing one level costs one more
@@ -362,9 +361,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // same member-order dependency applies.
                 var docTemplateFolders = SimpleJson.DeserializeObject<JsonObject>(response.Content);
 
-                var id = int.Parse(((object)((JsonObject)docTemplateFolders[0])["id"]).ToString());
-                var name = ((object)((JsonObject)docTemplateFolders[0])["name"]).ToString();
-                var type = int.Parse(((object)((JsonObject)docTemplateFolders[0])["type"]).ToString());
+                var id = int.Parse(((JsonObject)docTemplateFolders[0])["id"].ToString());
+                var name = ((JsonObject)docTemplateFolders[0])["name"].ToString();
+                var type = int.Parse(((JsonObject)docTemplateFolders[0])["type"].ToString());
                 var categoriesNames = new List<string>();
                 var itemAttributes = new Dictionary<Property, object>();
                 var set = GetItemCustomPropertySetAndValues(id, name, 0, categoriesNames, itemAttributes, ContentServerProperties.CategoriesProperty);
