@@ -128,7 +128,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 
                 // For a parent of item type 128 the folder is renamed "Attachments". Because name
                 // is reassigned here, both the folder name and TitleProperty take the new value.
-                if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == 128)
+                if (int.Parse(parent.GetPropertyValue(ContentServerProperties.ItemTypeProperty).ToString()) == (int)ContentServerSubType.WorkflowMap)
                     name = "Attachments";
                 // The name is made file-system safe, but the URL is built from the raw id and
                 // type.
@@ -303,7 +303,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // on its parent_id and returns that result. Climbing one level costs one more
                 // request, and the id of the first ancestor of type 154 is returned. A failure at
                 // any level gives null.
-                while (!rootNodeType.Equals(154))
+                while (!rootNodeType.Equals((int)ContentServerSubType.WorkflowAttachment))
                 {
                     rootparentId = GetInitiatedWorkFlowAttachmentRootFolderId(parent, parentId, rootparentId, getLite);
                     return rootparentId;
@@ -332,7 +332,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             Log.WriteLine(LogLevel.Information, LogName, "Extracting Root of Document Template of the Content Server");
 
             var client = GetRestClient();
-            var request = new RestRequest("/api/v1/volumes/" + 20541);
+            var request = new RestRequest("/api/v1/volumes/" + (int)ContentServerSubType.DocumentTemplateVolume);
 
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
