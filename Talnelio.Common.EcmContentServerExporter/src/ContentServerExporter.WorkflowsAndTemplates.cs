@@ -305,8 +305,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // any level gives null.
                 while (!rootNodeType.Equals((int)ContentServerSubType.WorkflowAttachment))
                 {
-                    rootparentId = GetInitiatedWorkFlowAttachmentRootFolderId(parent, parentId, rootparentId, getLite);
-                    return rootparentId;
+                    return GetInitiatedWorkFlowAttachmentRootFolderId(parent, parentId, rootparentId, getLite);
                 }
 
                 Log.WriteLine(LogLevel.Trace, LogName, "Extracted attachments folder of the WorkFlow Map '{0}': {1}", parent.Name, parentId);
