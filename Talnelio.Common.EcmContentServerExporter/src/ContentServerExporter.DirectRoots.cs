@@ -119,31 +119,31 @@ namespace Talnelio.Common.EcmContentServerExporter
                         }
 
                         var type = int.Parse(((JsonObject)data[0])["type"].ToString());
-                        var extType = (ContentServerSubType)type;
+                        var subType = (ContentServerSubType)type;
                         // A physical item is exported as a root only when its JSON has no "order"
                         // member. In that case the lookup throws and the item is reclassified as a
                         // container. If "order" is present, the item is skipped.
-                        if (extType == ContentServerSubType.PhysicalItem)
+                        if (subType == ContentServerSubType.PhysicalItem)
                         {
                             try
                             {
-                                var tmp = ((JsonObject)data[0])["order"];
+                                var order = ((JsonObject)data[0])["order"];
                                 // This is Physical Item
                                 continue;
                             }
                             catch (Exception)
                             {
                                 // This is Physical Item As Container
-                                extType = ContentServerSubType.PhysicalItemAsContainer;
+                                subType = ContentServerSubType.PhysicalItemAsContainer;
                                 // The type code is updated as well, because the item-type
                                 // properties and the base property set below are chosen from it.
-                                type = (int)extType;
+                                type = (int)subType;
                             }
                         }
 
-                        if (!ExporterUtilities.IsContainer(extType))
+                        if (!ExporterUtilities.IsContainer(subType))
                         {
-                            Log.WriteLine(LogName, "'{0}': {1} is not a container (type: {2})", title, id, extType);
+                            Log.WriteLine(LogName, "'{0}': {1} is not a container (type: {2})", title, id, subType);
                             continue;
                         }
 
@@ -155,7 +155,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // The file-system name comes from the possibly renamed title.
                         // TitleProperty below keeps the server's own title.
                         var folder = new Folder(parent, FileUtil.GetValidFileSystemName(newTitle),
-                            ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0, extType, LiveLinkScope.None),
+                            ExporterUtilities.GetObjectUrl(_url, id.ToString(), 0, subType, LiveLinkScope.None),
                             propertySet) { Id = id.ToString() };
 
 
@@ -284,7 +284,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         private static Folder GetDirectRootFolder()
         {
             // The same fixed ID is used as this folder's ID, its URL argument and its volume ID.
-            string id = (-3).ToString();
+            string id = ((int)ContentServerSubType.DirectRoots).ToString();
             string title = ExporterUtilities.GetEnumDescription(ContentServerSubType.DirectRoots);
 
             // A null parent makes this synthetic folder a top-level entry.
