@@ -48,14 +48,14 @@ namespace Talnelio.Common.EcmContentServerExporter
             }
 
             // Direct roots
-            if (objId == -3)
+            if (objId == (int)ContentServerSubType.DirectRoots)
             {
                 // Direct roots are returned before logging and before the re-export filter.
                 return GetDirectRoots(parent);
             }
 
             string logPrefix;
-            if (itemType == 153 || itemType == 128 || itemType == -9)
+            if (itemType == (int)ContentServerSubType.WorkflowStep || itemType == (int)ContentServerSubType.WorkflowMap || itemType == (int)ContentServerSubType.InitiatedWorkflowMap)
             {
                 logPrefix = $"Extracting attachment of '{parent.Name}': {objId}.";
             }
@@ -68,22 +68,22 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             var extractedChildren = new List<Folder>();
 
-            if (objId == -7)
+            if (objId == (int)ContentServerSubType.PersonalWorkSpace)
             {
                 extractedChildren.AddRange(GetPersonalWorkSpace(parent, getLite));
               
             }
-            else if (objId == -8)
+            else if (objId == (int)ContentServerSubType.MyAssignments)
             {
                 extractedChildren.AddRange(GetAssignmentsFolders(parent));
               
             }
-            else if (itemType == 128)
+            else if (itemType == (int)ContentServerSubType.WorkflowMap)
             {
                 extractedChildren.AddRange(GetWorkFlowMap(parent, getLite));
 
             }
-            else if (itemType == 153 || itemType == -9)
+            else if (itemType == (int)ContentServerSubType.WorkflowStep || itemType == (int)ContentServerSubType.InitiatedWorkflowMap)
             {
                 // If either the attachment id or its root folder id comes back empty, the method
                 // returns at once. Logging, the re-export filter and name ordering are all
@@ -123,18 +123,18 @@ namespace Talnelio.Common.EcmContentServerExporter
                 request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
                 // Repeating where_type sends one query value per type, so the server returns only
                 // nodes of these types.
-                request.AddParameter("where_type", -1);
-                request.AddParameter("where_type", 207);
-                request.AddParameter("where_type", 215);
-                request.AddParameter("where_type", 204);
-                request.AddParameter("where_type", 298);
+                request.AddParameter("where_type", (int)NodeType.AllContainers);
+                request.AddParameter("where_type", (int)ContentServerSubType.Channel);
+                request.AddParameter("where_type", (int)ContentServerSubType.Discussion);
+                request.AddParameter("where_type", (int)ContentServerSubType.TaskList);
+                request.AddParameter("where_type", (int)ContentServerSubType.Collection);
 
                 // These two types are requested only when workflow attachments are exported.
                 // Otherwise such nodes never appear in the results.
                 if (_customOptions.ExportWorkFlowAttachments)
                 {
-                    request.AddParameter("where_type", 128);
-                    request.AddParameter("where_type", 154);
+                    request.AddParameter("where_type", (int)ContentServerSubType.WorkflowMap);
+                    request.AddParameter("where_type", (int)ContentServerSubType.WorkflowAttachment);
                 }
 
                 // Pages are 1-based, with at most PageLimit nodes each. Only data and page_total
@@ -442,7 +442,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // They are used only if category export applies further
                                         // down. This lookup also runs for duplicates and direct
                                         // roots that are skipped later.
-                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(Convert.ToInt32(id)) ? 140 : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
+                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(Convert.ToInt32(id)) ? (int)ContentServerSubType.URL : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
 
                                         // The comparison below ignores case, so a name that
                                         // differs only in case from the original raises no
