@@ -88,16 +88,16 @@ namespace Talnelio.Common.EcmContentServerExporter
                 // If either the attachment id or its root folder id comes back empty, the method
                 // returns at once. Logging, the re-export filter and name ordering are all
                 // skipped.
-                var attechmentid = GetInitiatedWorkFlowAttachmentId(parent, objId, getLite);
+                var attachmentId = GetInitiatedWorkFlowAttachmentId(parent, objId, getLite);
 
-                if (string.IsNullOrEmpty(attechmentid))
+                if (string.IsNullOrEmpty(attachmentId))
                 {
                     return extractedChildren.ToArray();
                 }
 
-                var initiatedProcessRootFolder = GetInitiatedWorkFlowAttachmentRootFolderId(parent, objId, attechmentid, getLite);
+                var initiatedProcessRootFolderId = GetInitiatedWorkFlowAttachmentRootFolderId(parent, objId, attachmentId, getLite);
 
-                if (string.IsNullOrEmpty(initiatedProcessRootFolder))
+                if (string.IsNullOrEmpty(initiatedProcessRootFolderId))
                 {
                     return extractedChildren.ToArray();
                 }
@@ -105,9 +105,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // The root folder id arrives as a string and is parsed here. A non-numeric value
                 // throws out of this method, because this branch has no catch.
-                var initiatedProcessAttchmentFolder = GetWorkFlowAttachmentFolder(parent, objId,int.Parse(initiatedProcessRootFolder), getLite);
+                var initiatedProcessAttachmentFolders = GetWorkFlowAttachmentFolder(parent, objId,int.Parse(initiatedProcessRootFolderId), getLite);
 
-                extractedChildren.AddRange(initiatedProcessAttchmentFolder);
+                extractedChildren.AddRange(initiatedProcessAttachmentFolders);
 
             }
             else
@@ -166,8 +166,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // GetWithTokenRetry gets the token helper and the retry count. Its "Max
                         // retry count exceeded." message is matched by exact text in the catch
                         // below.
-                        var tokenRetry = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
-                        var response = tokenRetry;
+                        var response = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
 
                         var status = response.StatusCode;
                         // Any non-OK status ends paging for this parent. Children from pages
@@ -442,7 +441,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // They are used only if category export applies further
                                         // down. This lookup also runs for duplicates and direct
                                         // roots that are skipped later.
-                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(Convert.ToInt32(id)) ? (int)ContentServerSubType.URL : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
+                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(id) ? (int)ContentServerSubType.URL : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
 
                                         // The comparison below ignores case, so a name that
                                         // differs only in case from the original raises no
@@ -481,7 +480,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         {
                                             // Containers already exported as direct roots are not
                                             // repeated under a parent.
-                                            if (_directRoots.Contains(Convert.ToInt32(id)))
+                                            if (_directRoots.Contains(id))
                                             {
                                                 Log.WriteLine(LogLevel.INFO, LogName,
                                                    "Ignoring folder '{0}': {1} - it was handled as a root",
@@ -494,7 +493,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                             // after the child is built. Later occurrences become
                                             // an .ASPX link under the Link option. Under any other
                                             // option they are dropped.
-                                            if (_treeNodes.Contains(Convert.ToInt32(id)))
+                                            if (_treeNodes.Contains(id))
                                             {
                                                 Log.WriteLine(LogLevel.INFO, LogName,
                                                     "Duplicate container '{0}': {1} found", name, id);
@@ -566,8 +565,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // CreatedBy
                                         if (data["wnd_createdby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
-                                            data["wnd_createdby"] = ownedBy;
+                                            var createdBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
+                                            data["wnd_createdby"] = createdBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data,
                                             "wnd_createdby");
@@ -575,8 +574,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // ModifiedBy
                                         if (data["wnd_modifiedby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
-                                            data["wnd_modifiedby"] = ownedBy;
+                                            var modifiedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
+                                            data["wnd_modifiedby"] = modifiedBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedByProperty, data,
                                             "wnd_modifiedby");
