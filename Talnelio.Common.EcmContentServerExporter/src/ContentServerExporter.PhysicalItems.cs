@@ -34,9 +34,9 @@ namespace Talnelio.Common.EcmContentServerExporter
             var physicalItems = new List<Item>();
             // This is parsed outside every try block, so a missing or non-integer id throws to the
             // caller before any request is sent.
-            var parentId = int.Parse(((Item)parent).GetPropertyValue(ContentServerProperties.IdProperty).ToString());
+            var parentId = int.Parse(parent.GetPropertyValue(ContentServerProperties.IdProperty).ToString());
             Log.WriteLine(LogLevel.Information, LogName,
-                @"Fetching 'Physical Items' of the container '{0}': {1}", ((Item)parent).Name, parentId);
+                @"Fetching 'Physical Items' of the container '{0}': {1}", parent.Name, parentId);
             var restClient = GetRestClient();
             var restRequest = new RestRequest($"/api/v1/nodes/{parentId}/nodes");
             restRequest.AddParameter("extra", "false");
@@ -70,7 +70,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                     if (!response.StatusCode.Equals(HttpStatusCode.OK))
                     {
                         Log.WriteLine(LogLevel.Error, LogName,
-                            "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " of container '" + ((Item)parent).Name + "': " + parentId + ", " + ExporterUtilities.ResponseStatusErrorCode(response.StatusCode) + ", " + response.ErrorMessage, new Exception(response.Content));
+                            "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " of container '" + parent.Name + "': " + parentId + ", " + ExporterUtilities.ResponseStatusErrorCode(response.StatusCode) + ", " + response.ErrorMessage, new Exception(response.Content));
                         break;
                     }
 
@@ -137,14 +137,14 @@ namespace Talnelio.Common.EcmContentServerExporter
                             ExporterUtilities.SetItemPropertyValueFromJsonObject(subItem, ContentServerProperties.ModifiedByProperty, item, "wnd_modifiedby");
                             //Set parent id
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ParentIdProperty, parentId);
-                            ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.FolderPathProperty, ((Item)parent).Path);
+                            ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.FolderPathProperty, parent.Path);
                             //Set node type name
                             ExporterUtilities.SetItemPropertyValue(subItem, ContentServerProperties.ItemTypeTextProperty, ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem));
                             ExporterUtilities.SetItemPropertyValueFromJsonObject(subItem, ContentServerProperties.VolIdProperty, item, "volume_id");
-                            var baseUnetDocPropSet = ExporterUtilities.GetItemBasePropertySet((int)ContentServerSubType.PhysicalItem);
+                            var basePropertySet = ExporterUtilities.GetItemBasePropertySet((int)ContentServerSubType.PhysicalItem);
                             // True when the returned set's Id differs from the base set for
                             // physical items.
-                            var hasCategories = subItemLevelPropertySet.Id != baseUnetDocPropSet.Id;
+                            var hasCategories = subItemLevelPropertySet.Id != basePropertySet.Id;
                             bool isCategoryPropSetReadInBegin = _categoryPropertySets.ContainsKey(subItemLevelPropertySet.Id);
                             // Category values are written only when the option is on, the set was
                             // loaded into _categoryPropertySets beforehand, and the item has
@@ -178,9 +178,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                             // A failing item is logged and reported, and the loop moves on to the
                             // next item of the page.
                             Log.WriteLine(LogLevel.Error, LogName,
-                                "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " " + subItemName + " of container '" + ((Item)parent).Name + "': " + parentId, e);
+                                "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " " + subItemName + " of container '" + parent.Name + "': " + parentId, e);
                             _executionReport.AddEntry(ExecutionReportEntryType.Error,
-                                "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " " + subItemName + " of container '" + ((Item)parent).Name + "': " + parentId, e);
+                                "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " " + subItemName + " of container '" + parent.Name + "': " + parentId, e);
                         }
                     }
 
@@ -194,9 +194,9 @@ namespace Talnelio.Common.EcmContentServerExporter
                     {
                         subItemName = " (" + subItemName + ") ";
                     }
-                    Log.WriteLine(LogLevel.Error, LogName, "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + subItemName + "of container '" + ((Item)parent).Name + "': " + parentId, e);
+                    Log.WriteLine(LogLevel.Error, LogName, "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + subItemName + "of container '" + parent.Name + "': " + parentId, e);
                     _executionReport.AddEntry(ExecutionReportEntryType.Error,
-                        "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + subItemName + "of container '" + ((Item)parent).Name + "': " + parentId, e);
+                        "Could not get " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + subItemName + "of container '" + parent.Name + "': " + parentId, e);
                 }
                 // Incremented even after a failed page, so later pages are still tried while
                 // pageTotal allows.
@@ -204,7 +204,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             } while (page <= pageTotal);
 
             Log.WriteLine(LogLevel.Verbose, LogName,
-                    @"Extracted " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " of the container '{0}': {1}", ((Item)parent).Name, parentId);
+                    @"Extracted " + ExporterUtilities.ConvertEnumToString(ContentServerSubType.PhysicalItem) + " of the container '{0}': {1}", parent.Name, parentId);
 
             return physicalItems;
         }
