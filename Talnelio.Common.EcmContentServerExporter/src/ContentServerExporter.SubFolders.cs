@@ -48,14 +48,14 @@ namespace Talnelio.Common.EcmContentServerExporter
             }
 
             // Direct roots
-            if (objId == -3)
+            if (objId == (int)ContentServerSubType.DirectRoots)
             {
                 // Direct roots are returned before logging and before the re-export filter.
                 return GetDirectRoots(parent);
             }
 
             string logPrefix;
-            if (itemType == 153 || itemType == 128 || itemType == -9)
+            if (itemType == (int)ContentServerSubType.WorkflowStep || itemType == (int)ContentServerSubType.WorkflowMap || itemType == (int)ContentServerSubType.InitiatedWorkflowMap)
             {
                 logPrefix = $"Extracting attachment of '{parent.Name}': {objId}.";
             }
@@ -68,36 +68,36 @@ namespace Talnelio.Common.EcmContentServerExporter
 
             var extractedChildren = new List<Folder>();
 
-            if (objId == -7)
+            if (objId == (int)ContentServerSubType.PersonalWorkSpace)
             {
                 extractedChildren.AddRange(GetPersonalWorkSpace(parent, getLite));
               
             }
-            else if (objId == -8)
+            else if (objId == (int)ContentServerSubType.MyAssignments)
             {
                 extractedChildren.AddRange(GetAssignmentsFolders(parent));
               
             }
-            else if (itemType == 128)
+            else if (itemType == (int)ContentServerSubType.WorkflowMap)
             {
                 extractedChildren.AddRange(GetWorkFlowMap(parent, getLite));
 
             }
-            else if (itemType == 153 || itemType == -9)
+            else if (itemType == (int)ContentServerSubType.WorkflowStep || itemType == (int)ContentServerSubType.InitiatedWorkflowMap)
             {
                 // If either the attachment id or its root folder id comes back empty, the method
                 // returns at once. Logging, the re-export filter and name ordering are all
                 // skipped.
-                var attechmentid = GetInitiatedWorkFlowAttachmentId(parent, objId, getLite);
+                var attachmentId = GetInitiatedWorkFlowAttachmentId(parent, objId, getLite);
 
-                if (string.IsNullOrEmpty(attechmentid))
+                if (string.IsNullOrEmpty(attachmentId))
                 {
                     return extractedChildren.ToArray();
                 }
 
-                var initiatedProcessRootFolder = GetInitiatedWorkFlowAttachmentRootFolderId(parent, objId, attechmentid, getLite);
+                var initiatedProcessRootFolderId = GetInitiatedWorkFlowAttachmentRootFolderId(parent, objId, attachmentId, getLite);
 
-                if (string.IsNullOrEmpty(initiatedProcessRootFolder))
+                if (string.IsNullOrEmpty(initiatedProcessRootFolderId))
                 {
                     return extractedChildren.ToArray();
                 }
@@ -105,9 +105,9 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                 // The root folder id arrives as a string and is parsed here. A non-numeric value
                 // throws out of this method, because this branch has no catch.
-                var initiatedProcessAttchmentFolder = GetWorkFlowAttachmentFolder(parent, objId,int.Parse(initiatedProcessRootFolder), getLite);
+                var initiatedProcessAttachmentFolders = GetWorkFlowAttachmentFolder(parent, objId,int.Parse(initiatedProcessRootFolderId), getLite);
 
-                extractedChildren.AddRange(initiatedProcessAttchmentFolder);
+                extractedChildren.AddRange(initiatedProcessAttachmentFolders);
 
             }
             else
@@ -123,18 +123,18 @@ namespace Talnelio.Common.EcmContentServerExporter
                 request.AddHeader("OTCSTICKET", _tokenHelper.AuthenticatedToken);
                 // Repeating where_type sends one query value per type, so the server returns only
                 // nodes of these types.
-                request.AddParameter("where_type", -1);
-                request.AddParameter("where_type", 207);
-                request.AddParameter("where_type", 215);
-                request.AddParameter("where_type", 204);
-                request.AddParameter("where_type", 298);
+                request.AddParameter("where_type", (int)NodeType.AllContainers);
+                request.AddParameter("where_type", (int)ContentServerSubType.Channel);
+                request.AddParameter("where_type", (int)ContentServerSubType.Discussion);
+                request.AddParameter("where_type", (int)ContentServerSubType.TaskList);
+                request.AddParameter("where_type", (int)ContentServerSubType.Collection);
 
                 // These two types are requested only when workflow attachments are exported.
                 // Otherwise such nodes never appear in the results.
                 if (_customOptions.ExportWorkFlowAttachments)
                 {
-                    request.AddParameter("where_type", 128);
-                    request.AddParameter("where_type", 154);
+                    request.AddParameter("where_type", (int)ContentServerSubType.WorkflowMap);
+                    request.AddParameter("where_type", (int)ContentServerSubType.WorkflowAttachment);
                 }
 
                 // Pages are 1-based, with at most PageLimit nodes each. Only data and page_total
@@ -166,8 +166,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                         // GetWithTokenRetry gets the token helper and the retry count. Its "Max
                         // retry count exceeded." message is matched by exact text in the catch
                         // below.
-                        var tokenRetry = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
-                        var response = tokenRetry;
+                        var response = client.GetWithTokenRetry(request, _tokenHelper, _apiRetryAttempts);
 
                         var status = response.StatusCode;
                         // Any non-OK status ends paging for this parent. Children from pages
@@ -442,7 +441,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // They are used only if category export applies further
                                         // down. This lookup also runs for duplicates and direct
                                         // roots that are skipped later.
-                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(Convert.ToInt32(id)) ? 140 : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
+                                        var folderPropertySet = GetItemCustomPropertySetAndValues(id, name, _treeNodes.Contains(id) ? (int)ContentServerSubType.URL : 0, categoryIds, categoryValues, ContentServerProperties.CategoriesProperty);
 
                                         // The comparison below ignores case, so a name that
                                         // differs only in case from the original raises no
@@ -481,7 +480,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         {
                                             // Containers already exported as direct roots are not
                                             // repeated under a parent.
-                                            if (_directRoots.Contains(Convert.ToInt32(id)))
+                                            if (_directRoots.Contains(id))
                                             {
                                                 Log.WriteLine(LogLevel.INFO, LogName,
                                                    "Ignoring folder '{0}': {1} - it was handled as a root",
@@ -494,7 +493,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                             // after the child is built. Later occurrences become
                                             // an .ASPX link under the Link option. Under any other
                                             // option they are dropped.
-                                            if (_treeNodes.Contains(Convert.ToInt32(id)))
+                                            if (_treeNodes.Contains(id))
                                             {
                                                 Log.WriteLine(LogLevel.INFO, LogName,
                                                     "Duplicate container '{0}': {1} found", name, id);
@@ -566,8 +565,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // CreatedBy
                                         if (data["wnd_createdby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
-                                            data["wnd_createdby"] = ownedBy;
+                                            var createdBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Created By")?.Value;
+                                            data["wnd_createdby"] = createdBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.CreatedByProperty, data,
                                             "wnd_createdby");
@@ -575,8 +574,8 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         // ModifiedBy
                                         if (data["wnd_modifiedby"].ToString() == UnKnownFeature)
                                         {
-                                            var ownedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
-                                            data["wnd_modifiedby"] = ownedBy;
+                                            var modifiedBy = parent.Properties.FirstOrDefault(a => a.Property.Title == "Modified By")?.Value;
+                                            data["wnd_modifiedby"] = modifiedBy;
                                         }
                                         child.SetItemPropertyValueFromJsonObject(ContentServerProperties.ModifiedByProperty, data,
                                             "wnd_modifiedby");
@@ -703,7 +702,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 } while (pageCount <= pageTotal);
             }
 
-            // OT-51023: Only re-export failed items, if done with parents.
+            // Only re-export failed items, if done with parents.
             if (IsPartialMigration)
             {
                 // The lock serializes reads of _itemsToReExport across concurrent calls.
