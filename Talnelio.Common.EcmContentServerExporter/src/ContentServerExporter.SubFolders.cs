@@ -702,7 +702,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 } while (pageCount <= pageTotal);
             }
 
-            // Only re-export failed items, if done with parents.
+            // OT-51023: Only re-export failed items, if done with parents.
             if (IsPartialMigration)
             {
                 // The lock serializes reads of _itemsToReExport across concurrent calls.
