@@ -346,7 +346,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 					ContentServerPropertiesSets.CustomizedContentServerPropertySets.Add(taskListPropertySet);
 				}
 
-				foreach (var subType in ExporterUtilities.ItemToExport((ContentServerSubType)parentSubType, _customOptions))
+				foreach (var subType in ExporterUtilities.SubTypesToExport((ContentServerSubType)parentSubType, _customOptions))
 				{
 					// Stopping ends the subtype loop, but items gathered so far still pass the
 					// partial filter and are returned. Pausing blocks until resumed.
@@ -451,7 +451,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 			// guards the shared re-export state.
 			if (IsPartialMigration)
 			{
-				lock (lockCurrentlyReExportingFolder)
+				lock (_lockCurrentlyReExportingFolder)
 				{
 					if (_itemsToReExport.FailedItemCount <= 0)
 					{
@@ -460,15 +460,15 @@ namespace Talnelio.Common.EcmContentServerExporter
 					}
 
 					// A folder matches when an entry's report path equals the folder's path.
-					if (!_itemsToReExport.FoldersToRexport.Any(x => x.Path == container.Path))
+					if (!_itemsToReExport.FoldersToReExport.Any(x => x.Path == container.Path))
 					{
 						return new Item[] { };
 					}
 
-					ReExportItem currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x =>
+					ReExportItem currentlyReExportingFolder = _itemsToReExport.FoldersToReExport.FirstOrDefault(x =>
 						x.Path == container.Path && x.Count == x.FailedItemCount);
 					if (currentlyReExportingFolder == null)
-						currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.Where(x =>
+						currentlyReExportingFolder = _itemsToReExport.FoldersToReExport.Where(x =>
 							x.Path == container.Path).FirstOrDefault();
 
 					// ExportWhole keeps every item. Otherwise only items whose path appears

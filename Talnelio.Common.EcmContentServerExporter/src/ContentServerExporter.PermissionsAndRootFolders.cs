@@ -433,7 +433,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                 {
                     // The re-export list is replaced under the lock, because it is read elsewhere
                     // under the same lock while exporting.
-                    lock (lockCurrentlyReExportingFolder)
+                    lock (_lockCurrentlyReExportingFolder)
                     {
                         _itemsToReExport = new ItemsToReExport();
                     }
@@ -468,7 +468,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                             if (reportType.Equals("Folder", StringComparison.OrdinalIgnoreCase))
                             {
-                                _itemsToReExport.FoldersToRexport.Add(new ReExportItem
+                                _itemsToReExport.FoldersToReExport.Add(new ReExportItem
                                 {
                                     Name = rowName,
                                     Id = rowID,
@@ -493,7 +493,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                         {
                                             ancestorName = rowPath[i];
                                         }
-                                        _itemsToReExport.FoldersToRexport.Add(
+                                        _itemsToReExport.FoldersToReExport.Add(
                                         new ReExportItem
                                         {
                                             Name = ancestorName,
@@ -530,7 +530,7 @@ namespace Talnelio.Common.EcmContentServerExporter
                                     {
                                         ancestorName = rowPath[i];
                                     }
-                                    _itemsToReExport.FoldersToRexport.Add(new ReExportItem
+                                    _itemsToReExport.FoldersToReExport.Add(new ReExportItem
                                     {
                                         Name = ancestorName,
                                         Path = path,

@@ -706,7 +706,7 @@ namespace Talnelio.Common.EcmContentServerExporter
             if (IsPartialMigration)
             {
                 // The lock serializes reads of _itemsToReExport across concurrent calls.
-                lock (lockCurrentlyReExportingFolder)
+                lock (_lockCurrentlyReExportingFolder)
                 {
                     if (_itemsToReExport.FailedItemCount <= 0)
                     {
@@ -716,7 +716,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                     // Entries are matched to the parent by Name only. Any folder whose name
                     // appears in the re-export list passes this check, whatever its path.
-                    if (!_itemsToReExport.FoldersToRexport.Any(x => x.Name.Equals(parent.Name)))
+                    if (!_itemsToReExport.FoldersToReExport.Any(x => x.Name.Equals(parent.Name)))
                     {
                         return new Folder[0];
                     }
@@ -725,18 +725,18 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                     // An entry marked ExportWhole takes precedence. When one exists, every
                     // extracted child is kept without filtering.
-                    currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.FirstOrDefault(x => x.Name.Equals(parent.Name) && x.ExportWhole); // exact match to get folders to reexport whole
+                    currentlyReExportingFolder = _itemsToReExport.FoldersToReExport.FirstOrDefault(x => x.Name.Equals(parent.Name) && x.ExportWhole); // exact match to get folders to reexport whole
 
                     if (currentlyReExportingFolder == null)
                     {
-                        currentlyReExportingFolder = _itemsToReExport.FoldersToRexport.Where(x => x.Name.Equals(parent.Name) && !x.ExportWhole).FirstOrDefault();
+                        currentlyReExportingFolder = _itemsToReExport.FoldersToReExport.Where(x => x.Name.Equals(parent.Name) && !x.ExportWhole).FirstOrDefault();
                     }
 
                     if (!currentlyReExportingFolder.ExportWhole) // folders that have some nested failed items which have to be reexported
                     {
                         // This matches every entry below the current folder at any depth, because
                         // the path only has to contain the folder's path plus "/".
-                        var childFoldersToExport = _itemsToReExport.FoldersToRexport.Where(x => x.Path.Contains(currentlyReExportingFolder.Path + "/")).ToList(); // keep track of children that have to be reexported
+                        var childFoldersToExport = _itemsToReExport.FoldersToReExport.Where(x => x.Path.Contains(currentlyReExportingFolder.Path + "/")).ToList(); // keep track of children that have to be reexported
 
                         if (childFoldersToExport.Count <= 0) // avoid extracting all unnecessary folders
                         {

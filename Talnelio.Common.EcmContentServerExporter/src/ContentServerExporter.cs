@@ -65,7 +65,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
         private List<int> _directRoots = new List<int>();
 
-        private object lockCurrentlyReExportingFolder = new object();
+        private object _lockCurrentlyReExportingFolder = new object();
 
         public ContentServerExporter()
         {

@@ -6,12 +6,12 @@ namespace Talnelio.Common.EcmContentServerExporter
 {
     /// <summary>
     /// The rows of earlier execution reports that ask for a re-export, split into folders and
-    /// files. Callers read and change the lists under lockCurrentlyReExportingFolder.
+    /// files. Callers read and change the lists under _lockCurrentlyReExportingFolder.
     /// </summary>
     [Description("Items to re-export")]
     internal class ItemsToReExport
     {
-        internal List<ReExportItem> FoldersToRexport { get; } = new List<ReExportItem>();
+        internal List<ReExportItem> FoldersToReExport { get; } = new List<ReExportItem>();
 
         internal List<ReExportItem> FilesToReExport { get; } = new List<ReExportItem>();
 
@@ -21,7 +21,7 @@ namespace Talnelio.Common.EcmContentServerExporter
         /// </summary>
         internal int FailedItemCount
         {
-            get { return FoldersToRexport.Sum(x => x.FailedItemCount) + FilesToReExport.Sum(x => x.FailedItemCount); }
+            get { return FoldersToReExport.Sum(x => x.FailedItemCount) + FilesToReExport.Sum(x => x.FailedItemCount); }
         }
     }
 

@@ -295,7 +295,7 @@ namespace Talnelio.Common.EcmContentServerExporter.Utilities
         /// Lists the child subtypes to collect under a container of the given subtype. The list can
         /// be empty when the matching option is off.
         /// </summary>
-        internal static IEnumerable<ContentServerSubType> ItemToExport(ContentServerSubType docContentServerSubType, CustomOptions customOptions)
+        internal static IEnumerable<ContentServerSubType> SubTypesToExport(ContentServerSubType docContentServerSubType, CustomOptions customOptions)
         {
             List<ContentServerSubType> subTypes = new List<ContentServerSubType>();
             switch (docContentServerSubType)
