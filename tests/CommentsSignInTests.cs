@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 12: the LLCookie from the sign-in form, kept in the cookie cache, and the comments it opens.</summary>
+    /// <summary>The LLCookie from the sign-in form, kept in the cookie cache, and the comments it opens.</summary>
     [Collection("server")]
     public class CommentsSignInTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 4 and 5: the root folders and the folder crawl.</summary>
+    /// <summary>The root folders and the folder crawl.</summary>
     [Collection("server")]
     public class CrawlTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 6 and 7: the items of a folder and their metadata.</summary>
+    /// <summary>The items of a folder and their metadata.</summary>
     [Collection("server")]
     public class ItemTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 11: pause, resume and stop of a running export; the re-export of what failed in a previous run.</summary>
+    /// <summary>Pause, resume and stop of a running export; the re-export of what failed in a previous run.</summary>
     [Collection("server")]
     public class PauseStopReExportTests
     {

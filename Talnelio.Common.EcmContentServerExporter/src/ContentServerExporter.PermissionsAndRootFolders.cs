@@ -440,7 +440,7 @@ namespace Talnelio.Common.EcmContentServerExporter
 
                     // Reads only per-run reports in the top directory. The summary reports match
                     // the same pattern, so they are excluded by name.
-                    IEnumerable<string> reports =  Directory.GetFiles(PreviousRePortLoacation, $"Exporter_Report_*.html", SearchOption.TopDirectoryOnly).Where(x => !x.Contains("Exporter_Report_Summary_"));
+                    IEnumerable<string> reports =  Directory.GetFiles(PreviousRePortLoacation, "Exporter_Report_*.html", SearchOption.TopDirectoryOnly).Where(x => !x.Contains("Exporter_Report_Summary_"));
 
                     foreach(string report in reports)
                     {
