@@ -119,6 +119,20 @@ namespace Talnelio.Common.WebAuth
             browserKeys.Close();
         }
 
+        /// <summary>
+        ///     Downloads a driver archive in the downloader window; throws unless the download completed.
+        /// </summary>
+        private static void DownloadDriver(string url, string fileName)
+        {
+            using (var form = new TalnelioDownloaderForm(url, fileName))
+            {
+                if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    throw new Exception("Could not download " + url);
+                }
+            }
+        }
+
         private static string StripQuotes(string s)
         {
             if (string.IsNullOrEmpty(s))
@@ -413,13 +427,7 @@ namespace Talnelio.Common.WebAuth
 
                     var fileName = Path.GetTempPath() + "edgedriver_win32.zip";
 
-                    using (var form = new TalnelioDownloaderForm(url, fileName))
-                    {
-                        if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
-                        {
-                            throw new Exception("Could not download " + url);
-                        }
-                    }
+                    DownloadDriver(url, fileName);
 
                     // Extract and replace edge driver
 
@@ -605,13 +613,7 @@ namespace Talnelio.Common.WebAuth
 
                 var fileName = "chromedriver_win32.zip";
 
-                using (var form = new TalnelioDownloaderForm(url, fileName))
-                {
-                    if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
-                    {
-                        throw new Exception("Could not download " + url);
-                    }
-                }
+                DownloadDriver(url, fileName);
 
                 // Extract and replace chrome driver
 
