@@ -54,7 +54,7 @@ namespace Talnelio.Common.WebAuth
             if (string.Compare(siteUrlString, rootUrl, System.StringComparison.OrdinalIgnoreCase) != 0)
             {
                 // Make sure the root url is different
-                list.Add(new KeyValuePair<System.Uri, string>(new System.Uri(Utils.GetSiteUrl(siteUrlString)),
+                list.Add(new KeyValuePair<System.Uri, string>(new System.Uri(rootUrl),
                     cookiesName));
             }
 
